@@ -1,0 +1,7 @@
+namespace AlbeMex.Models;
+
+public enum LanguageMode
+{
+    Monolingual,
+    Bilingual,
+}

@@ -1,0 +1,8 @@
+namespace AlbeMex.Models.RequestModels;
+
+public enum UploadMethod
+{
+    Batch,
+    Stream,
+    Bidirectional,
+}

@@ -1,0 +1,56 @@
+using Avalonia.Collections;
+using AlbeMex.Models;
+using ReactiveUI;
+using System.Windows.Input;
+
+namespace AlbeMex.ViewModels.Overlays;
+
+public class PopupFilterMeetingsViewManager : ViewModelBase
+{
+    #region members
+
+    private PopupFilterMeetingsViewModel _viewModel;
+
+    #endregion members
+
+    #region constructor
+
+    public PopupFilterMeetingsViewManager()
+    {
+        ClickBackgroundCommand = ReactiveCommand.Create(Dismiss);
+        ClickCloseCommand = ReactiveCommand.Create(Dismiss);
+        ResetCommand = ReactiveCommand.Create(Dismiss);
+    }
+
+    #endregion constructor
+
+    #region commands
+
+    public ICommand ClickBackgroundCommand { get; }
+
+    public ICommand ClickCloseCommand { get; }
+
+    public ICommand ResetCommand { get; }
+
+    internal PopupFilterMeetingsViewModel ViewModel
+    {
+        get => _viewModel;
+        set => this.RaiseAndSetIfChanged(ref _viewModel, value);
+    }
+
+    #endregion commands
+
+    #region public methods
+
+    internal void Show(AvaloniaList<MeetingContentModel> meetings)
+    {
+        ViewModel = new PopupFilterMeetingsViewModel(this, meetings);
+    }
+
+    internal void Dismiss()
+    {
+        ViewModel = null;
+    }
+
+    #endregion public methods
+}

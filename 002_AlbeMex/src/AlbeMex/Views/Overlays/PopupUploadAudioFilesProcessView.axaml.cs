@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace AlbeMex.Views.Overlays;
+
+public partial class PopupUploadAudioFilesProcessView : UserControl
+{
+    public PopupUploadAudioFilesProcessView()
+    {
+        this.InitializeComponent();
+    }
+}

@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace AlbeMex.Views.Pages.Intro;
+
+public partial class IntroContentThirdView : UserControl
+{
+    public IntroContentThirdView()
+    {
+        InitializeComponent();
+    }
+}

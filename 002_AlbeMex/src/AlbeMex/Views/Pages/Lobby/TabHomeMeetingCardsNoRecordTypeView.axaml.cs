@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace AlbeMex.Views.Pages.Lobby;
+
+public partial class TabHomeMeetingCardsNoRecordTypeView : UserControl
+{
+    public TabHomeMeetingCardsNoRecordTypeView()
+    {
+        InitializeComponent();
+    }
+}

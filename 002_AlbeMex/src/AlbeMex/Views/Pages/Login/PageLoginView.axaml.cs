@@ -1,0 +1,11 @@
+using Avalonia.Controls;
+
+namespace AlbeMex.Views.Pages.Login;
+
+public partial class PageLoginView : UserControl
+{
+    public PageLoginView()
+    {
+        InitializeComponent();
+    }
+}

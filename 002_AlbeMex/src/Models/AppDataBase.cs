@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Text.Json;
+using AlbeMex.Utils;
+
+namespace AlbeMex.Models;
+
+public class AppDataBase
+{
+    public string BaseFolderPath { get; set; }
+
+    protected AppDataBase()
+    {
+        BaseFolderPath = Path.Combine(GetAppDataFolderPath(), "GalvoRio");
+        CreateFolderIfNotExists(BaseFolderPath);
+    }
+
+    private static string GetAppDataFolderPath()
+    {
+        string basePath;
+        if (OperatingSystem.IsWindows())
+        {
+            basePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+        }
+        else if (OperatingSystem.IsMacOS())
+        {
+            basePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Library",
+                "Application Support");
+        }
+        else
+        {
+            throw new NotSupportedException("Not support for your operating system.");
+        }
+
+        return basePath;
+    }
+
+    protected static void CreateFolderIfNotExists(string folderPath)
+    {
+        if (!Directory.Exists(folderPath))
+        {
+            Directory.CreateDirectory(folderPath);
+        }
+    }
+}

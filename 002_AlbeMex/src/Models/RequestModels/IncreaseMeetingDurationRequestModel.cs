@@ -1,0 +1,9 @@
+using Newtonsoft.Json;
+
+namespace AlbeMex.Models.RequestModels;
+
+public class IncreaseMeetingDurationRequestModel
+{
+    [JsonProperty("duration")]
+    public int Duration { get; set; }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Linq;
+using System.Threading;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Avalonia.Markup.Xaml;
+using Avalonia.VisualTree;
+using AlbeMex.Models;
+using AlbeMex.ViewModels.Pages.ReviewMeeting;
+
+namespace AlbeMex.Views.Pages.ReviewMeeting;
+
+public class TabTranslationView : UserControl
+{
+    private bool _isUserScrolling;
+    private readonly Timer _timer;
+    internal ScrollViewer scrollViewer;
+    internal ItemsControl itemsControl;
+
+    public TabTranslationView()
+    {
+        InitializeComponent();
+
+        // Initialize the timer
+        _timer = new Timer(_ => { _isUserScrolling = false; }, null, 0, 1000);
+
+        scrollViewer.ScrollChanged += OnScrollViewerScrollChanged;
+
+        itemsControl.LayoutUpdated += (s, e) =>
+        {
+            // Only scroll to the focused sentence if the user is not manually scrolling
+            if (!_isUserScrolling) ScrollToFoucsSentence();
+        };
+    }
+
+    private void OnScrollViewerScrollChanged(object sender, ScrollChangedEventArgs e)
+    {
+        _isUserScrolling = true; // Set the flag when the user manually scrolls
+    }
+
+    private void ScrollToFoucsSentence()
+    {
+        if (scrollViewer != null && itemsControl != null)
+            foreach (var item in (itemsControl.DataContext as TabTranslationViewModel)?.Sentences ?? Enumerable.Empty<SentenceModel>())
+                if (item.IsFocus)
+                {
+                    var matchingContainer = itemsControl.GetVisualDescendants().OfType<Control>().FirstOrDefault(c => c.DataContext == item);
+                    if (matchingContainer != null)
+                    {
+                        var itemBounds = matchingContainer.Bounds;
+
+                        double viewportHeight = scrollViewer.Viewport.Height;
+                        var currentOffset = scrollViewer.Offset;
+                        double targetOffset = Math.Max(0, itemBounds.Top - viewportHeight / 2 + itemBounds.Height / 2);
+                        scrollViewer.Offset = new Point(currentOffset.X, targetOffset);
+                        break;
+                    }
+                }
+    }
+    
+    public void InitializeComponent(bool loadXaml = true)
+    {
+        if (loadXaml) {
+            AvaloniaXamlLoader.Load(this);
+        }
+        {
+            var scope = this.FindNameScope();
+            scrollViewer = scope?.Find<ScrollViewer>("scrollViewer");
+            itemsControl = scope?.Find<ItemsControl>("itemsControl");
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using AlbeMex.Services;
+using Microsoft.Extensions.DependencyInjection;
+using ReactiveUI;
+
+namespace AlbeMex.ViewModels.Overlays;
+
+public class PopupDownloadInstallerViewManager : ViewModelBase
+{
+    private PopupDownloadInstallerViewModel? _viewModewl;
+
+    internal PopupDownloadInstallerViewModel? ViewModel
+    {
+        get => _viewModewl;
+        set => this.RaiseAndSetIfChanged(ref _viewModewl, value);
+    }
+
+    internal void Show(string downloadLink, IDownloadFileService downloadFileService, Utils.IProcessHelper processHelper)
+    {
+        ViewModel = new(downloadLink, downloadFileService, processHelper, App.ServiceProvider.GetRequiredService<Utils.ExceptionHandler>());
+    }
+
+    internal void Dismiss()
+    {
+        ViewModel = null;
+    }
+}

@@ -1,0 +1,34 @@
+#pragma warning disable 1591
+
+namespace AlbeMex.Views.Overlays
+{
+    using Avalonia;
+    using Avalonia.Controls;
+    using Avalonia.Input;
+    using Avalonia.Interactivity;
+    using Avalonia.Markup.Xaml;
+    using Avalonia.Media;
+    using Avalonia.Media.Imaging;
+    using Avalonia.Platform;
+    
+    
+    public partial class ErrorView : UserControl
+    {
+        public ErrorView()
+        {
+            this.InitializeComponent();
+        }
+        
+        [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.2.2.0")]
+        [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverageAttribute()]
+        public void InitializeComponent(bool loadXaml = true)
+        {
+            if (loadXaml)
+            {
+                AvaloniaXamlLoader.Load(this);
+            }
+        }
+    }
+}
+
+#pragma warning restore 1591
