@@ -27,7 +27,7 @@ using AlbeMex.Converters.Pages.ReviewMeeting;
 
 namespace AlbeMex;
 
-public class App : Application
+public partial class App : Application
 {
     public static AppSettings AppSettings { get; set; } = new();
 

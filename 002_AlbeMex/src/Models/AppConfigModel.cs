@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using AlbeMex.Utils;
 
@@ -13,6 +14,14 @@ public class AppConfigModel : AppDataBase
         new PlanType(AlbeMex.Assets.Resources.PlanTypeBusiness, "business-badge", 3),
         new PlanType(AlbeMex.Assets.Resources.PlanTypeEnterprisePro, "enterprise-pro-badge", 7),
     ];
+
+    public AppConfigModel()
+    {
+        AppVersion = typeof(AppConfigModel).Assembly.GetName().Version!.ToString(3);
+        IsMacOs = OperatingSystem.IsMacOS();
+        SystemLanguageOptions = GenerateLanguageOptions("en-US", "zh-TW");
+        ResetLanguageOptions();
+    }
 
     public string AppVersion { get; set; }
     public List<LanguageOptionModel> BatchAsrLanguageOptions { get; private set; }

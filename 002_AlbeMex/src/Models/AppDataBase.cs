@@ -18,7 +18,7 @@ public class AppDataBase
     private static string GetAppDataFolderPath()
     {
         string basePath;
-        if (OperatingSystem.IsWindows())
+        if (OperatingSystem.IsWindows() || OperatingSystem.IsLinux())
         {
             basePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
         }

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using AlbeMex.Annotations;
 
 namespace AlbeMex.Models;
 

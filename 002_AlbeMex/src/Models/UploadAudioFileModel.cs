@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using AlbeMex.Annotations;
 using AlbeMex.Assets;
 using AlbeMex.ViewModels.Overlays;
 using Microsoft.Extensions.DependencyInjection;

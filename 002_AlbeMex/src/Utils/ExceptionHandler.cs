@@ -18,7 +18,7 @@ public class ExceptionHandler
         _overlay = overlay;
     }
 
-    public async Task TryExecuteAsync(Func<Task> func, ErrorCode errorCode, string message)
+    public async Task TryExecuteAsync(Func<Task> func, ErrorCode errorCode, string message = "")
     {
         try
         {

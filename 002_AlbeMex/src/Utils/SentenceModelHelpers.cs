@@ -6,7 +6,7 @@ namespace AlbeMex.Utils;
 
 public static class SentenceModelHelpers
 {
-    public static IEnumerable<SentenceModel> GetSentences(string textOfSpeechSegments)
+    public static IEnumerable<SentenceModel> GetSentences(this string textOfSpeechSegments)
     {
         var speechSegments = JsonConvert.DeserializeObject<List<SpeechSegment>>(textOfSpeechSegments);
 
@@ -25,7 +25,7 @@ public static class SentenceModelHelpers
         }
     }
 
-    public static void CalculateSpeakerIndex(IEnumerable<SentenceModel> sentences)
+    public static void CalculateSpeakerIndex(this IEnumerable<SentenceModel> sentences)
     {
         var speakerIndexes = new Dictionary<string, int>();
         foreach (SentenceModel sentence in sentences)

@@ -2644,5 +2644,35 @@ namespace AlbeMex.Assets {
                 return ResourceManager.GetString("CommonNew", resourceCulture);
             }
         }
+        
+        public static string PlanTypeFree {
+            get {
+                return ResourceManager.GetString("PlanTypeFree", resourceCulture);
+            }
+        }
+        
+        public static string PlanTypeStandard {
+            get {
+                return ResourceManager.GetString("PlanTypeStandard", resourceCulture);
+            }
+        }
+        
+        public static string PlanTypePro {
+            get {
+                return ResourceManager.GetString("PlanTypePro", resourceCulture);
+            }
+        }
+        
+        public static string PlanTypeBusiness {
+            get {
+                return ResourceManager.GetString("PlanTypeBusiness", resourceCulture);
+            }
+        }
+        
+        public static string PlanTypeEnterprisePro {
+            get {
+                return ResourceManager.GetString("PlanTypeEnterprisePro", resourceCulture);
+            }
+        }
     }
 }

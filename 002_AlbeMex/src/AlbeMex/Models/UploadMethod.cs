@@ -5,4 +5,9 @@ public enum UploadMethod
     Batch,
     Stream,
     Bidirectional,
+
+    /// <summary>
+    /// The bilingual (stream-bidi) meeting: same as Bidirectional.
+    /// </summary>
+    File = Bidirectional,
 }

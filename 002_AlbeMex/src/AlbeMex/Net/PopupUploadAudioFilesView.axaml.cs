@@ -81,7 +81,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         {
             HorizontalAlignment = HorizontalAlignment.Stretch,
             VerticalAlignment = VerticalAlignment.Bottom,
-            Content = Resources.CommonCancel
+            Content = AlbeMex.Assets.Resources.CommonCancel
         };
         Grid.SetColumn(cancelButton, 4);
         cancelButton.Classes.Add("commonOutline");
@@ -95,7 +95,7 @@ public partial class PopupUploadAudioFilesView : UserControl
     private StackPanel BuildMeetingTopicEditor()
     {
         var panel = new StackPanel();
-        panel.Children.Add(BuildSectionTitle(Resources.CommonMeetingTopic));
+        panel.Children.Add(BuildSectionTitle(AlbeMex.Assets.Resources.CommonMeetingTopic));
 
         var grid = new Grid
         {
@@ -158,7 +158,7 @@ public partial class PopupUploadAudioFilesView : UserControl
     private StackPanel BuildSourceLanguageSelector()
     {
         var panel = new StackPanel();
-        panel.Children.Add(BuildSectionTitle(Resources.CommonSourceLanguage));
+        panel.Children.Add(BuildSectionTitle(AlbeMex.Assets.Resources.CommonSourceLanguage));
 
         var comboBox = new ComboBox
         {

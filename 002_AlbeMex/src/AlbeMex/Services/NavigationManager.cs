@@ -207,7 +207,7 @@ public class NavigationManager : ViewModelBase, INavigationManager
         _globalState.Email = "";
         _globalState.ProfilePicture = "";
         
-        _localStorageService.SetData(currentMeetingId: string.Empty, accessToken: string.Empty, refreshToken: string.Empty);
+        _localStorageService.SetData(accessToken: string.Empty, refreshToken: string.Empty);
         _authService.IsInit = false;
         ResetRouterAndOnFocus();
     }
@@ -236,7 +236,7 @@ public class NavigationManager : ViewModelBase, INavigationManager
             {
                 App.Logger.Info($"PageName = {pageName}, Description = {uriPath}");
 
-                _localStorageService.SetData(currentWorkspaceAlias: "");
+                _localStorageService.SetData(workspaceAlias: "");
                 StartLaunchPage(pageName, accessToken, refreshToken);
             }
 
@@ -260,7 +260,7 @@ public class NavigationManager : ViewModelBase, INavigationManager
 
             else
             {
-                _localStorageService.SetData(currentWorkspaceAlias: workspaces.Data?.First().WorkspaceAlias);
+                _localStorageService.SetData(workspaceAlias: workspaces.Data?.First().WorkspaceAlias);
                 StartLaunchPage(pageName, accessToken, refreshToken);
             }
         }

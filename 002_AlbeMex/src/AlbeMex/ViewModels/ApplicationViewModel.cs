@@ -53,7 +53,7 @@ public class ApplicationViewModel : ViewModelBase
                 _navigationManager.CurrentPage.ViewModel?.OnFocus();
             }
         }
-        catch (ApiService.RefreshTokenException e)
+        catch (Services.ApiService.RefreshTokenException e)
         {
             SentrySdk.CaptureMessage(e.Message, SentryLevel.Info);
             await _navigationManager.ForceLogoutAsync();

@@ -1,4 +1,3 @@
-using Microsoft.Toolkit.Mvvm.ComponentModel;
 using Newtonsoft.Json;
 
 namespace AlbeMex.Models.RequestModels;

@@ -25,7 +25,7 @@ public class PopupUploadAudioFilesViewManager : ViewModelBase
     }
     #endregion
 
-    internal PopupUploadAudioFilesViewModel ViewModel
+    public PopupUploadAudioFilesViewModel ViewModel
     {
         get => _viewModel;
         private set => this.RaiseAndSetIfChanged(ref _viewModel, value);

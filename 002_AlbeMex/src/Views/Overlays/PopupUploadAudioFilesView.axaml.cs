@@ -12,7 +12,7 @@ public partial class PopupUploadAudioFilesView : UserControl
 {
     public PopupUploadAudioFilesView()
     {
-        InitializeComponent();
+        BuildLayout();
     }
 
     private void OnReadonlyMeetingTopicPointerPressed(object sender, Avalonia.Input.PointerPressedEventArgs e)

@@ -24,8 +24,6 @@ using PaInput = AlbeMex.Domain.Audio.Source.PortAudioSource;
 
 namespace AlbeMex.Domain;
 
-public delegate void LoadedDelegate();
-
 public class AsrSession
 {
     #region Private Members

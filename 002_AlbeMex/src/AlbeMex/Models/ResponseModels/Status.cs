@@ -24,4 +24,19 @@ public enum Status
     /// 失敗。
     /// </summary>
     Failed,
+
+    /// <summary>
+    /// 尚未開始（同 Pending）。
+    /// </summary>
+    None = Pending,
+
+    /// <summary>
+    /// 已開始、等待中（同 Pending）。
+    /// </summary>
+    Started = Pending,
+
+    /// <summary>
+    /// 進行中（同 Processing）。
+    /// </summary>
+    StillDoing = Processing,
 }

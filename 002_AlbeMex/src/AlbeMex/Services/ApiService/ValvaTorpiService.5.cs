@@ -1,3 +1,6 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
 using Flurl;
 using AlbeMex.Models.RequestModels;
 using AlbeMex.Models.ResponseModels;

@@ -1,8 +1,6 @@
 using Flurl;
-using AlbeMex.Enums;
 using AlbeMex.Models.RequestModels;
 using AlbeMex.Models.ResponseModels;
-using AlbeMex.Utilities;
 using Newtonsoft.Json;
 using System;
 using System.Net.Http;

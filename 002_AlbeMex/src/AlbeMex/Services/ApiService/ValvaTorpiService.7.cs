@@ -114,20 +114,20 @@ public partial class ValvaTorpiService : IValvaTorpiService
     public async Task ChangePasswordAsync(ChangePasswordRequestModel changePasswordRequestModel) =>
         await InvokeApiAsync(HttpMethod.Post, ChangePasswordRequestUri, changePasswordRequestModel);
 
-    private async Task<object> InvokeApiAsync(HttpMethod httpMethod, Uri requestUri, object requestBody = null)
+    private async Task<dynamic> InvokeApiAsync(HttpMethod httpMethod, Uri url, object body = null)
     {
-        SetCookie("access_token", ccr.Data.AccessToken);
+        SetCookie("access_token", localStorageService.Data.AccessToken);
         ApplyHeaders();
 
-        HttpResponseMessage response = await FetchAsync(httpMethod, requestUri, requestBody);
+        HttpResponseMessage response = await FetchAsync(httpMethod, url, body);
 
         if (response.StatusCode == HttpStatusCode.Unauthorized)
         {
             await RefreshTokenAsync();
-            SetCookie("access_token", ccr.Data.AccessToken);
+            SetCookie("access_token", localStorageService.Data.AccessToken);
 
             ApplyHeaders();
-            response = await FetchAsync(httpMethod, requestUri, requestBody);
+            response = await FetchAsync(httpMethod, url, body);
         }
 
         var responseContentString = await response.Content.ReadAsStringAsync();
@@ -137,7 +137,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
             throw new HttpRequestException(responseContentString, null, response.StatusCode);
         }
 
-        if (requestUri.AbsoluteUri.Contains(DownloadDocumentRequestUri.AbsoluteUri))
+        if (url.AbsoluteUri.Contains(DownloadDocumentRequestUri.AbsoluteUri))
         {
             var responseStream = await response.Content.ReadAsStreamAsync();
 
@@ -156,7 +156,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
 
     public async Task RefreshTokenAsync()
     {
-        var refreshToken = ccr.Data.RefreshToken;
+        var refreshToken = localStorageService.Data.RefreshToken;
         SetCookie("refresh_token", refreshToken);
         ApplyHeaders();
 
@@ -166,7 +166,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
 
         var accessToken = responseContent.AccessToken;
 
-        ccr.SetData(accessToken: accessToken);
+        localStorageService.SetData(accessToken: accessToken);
 
         if (string.IsNullOrEmpty(accessToken))
         {
@@ -197,11 +197,11 @@ public partial class ValvaTorpiService : IValvaTorpiService
 
     private void ApplyHeaders()
     {
-        ccq.DefaultRequestHeaders.Clear();
+        _internetClient.DefaultRequestHeaders.Clear();
 
         foreach (var header in _headers)
         {
-            ccq.DefaultRequestHeaders.Add(header.Key, header.Value);
+            _internetClient.DefaultRequestHeaders.Add(header.Key, header.Value);
         }
 
         _cookies.Clear();
@@ -226,19 +226,19 @@ public partial class ValvaTorpiService : IValvaTorpiService
         switch (httpMethod.ToString())
         {
             case "GET":
-                response = await ccq.GetAsync(requestUri);
+                response = await _internetClient.GetAsync(requestUri);
                 break;
             case "POST":
-                response = await ccq.PostAsync(requestUri, content);
+                response = await _internetClient.PostAsync(requestUri, content);
                 break;
             case "PATCH":
-                response = await ccq.PatchAsync(requestUri, content);
+                response = await _internetClient.PatchAsync(requestUri, content);
                 break;
             case "PUT":
-                response = await ccq.PutAsync(requestUri, content);
+                response = await _internetClient.PutAsync(requestUri, content);
                 break;
             case "DELETE":
-                response = await ccq.DeleteAsync(requestUri);
+                response = await _internetClient.DeleteAsync(requestUri);
                 break;
             default:
                 throw new ArgumentException("Only support http verbs with: GET, POST, PUT, PATCH, DELETE.");

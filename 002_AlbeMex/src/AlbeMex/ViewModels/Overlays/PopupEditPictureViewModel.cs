@@ -46,13 +46,13 @@ namespace AlbeMex.ViewModels.Overlays
                 string imageFileName = Path.GetFileNameWithoutExtension(imageUri.AbsoluteUri);
                 Bitmap croppedImage = new(imageUri.LocalPath);
                 string localPathOfCroppedImage = filesService.CropAndSaveImage(
-                    bitmapImage: croppedImage,
+                    sourceImage: croppedImage,
                     widthOfContainer: WidthOfContainer,
                     heightOfContainer: HeightOfContainer,
                     offsetX: OffsetX,
                     offsetY: OffsetY,
                     imageScale: ImageScale / _scaleDown,
-                    profileName: imageFileName
+                    fileName: imageFileName
                 );
 
                 setProfilePicture(localPathOfCroppedImage);

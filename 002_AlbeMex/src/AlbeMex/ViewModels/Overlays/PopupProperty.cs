@@ -6,7 +6,7 @@ public class PopupProperty
 {
     #region properties
 
-    public string Title { get; init; } = "Title";
+    public string Title { get; set; } = "Title";
 
     public string Description { get; set; } = "Description";
 
@@ -16,7 +16,7 @@ public class PopupProperty
 
     public LinkText LinkText { get; init; }
 
-    public bool IsVisibleCancelButton { get; init; } = true;
+    public bool IsVisibleCancelButton { get; set; } = true;
 
     public bool IsClosable { get; init; } = true;
 

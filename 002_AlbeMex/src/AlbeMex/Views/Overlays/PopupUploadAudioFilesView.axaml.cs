@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Documents;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
@@ -11,6 +12,7 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using AlbeMex.Controls;
+using AlbeMex.Converters.Overlays;
 using System;
 using AppResources = AlbeMex.Assets.Resources;
 namespace AlbeMex.Views.Overlays;
@@ -20,9 +22,9 @@ public partial class PopupUploadAudioFilesView : UserControl
     {
         var nameScope = new NameScope();
 
-        Resources.Add("ContentOfCancelButtonConverter", global::AlbeMex.IContentOfCancelButtonConverter.Instance);
-        Resources.Add("IsSingleFileConverter", global::AlbeMex.IsSingleFileConverter.IsSingle);
-        Resources.Add("IsMultipleFilesConverter", global::AlbeMex.IsMultipleFilesConverter.IsSingle);
+        Resources.Add("ContentOfCancelButtonConverter", new ContentOfCancelButtonConverter());
+        Resources.Add("IsSingleFileConverter", new IsSingleFileConverter());
+        Resources.Add("IsMultipleFilesConverter", new IsMultipleFilesConverter());
 
         var root = new Panel();
         Content = root;
@@ -347,9 +349,9 @@ public partial class PopupUploadAudioFilesView : UserControl
         return listGrid;
     }
 
-    private static IDataTemplate AudioFileCardTemplate()
+    private IDataTemplate AudioFileCardTemplate()
     {
-        return new FuncDataTemplate<object>((_, _) => new AudioFileCard());
+        return new FuncDataTemplate<object>((_, _) => BuildUploadAudioFileItem());
     }
 
     private object? StaticResource(string key)

@@ -11,10 +11,10 @@ using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using Avalonia.Styling;
 using AlbeMex.Assets;
+using AlbeMex.Converters.Pages.ReviewMeeting;
 using AlbeMex.Services;
 using AlbeMex.ViewModels.Pages.ReviewMeeting;
 using AlbeMex.Views.Controls;
-using AlbeMex.Views.Windows;
 using SkiaSharp;
 using System;
 
@@ -28,10 +28,10 @@ public partial class PageReviewMeetingView : UserControl
     {
         var nameScope = new NameScope();
 
-        Resources.Add("IsCurrentTabEqualConverter", CreateIsCurrentTabEqualConverter());
-        Resources.Add("IsCurrentTabNotEqualConverter", CreateIsCurrentTabNotEqualConverter());
-        Resources.Add("TabFontWeightConverter", CreateTabFontWeightConverter());
-        Resources.Add("TabFontGroundConverter", CreateTabFontGroundConverter());
+        Resources.Add("IsCurrentTabEqualConverter", new IsCurrentTabEqualConverter());
+        Resources.Add("IsCurrentTabNotEqualConverter", new IsCurrentTabNotEqualConverter());
+        Resources.Add("TabFontWeightConverter", new TabFontWeightConverter());
+        Resources.Add("TabFontGroundConverter", new TabFontGroundConverter());
 
         var root = new Grid
         {

@@ -11,12 +11,10 @@ using AlbeMex.ViewModels.Pages.ReviewMeeting;
 
 namespace AlbeMex.Views.Pages.ReviewMeeting;
 
-public class TabTranslationView : UserControl
+public partial class TabTranslationView : UserControl
 {
     private bool _isUserScrolling;
     private readonly Timer _timer;
-    internal ScrollViewer scrollViewer;
-    internal ItemsControl itemsControl;
 
     public TabTranslationView()
     {
@@ -57,17 +55,5 @@ public class TabTranslationView : UserControl
                         break;
                     }
                 }
-    }
-    
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml) {
-            AvaloniaXamlLoader.Load(this);
-        }
-        {
-            var scope = this.FindNameScope();
-            scrollViewer = scope?.Find<ScrollViewer>("scrollViewer");
-            itemsControl = scope?.Find<ItemsControl>("itemsControl");
-        }
     }
 }

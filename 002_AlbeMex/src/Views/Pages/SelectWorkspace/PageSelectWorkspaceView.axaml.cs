@@ -1,11 +1,9 @@
 using Avalonia;
 using Avalonia.Controls;
-using AlbeMex.Stores;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using AlbeMex.ViewModels.Pages.SelectWorkspace;
-using AlbeMex.Views.Dialog;
 
 namespace AlbeMex.Views.Pages.SelectWorkspace;
 

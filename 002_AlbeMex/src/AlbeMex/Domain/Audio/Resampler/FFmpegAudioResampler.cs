@@ -51,6 +51,18 @@ namespace AlbeMex.Domain.Audio.Resampler
             }
         }
 
+        /// <summary>
+        /// Resamples interleaved PCM in the input sample format.
+        /// </summary>
+        internal unsafe byte[] Resample(byte[] input)
+        {
+            fixed (byte* data = input)
+            {
+                var planes = data;
+                return Resample(&planes, input.Length / (_bytesPerSample * _inChannels));
+            }
+        }
+
         internal unsafe byte[] Resample(byte** extendedData, int inSamples)
         {
             var tempOutBuffer = (byte*)_outBuffer;

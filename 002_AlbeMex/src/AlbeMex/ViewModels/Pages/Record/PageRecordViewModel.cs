@@ -378,7 +378,7 @@ namespace AlbeMex.ViewModels.Pages.Record
             }
             _overlay.LoadingViewManager.ToggleDisplay(true);
             MeetingPostProcessor.CurrentDuration = 0;
-            _localStorageService.SetData(meetingCache: new MeetingCacheModel());
+            _localStorageService.SetData(currentMeetingInfo: new MeetingCacheModel());
             _overlay.LoadingViewManager.SetMessage("Creating ASR Session...");
             CloseSession();
             string audioFileName = _meetingTitle + ".mp3";
@@ -603,7 +603,7 @@ namespace AlbeMex.ViewModels.Pages.Record
                 }
 
                 _localStorageService.SetData(
-                    meetingCache: new MeetingCacheModel
+                    currentMeetingInfo: new MeetingCacheModel
                     {
                         Status = status,
                         MeetingId = _session.MeetingId,
@@ -727,7 +727,7 @@ namespace AlbeMex.ViewModels.Pages.Record
                 await StopMeetingAsync();
                 _navigationManager.GoBack();
                 IxvetoDeviceSwitcher.TrySetTargetDeviceAsDefaultOutputDevice(IxvetoOutputDeviceType.Stereo);
-            }, ErrorCode.PageRecordStopRecordingFailed, $"meeting ID: {_session?.MeetingId}");
+            }, ErrorCode.PageRecordStopMeetingFail, $"meeting ID: {_session?.MeetingId}");
         }
 
         private async Task StopMeetingAsync()
@@ -737,7 +737,7 @@ namespace AlbeMex.ViewModels.Pages.Record
                 CloseSession();
                 await _meetingPostProcessor.StartAsync(false);
                 MeetingPostProcessor.CurrentDuration = 0;
-                _localStorageService.SetData(meetingCache: new MeetingCacheModel { });
+                _localStorageService.SetData(currentMeetingInfo: new MeetingCacheModel { });
             }
         }
 

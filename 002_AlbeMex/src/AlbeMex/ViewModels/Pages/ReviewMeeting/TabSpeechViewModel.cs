@@ -1,4 +1,5 @@
 using Avalonia.Collections;
+using Avalonia;
 using Avalonia.Controls;
 using AlbeMex.Domain.Audio.Player;
 using AlbeMex.Models;

@@ -5,7 +5,6 @@ using AlbeMex.Models.RequestModels;
 using AlbeMex.Services;
 using AlbeMex.Services.ApiService;
 using AlbeMex.Utils;
-using AlbeMex.Utils.Extentions;
 using AlbeMex.ViewModels.Overlays;
 using ReactiveUI;
 using Sentry;

@@ -28,6 +28,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 {
     private readonly TextBlock _readonlyMeetingTitle;
     private readonly TextBox _editableMeetingTitle;
+    private Button DisplayModeButton => this.FindControl<Button>("DisplayModeButton")!;
 
     // default size
     private const double DefaultWindowWidth = 1440d;
@@ -48,7 +49,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 
     public PageRecordView()
     {
-        InitializeComponent(true);
+        InitializeComponent();
         _readonlyMeetingTitle = this.FindControl<TextBlock>("ReadonlyMeetingTitle")!;
         _readonlyMeetingTitle.PointerPressed += OnTextBlockClicked;
         _editableMeetingTitle = this.FindControl<TextBox>("EditableMeetingTitle")!;

@@ -137,8 +137,8 @@ public class InputAudioDevice : AudioDevice
         IxvetoCSP102Helper.SetAINREnable(0, XearONESDK.CmDataFlow.CM_CAPTURE, true);
         IxvetoCSP102Helper.SetAINREnable(1, XearONESDK.CmDataFlow.CM_CAPTURE, true);
         FenteVo.SetAINREnable2(
-            FenteVo.CmDevice.CM_CSP102,
-            HDASDK.CmDataFlow.CM_CAPTURE,
+            FenteVo.CmDevice.CSP102_USB,
+            HDASDK.CmDataFlow.eCapture,
             true
         );
         return true;
@@ -149,8 +149,8 @@ public class InputAudioDevice : AudioDevice
         IxvetoCSP102Helper.SetAINREnable(0, XearONESDK.CmDataFlow.CM_CAPTURE, false);
         IxvetoCSP102Helper.SetAINREnable(1, XearONESDK.CmDataFlow.CM_CAPTURE, false);
         FenteVo.SetAINREnable2(
-            FenteVo.CmDevice.CM_CSP102,
-            HDASDK.CmDataFlow.CM_CAPTURE,
+            FenteVo.CmDevice.CSP102_USB,
+            HDASDK.CmDataFlow.eCapture,
             false
         );
         return true;

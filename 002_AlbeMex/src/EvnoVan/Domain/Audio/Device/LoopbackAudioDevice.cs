@@ -113,8 +113,8 @@ public class LoopbackAudioDevice : AudioDevice
         IxvetoCSP102Helper.SetAINREnable(0, XearONESDK.CmDataFlow.CM_RENDER, true);
         IxvetoCSP102Helper.SetAINREnable(1, XearONESDK.CmDataFlow.CM_RENDER, true);
         FenteVo.SetAINREnable2(
-            FenteVo.CmDevice.CM_CSP102,
-            HDASDK.CmDataFlow.CM_RENDER,
+            FenteVo.CmDevice.CSP102_USB,
+            HDASDK.CmDataFlow.eRender,
             true
         );
         return true;
@@ -125,8 +125,8 @@ public class LoopbackAudioDevice : AudioDevice
         IxvetoCSP102Helper.SetAINREnable(0, XearONESDK.CmDataFlow.CM_RENDER, false);
         IxvetoCSP102Helper.SetAINREnable(1, XearONESDK.CmDataFlow.CM_RENDER, false);
         FenteVo.SetAINREnable2(
-            FenteVo.CmDevice.CM_CSP102,
-            HDASDK.CmDataFlow.CM_RENDER,
+            FenteVo.CmDevice.CSP102_USB,
+            HDASDK.CmDataFlow.eRender,
             false
         );
         return true;

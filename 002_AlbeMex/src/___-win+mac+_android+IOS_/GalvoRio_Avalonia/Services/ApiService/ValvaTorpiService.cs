@@ -37,7 +37,7 @@ public partial class ValvaTorpiService: IValvaTorpiService
         var appVersionRequestModel = new AppVersionRequestModel();
         if (App.AppSettings.Mode != DeviceMode.Ixveto)
         {
-            if (ccs.IsMacOs)
+            if (_appConfig.IsMacOs)
             {
                 appVersionRequestModel.Platform = "macos";
             }

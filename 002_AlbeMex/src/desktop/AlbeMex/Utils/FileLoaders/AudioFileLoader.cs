@@ -32,7 +32,7 @@ public class AudioFileLoader : FileLoaderBase<string>, IAudioFileReader
             using var reader = new AudioFileReader(fileName);
             return reader.TotalTime.TotalSeconds;
         }
-        else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
+        else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
         {
             var player = App.ServiceProvider.GetRequiredService<IAudioPlayer>();
             player.LoadAudio(fileName);

@@ -12,6 +12,10 @@ using ReactiveUI;
 using Sentry;
 using System.Windows.Input;
 using Avalonia.Collections;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 
 namespace AlbeMex.ViewModels.Overlays;
 

@@ -27,11 +27,6 @@ public partial class PopupTemplateEditorView : UserControl
     private int _currentDropIndex = -1;
     private int _originalZIndex;
 
-    public PopupTemplateEditorView()
-    {
-        InitializeComponent();
-    }
-
     private void InitializeComponent()
     {
         AvaloniaXamlLoader.Load(this);
@@ -43,7 +38,7 @@ public partial class PopupTemplateEditorView : UserControl
         {
             if (this.DataContext is PopupTemplateEditorViewModel viewModel)
             {
-                var _ = viewModel.ClickBackgroundCommand();
+                viewModel.ClickBackgroundCommand();
                 e.Handled = true;
             }
         }

@@ -1,4 +1,3 @@
-using AlbeMex.Models.Media;
 using Newtonsoft.Json;
 using System;
 using System.ComponentModel;

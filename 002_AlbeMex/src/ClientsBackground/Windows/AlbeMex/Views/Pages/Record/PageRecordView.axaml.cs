@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
 using Avalonia.Layout;
@@ -14,15 +15,9 @@ namespace AlbeMex.Views.Pages.Record;
 
 public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 {
-    public PageRecordView()
-    {
-        this.WhenActivated(disposables =>
-        {
-        });
-        AvaloniaXamlLoader.Load(this);
-    }
+    private IDataTemplate CreateBilingualSentenceTemplate() => new FuncDataTemplate<object>((_, _) => BuildBilingualSentenceItem());
 
-    private Control BuildSentenceItem()
+    private Control BuildBilingualSentenceItem()
     {
         var root = new Grid
         {

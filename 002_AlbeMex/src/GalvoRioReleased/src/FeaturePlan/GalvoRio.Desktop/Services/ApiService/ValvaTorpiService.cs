@@ -1,3 +1,6 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
 using Flurl;
 using AlbeMex.Models.RequestModels;
 using AlbeMex.Models.ResponseModels;
@@ -15,7 +18,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
     
     public async Task<ResponseModel> UserLogoutAsync()
     {
-        SetCookie("refresh_token", ccr.Data.RefreshToken);
+        SetCookie("refresh_token", localStorageService.Data.RefreshToken);
         var response = await InvokeApiAsync(HttpMethod.Post, UserLogoutRequestUri);
         return JsonConvert.DeserializeObject<ResponseModel>(response.ToString())!;
     }

@@ -1,6 +1,7 @@
 using System;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Controls.Primitives;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
@@ -17,7 +18,9 @@ namespace AlbeMex.Views.Pages.Record;
 
 public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 {
-    private Control BuildSentenceItem()
+    private IDataTemplate CreateMonolingualSentenceTemplate() => new FuncDataTemplate<object>((_, _) => BuildMonolingualSentenceItem());
+
+    private Control BuildMonolingualSentenceItem()
     {
         var root = new Grid { ColumnDefinitions = new ColumnDefinitions("110*,12,840*") };
 

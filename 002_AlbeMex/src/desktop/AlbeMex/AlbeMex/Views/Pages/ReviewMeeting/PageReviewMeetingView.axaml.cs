@@ -14,25 +14,15 @@ using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using AlbeMex.Controls;
 using AlbeMex.Converters.Pages.ReviewMeeting;
-using AlbeMex.Helpers.Common;
-using AlbeMex.Helpers.Pages.ReviewMeeting;
 using AlbeMex.ViewModels.Pages.ReviewMeeting;
-using XearONESDKHelper;
 
 namespace AlbeMex.Views.Pages.ReviewMeeting;
 
 public partial class PageReviewMeetingView : UserControl
 {
-    public PageReviewMeetingView()
-    {
-        Resources["IsCurrentTabEqualConverter"] = new IsCurrentTabEqualConverter();
-        Resources["IsCurrentTabNotEqualConverter"] = new IsCurrentTabNotEqualConverter();
-        Resources["TabFontWeightConverter"] = new TabFontWeightConverter();
-        Resources["TabFontGroundConverter"] = new TabFontGroundConverter();
-        Resources["SpeakerItemsPanel"] = new FuncTemplate<Panel?>(CreateSpeakerItemsPanel);
-        Resources["SpeakerTagTemplate"] = new FuncDataTemplate<object>((_, _) => CreateSpeakerTag());
-        InitializeComponent();
-    }
+    private static ITemplate<Panel?> CreateParticipantsItemsPanel() => new FuncTemplate<Panel?>(CreateSpeakerItemsPanel);
+
+    private IDataTemplate CreateParticipantItemTemplate() => new FuncDataTemplate<object>((_, _) => CreateSpeakerTag());
 
     private static Panel CreateSpeakerItemsPanel()
     {

@@ -1,0 +1,26 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using Avalonia.Collections;
+using Avalonia.Data.Converters;
+using AlbeMex.Models;
+
+namespace AlbeMex.Converters.Overlays
+{
+    public class IsAllFilesSuccessConverter : IValueConverter
+    {
+        public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            if (value is AvaloniaList<UploadAudioFileModel> data)
+            {
+                return data.All(x => x.UploadStatus == UploadStatus.Finished);
+            }
+            return false;
+        }
+
+        public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace AlbeMex.ViewModels.Pages.Record;
+
+public enum DisplayMode
+{
+    Normal,
+    FullScreen,
+    Minimize,
+    Mirror,
+}

@@ -1,0 +1,9 @@
+namespace AlbeMex.ViewModels.Pages.ReviewMeeting;
+
+public enum FileType
+{
+    Audio,
+    Transcript,
+    Summary,
+    Translation,
+}

@@ -1,0 +1,8 @@
+namespace AlbeMex.ViewModels.Pages.ReviewMeeting;
+
+public enum ReviewMeetingContentTab
+{
+    Speech,
+    Summary,
+    Translation,
+}

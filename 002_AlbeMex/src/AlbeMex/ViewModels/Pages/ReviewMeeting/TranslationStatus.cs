@@ -1,0 +1,9 @@
+namespace AlbeMex.ViewModels.Pages.ReviewMeeting;
+
+public enum TranslationStatus
+{
+    PendingTranslation,
+    Translating,
+    Finished,
+    Failed,
+}

@@ -1,0 +1,3 @@
+namespace AlbeMex.ViewModels.Overlays;
+
+public delegate void PopupCommonWarningConfirmDelegate();

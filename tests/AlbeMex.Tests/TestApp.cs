@@ -1,0 +1,99 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading.Tasks;
+using AlbeMex;
+using AlbeMex.Tests;
+using Avalonia;
+using Avalonia.Headless;
+using Avalonia.ReactiveUI;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+[assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(TestApp))]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace AlbeMex.Tests;
+
+/// <summary>
+/// The program's own App, started headless: its App.axaml, its resources and its service provider.
+/// </summary>
+public static class TestApp
+{
+    [ModuleInitializer]
+    internal static void UseOwnAppData()
+    {
+        // The program keeps appdata.json under the user's config folder: each test run gets its own.
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME",
+            Directory.CreateTempSubdirectory("albemex-tests-").FullName);
+    }
+
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
+
+    public static T Get<T>() where T : notnull => App.ServiceProvider.GetRequiredService<T>();
+
+    /// <summary>
+    /// Lets the UI thread run until the condition holds.
+    /// </summary>
+    public static async Task WaitUntil(Func<bool> condition, int timeoutSeconds = 20)
+    {
+        var watch = Stopwatch.StartNew();
+        while (!condition())
+        {
+            if (watch.Elapsed.TotalSeconds > timeoutSeconds) throw new TimeoutException("condition not met");
+            await Task.Delay(50);
+        }
+    }
+}
+
+/// <summary>
+/// The backend replacement (stubs/Backend), started for the tests from its seed; tests change it through its test routes.
+/// </summary>
+public sealed class Backend : IDisposable
+{
+    private static readonly HttpClient s_client = new() { BaseAddress = new Uri("https://localhost") };
+    private Process? _process;
+
+    public Backend()
+    {
+        Start();
+        Post("/test/reset");
+    }
+
+    public void Start()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "AlbeMex.sln"))) root = Path.GetDirectoryName(root)!;
+        var dll = Directory.GetFiles(Path.Combine(root, "stubs", "Backend", "bin"), "Backend.dll", SearchOption.AllDirectories)
+            .OrderByDescending(File.GetLastWriteTimeUtc).First();
+        _process = Process.Start(new ProcessStartInfo("dotnet", new[] { dll }) { RedirectStandardOutput = true })!;
+        while (_process.StandardOutput.ReadLine() is { } line && !line.StartsWith("Backend listening"))
+        {
+        }
+
+        if (_process.HasExited) throw new InvalidOperationException("The backend replacement did not start: is port 443 taken?");
+    }
+
+    public void Stop()
+    {
+        _process?.Kill(true);
+        _process?.WaitForExit();
+        _process = null;
+    }
+
+    public void Post(string route, string json = "{}")
+    {
+        using var content = new StringContent(json, Encoding.UTF8, "application/json");
+        s_client.PostAsync(route, content).Result.EnsureSuccessStatusCode();
+    }
+
+    public void Dispose() => Stop();
+}
+
+[CollectionDefinition("App")]
+public class AppCollection : ICollectionFixture<Backend>;
