@@ -7,6 +7,10 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using AlbeMex;
+using AlbeMex.Models.RequestModels;
+using AlbeMex.Services;
+using AlbeMex.Services.ApiService;
+using AlbeMex.ViewModels.Pages;
 using AlbeMex.Tests;
 using Avalonia;
 using Avalonia.Headless;
@@ -36,6 +40,23 @@ public static class TestApp
         AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
 
     public static T Get<T>() where T : notnull => App.ServiceProvider.GetRequiredService<T>();
+
+    /// <summary>
+    /// Signs the seeded account in as the Login page's quick login does, into the personal studio or a workspace,
+    /// and waits for the Lobby.
+    /// </summary>
+    public static async Task SignInAsync(string workspaceAlias = "")
+    {
+        var login = await Get<IValvaTorpiService>().UserLoginAsync(new UserLoginRequestModel
+        {
+            Account = "iamatest",
+            Password = "iamatest"
+        });
+        Get<ILocalStorageService>().SetData(workspaceAlias: workspaceAlias, isSkipOnboarding: true);
+        var navigation = Get<INavigationManager>();
+        navigation.Login(login.AccessToken, login.RefreshToken);
+        await WaitUntil(() => navigation.CurrentPage.Name == PageName.Lobby);
+    }
 
     /// <summary>
     /// Lets the UI thread run until the condition holds.
