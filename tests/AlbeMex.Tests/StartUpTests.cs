@@ -21,11 +21,13 @@ public class StartUpTests(Backend backend)
         var navigation = Get<INavigationManager>();
         var storage = Get<ILocalStorageService>();
         var overlay = Get<OverlayModel>();
+        var state = Get<GlobalStateModel>();
+        await SettledAsync();
         storage.SetData(accessToken: "", refreshToken: "", isSkipOnboarding: false);
-        Get<GlobalStateModel>().IsVersionVerified = false;
+        state.IsVersionVerified = false;
 
         navigation.ResetRouterAndOnFocus();
-        await WaitUntil(() => navigation.CurrentPage.Name == PageName.Intro);
+        await WaitUntil(() => state.IsVersionVerified && navigation.CurrentPage.Name == PageName.Intro);
 
         ((PageIntroViewModel)navigation.CurrentPage.ViewModel!).OnClickSkip();
         Assert.Equal(PageName.Login, navigation.CurrentPage.Name);
@@ -35,7 +37,7 @@ public class StartUpTests(Backend backend)
         try
         {
             storage.SetData(accessToken: "stored", refreshToken: "stored");
-            Get<GlobalStateModel>().IsVersionVerified = false;
+            state.IsVersionVerified = false;
             navigation.ResetRouterAndOnFocus();
             await WaitUntil(() => overlay.ErrorViewManager.ViewModel != null);
             Assert.Equal(PageName.Launch, navigation.CurrentPage.Name);

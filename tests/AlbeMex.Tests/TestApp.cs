@@ -3,22 +3,27 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using AlbeMex;
+using AlbeMex.Models;
 using AlbeMex.Models.RequestModels;
 using AlbeMex.Services;
 using AlbeMex.Services.ApiService;
 using AlbeMex.ViewModels.Pages;
 using AlbeMex.Tests;
 using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.ReactiveUI;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 [assembly: Avalonia.Headless.AvaloniaTestApplication(typeof(TestApp))]
+// One App for all the tests, as the program has one (its service provider is static).
+[assembly: Avalonia.Headless.AvaloniaTestIsolation(Avalonia.Headless.AvaloniaTestIsolationLevel.PerAssembly)]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace AlbeMex.Tests;
@@ -36,8 +41,15 @@ public static class TestApp
             Directory.CreateTempSubdirectory("albemex-tests-").FullName);
     }
 
-    public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
+    // In a desktop lifetime, as Program starts it (the headless session sets up the builder without one), so that App
+    // makes its main window; a test shows it when it needs it.
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        var builder = AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
+        typeof(AppBuilder).GetField("_lifetime", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .SetValue(builder, new ClassicDesktopStyleApplicationLifetime());
+        return builder;
+    }
 
     public static T Get<T>() where T : notnull => App.ServiceProvider.GetRequiredService<T>();
 
@@ -52,11 +64,20 @@ public static class TestApp
             Account = "iamatest",
             Password = "iamatest"
         });
+        await SettledAsync();
         Get<ILocalStorageService>().SetData(workspaceAlias: workspaceAlias, isSkipOnboarding: true);
+        Get<IAuthService>().IsInit = false;
         var navigation = Get<INavigationManager>();
+        var before = navigation.CurrentPage;
         navigation.Login(login.AccessToken, login.RefreshToken);
-        await WaitUntil(() => navigation.CurrentPage.Name == PageName.Lobby);
+        await WaitUntil(() => navigation.CurrentPage != before && navigation.CurrentPage.Name == PageName.Lobby);
     }
+
+    /// <summary>
+    /// Waits for the routing in flight (e.g. the launch at the App's start) to end.
+    /// </summary>
+    public static Task SettledAsync() => WaitUntil(() => Get<GlobalStateModel>().IsVersionVerified
+        && Get<INavigationManager>().CurrentPage.Name != PageName.Launch);
 
     /// <summary>
     /// Lets the UI thread run until the condition holds.
