@@ -773,6 +773,11 @@ app.MapGet("/blob/{**rest}", (HttpContext context) =>
     }
 });
 
+// The installer download links of Config/appsettings.json: the installer stand-in is a shell script that installs
+// nothing and notes beside itself that it ran.
+app.MapGet("/download/{name}", (string name) => Results.File(Encoding.UTF8.GetBytes(
+    $"#!/bin/sh\n# Stand-in for the AlbeMex installer {name}: it installs nothing.\ndate > \"$0.ran\"\n"), "application/octet-stream", name));
+
 // ---- Test routes ----
 app.MapPost("/test/reset", () =>
 {

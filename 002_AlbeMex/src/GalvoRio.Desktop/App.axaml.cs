@@ -130,6 +130,8 @@ public partial class App : Application
             {
                 DataContext = ServiceProvider.GetRequiredService<MainWindowViewModel>()
             };
+            // Closing to the tray only hides the window: a real close (quit, update) ends the program.
+            desktop.MainWindow.Closed += (_, _) => desktop.Shutdown();
 
             if (Environment.GetCommandLineArgs().Contains("--hidden")) MainWindowHelper.HideMainWindowInUIThread();
 

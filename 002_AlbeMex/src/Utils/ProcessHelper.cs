@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Threading.Tasks;
 using AlbeMex.Models;
 using AlbeMex.ViewModels.Overlays;
@@ -41,6 +42,8 @@ internal class ProcessHelper: IProcessHelper
     {
         try
         {
+            // Off Windows a downloaded file runs only once it is marked executable.
+            if (!OperatingSystem.IsWindows()) File.SetUnixFileMode(fileName, File.GetUnixFileMode(fileName) | UnixFileMode.UserExecute);
             Process.Start(new ProcessStartInfo(fileName));
         }
         catch (Exception e)

@@ -28,8 +28,9 @@ namespace AlbeMex.ViewModels.Overlays
             ExceptionHandler exceptionHandler)
         {
             _processHelper = processHelper;
-            var userProfilePath = Directory.GetParent(Environment.GetFolderPath(Environment.SpecialFolder.MyVideos))!.FullName;
+            var userProfilePath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
             _destination = Path.Combine(userProfilePath, "Downloads", Path.GetFileName(downloadLink));
+            Directory.CreateDirectory(Path.GetDirectoryName(_destination)!);
 
             _ = Task.Run(async () =>
             {

@@ -8,7 +8,7 @@ public class PopupDownloadInstallerViewManager : ViewModelBase
 {
     private PopupDownloadInstallerViewModel? _viewModewl;
 
-    internal PopupDownloadInstallerViewModel? ViewModel
+    public PopupDownloadInstallerViewModel? ViewModel
     {
         get => _viewModewl;
         set => this.RaiseAndSetIfChanged(ref _viewModewl, value);
