@@ -124,6 +124,7 @@ namespace AlbeMex.Domain
         {
             isActivated = false;
             _recorder.Close();
+            if (File.Exists(_recorder.FilePath)) File.Delete(_recorder.FilePath);
         }
 
         private void StartAudioTask()
@@ -254,7 +255,7 @@ namespace AlbeMex.Domain
         {
             try
             {
-                var driveInfo = new System.IO.DriveInfo(Path.GetPathRoot(path)!);
+                var driveInfo = new System.IO.DriveInfo(Path.GetDirectoryName(path)!);
                 return driveInfo.AvailableFreeSpace > thresholdBytes;
             }
             catch

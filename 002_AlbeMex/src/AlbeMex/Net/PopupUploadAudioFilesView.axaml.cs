@@ -32,7 +32,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         };
         Grid.SetColumn(grid, 1);
 
-        var visibility = AncestorViewModelBinding("ValidUploadAudioFiles.Count");
+        var visibility = AncestorViewModelBinding("ValidUploadAudioFilesCollection.Count");
         visibility.Converter = FindConverter("IsSingleFileConverter");
         grid.Bind(Visual.IsVisibleProperty, visibility);
 
@@ -59,7 +59,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         SetResource(border, Border.BackgroundProperty, "BackgroundMain");
         SetResource(border, Border.BorderBrushProperty, "PrimaryEight");
 
-        var visibility = AncestorViewModelBinding("ValidUploadAudioFiles.Count");
+        var visibility = AncestorViewModelBinding("ValidUploadAudioFilesCollection.Count");
         visibility.Converter = FindConverter("IsMultipleFilesConverter");
         border.Bind(Visual.IsVisibleProperty, visibility);
 
@@ -109,11 +109,12 @@ public partial class PopupUploadAudioFilesView : UserControl
             Height = 48,
             Padding = new Thickness(16, 0, 16, 0),
             BorderThickness = new Thickness(1),
-            CornerRadius = new CornerRadius(12)
+            CornerRadius = new CornerRadius(12),
+            Background = Avalonia.Media.Brushes.Transparent
         };
         Grid.SetColumn(readonlyBorder, 0);
         SetResource(readonlyBorder, Border.BorderBrushProperty, "PrimaryEight");
-        readonlyBorder.Bind(Visual.IsVisibleProperty, new Binding("!IsEditingMeetingTopic"));
+        readonlyBorder.Bind(Visual.IsVisibleProperty, new Binding("!IsEditing"));
         readonlyBorder.PointerPressed += OnReadonlyMeetingTopicPointerPressed;
 
         var readonlyText = new TextBlock
@@ -134,7 +135,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         Grid.SetColumn(editableText, 0);
         editableText.Classes.Add("common");
         SetResource(editableText, TextBox.ForegroundProperty, "GrayDarkTwo");
-        editableText.Bind(Visual.IsVisibleProperty, new Binding("IsEditingMeetingTopic"));
+        editableText.Bind(Visual.IsVisibleProperty, new Binding("IsEditing"));
         editableText.KeyDown += OnEditableMeetingTopicKeyDown;
         editableText.LostFocus += OnEditableMeetingTopicLostFocus;
         editableText.Bind(TextBox.TextProperty, new Binding("MeetingTopic"));
@@ -173,7 +174,7 @@ public partial class PopupUploadAudioFilesView : UserControl
             ElementName = "ValidUploadAudioFiles",
             NameScope = new WeakReference<INameScope?>(viewNameScope)
         });
-        comboBox.Bind(ComboBox.SelectedIndexProperty, new Binding("SelectedSourceLanguageIndex"));
+        comboBox.Bind(ComboBox.SelectedIndexProperty, new Binding("SelectedIndexOfLanguage"));
         panel.Children.Add(comboBox);
 
         return panel;

@@ -35,7 +35,7 @@ public class PopupUploadAudioFilesProcessViewManager : ViewModelBase
         _uploadFileService = uploadFileService;
     }
 
-    internal PopupUploadAudioFilesProcessViewModel ViewModel
+    public PopupUploadAudioFilesProcessViewModel ViewModel
     {
         get => _viewModel;
         set => this.RaiseAndSetIfChanged(ref _viewModel, value);
@@ -44,7 +44,7 @@ public class PopupUploadAudioFilesProcessViewManager : ViewModelBase
     internal void Show(AvaloniaList<UploadAudioFileModel> uploadAudioFileModels, PopupViewManager popupViewManager, bool autoClear = false)
     {
         var navigationManager = App.ServiceProvider.GetRequiredService<INavigationManager>();
-        var pageLobbyViewModel = (PageLobbyViewModel)navigationManager.CurrentPage.ViewModel;
+        var pageLobbyViewModel = (PageLobbyViewModel)navigationManager.Pages[3].ViewModel;
 
         ViewModel = new PopupUploadAudioFilesProcessViewModel(this, uploadAudioFileModels, _valvaTorpiService, _uploadFileService, popupViewManager, pageLobbyViewModel.RefreshMeetings, App.ServiceProvider.GetRequiredService<ILocalStorageService>(), navigationManager, autoClear);
     }
@@ -174,7 +174,7 @@ public class PopupUploadAudioFilesProcessViewModel : ViewModelBase
 
     private void DownloadFile(UploadAudioFileModel uploadAudioFile)
     {
-        if (uploadAudioFile.FilePath == string.Empty)
+        if (!File.Exists(uploadAudioFile.FilePath))
         {
             return;
         }

@@ -37,7 +37,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         };
         root.Children.Add(backgroundButton);
         backgroundButton.Classes.Add("pure");
-        backgroundButton[!Button.CommandProperty] = new Binding("ViewModel.ClickBackgroundCommand");
+        backgroundButton[!Button.CommandProperty] = new Binding("Manager.ClickBackgroundCommand");
         backgroundButton.Cursor = new Cursor(StandardCursorType.Arrow);
 
         var layoutGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("380.5*,679*,380.5*") };
@@ -74,7 +74,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         header.Children.Add(closeButton);
         Grid.SetColumn(closeButton, 2);
         closeButton.Classes.Add("pure");
-        closeButton[!Button.CommandProperty] = new Binding("ViewModel.ClickCloseCommand");
+        closeButton[!Button.CommandProperty] = new Binding("Manager.ClickCloseCommand");
         closeButton.Content = new Image
         {
             Width = 24,
@@ -216,7 +216,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         listButtons.Children.Add(listCancelButton);
         Grid.SetColumn(listCancelButton, 0);
         listCancelButton.Classes.Add("commonOutline");
-        listCancelButton[!Button.CommandProperty] = new Binding("ViewModel.ClickCloseCommand");
+        listCancelButton[!Button.CommandProperty] = new Binding("Manager.ClickCloseCommand");
         listCancelButton[!ContentControl.ContentProperty] = new Binding("ValidUploadAudioFilesCollection.Count")
         {
             Converter = StaticResource("ContentOfCancelButtonConverter") as IValueConverter,
@@ -255,13 +255,13 @@ public partial class PopupUploadAudioFilesView : UserControl
         filesStack.Children.Add(validSection);
         validSection[!Visual.IsVisibleProperty] = new Binding("IsShowValidFile");
         validSection.Children.Add(BuildSectionHeader(AppResources.PopupUploadAudioFilesValidTitle));
-        validSection.Children.Add(BuildFileList("ValidUploadAudioFilesCollection"));
+        validSection.Children.Add(BuildFileList("ValidUploadAudioFilesCollection", AudioFileCardTemplate()));
 
         var invalidSection = new StackPanel();
         filesStack.Children.Add(invalidSection);
         invalidSection[!Visual.IsVisibleProperty] = new Binding("IsShowInValidFile");
         invalidSection.Children.Add(BuildSectionHeader(AppResources.PopupUploadAudioFilesInValidTitle));
-        invalidSection.Children.Add(BuildFileList("InvalidUploadAudioFilesCollection"));
+        invalidSection.Children.Add(BuildFileList("InvalidUploadAudioFilesCollection", InvalidFileTemplate()));
 
         var footer = new Grid();
         filesContent.Children.Add(footer);
@@ -329,7 +329,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         return header;
     }
 
-    private Grid BuildFileList(string itemsPath)
+    private Grid BuildFileList(string itemsPath, IDataTemplate itemTemplate)
     {
         var listGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("16*,650*,16*") };
 
@@ -344,7 +344,7 @@ public partial class PopupUploadAudioFilesView : UserControl
         var items = new ItemsControl { Padding = new Thickness(16, 14, 16, 14) };
         border.Child = items;
         items[!ItemsControl.ItemsSourceProperty] = new Binding(itemsPath);
-        items.ItemTemplate = AudioFileCardTemplate();
+        items.ItemTemplate = itemTemplate;
 
         return listGrid;
     }
@@ -352,6 +352,25 @@ public partial class PopupUploadAudioFilesView : UserControl
     private IDataTemplate AudioFileCardTemplate()
     {
         return new FuncDataTemplate<object>((_, _) => BuildUploadAudioFileItem());
+    }
+
+    private IDataTemplate InvalidFileTemplate()
+    {
+        return new FuncDataTemplate<object>((_, _) =>
+        {
+            var item = new StackPanel { Margin = new Thickness(0, 6, 0, 6) };
+            var fileName = new TextBlock { TextWrapping = TextWrapping.Wrap };
+            fileName.Classes.Add("body2");
+            fileName.SetValue(TextBlock.ForegroundProperty, StaticResource("GrayDarkTwo"));
+            fileName[!TextBlock.TextProperty] = new Binding("FileName");
+            var reason = new TextBlock { TextWrapping = TextWrapping.Wrap };
+            reason.Classes.Add("body3");
+            reason.SetValue(TextBlock.ForegroundProperty, StaticResource("ErrorMain"));
+            reason[!TextBlock.TextProperty] = new Binding("InvalidStatusText");
+            item.Children.Add(fileName);
+            item.Children.Add(reason);
+            return item;
+        });
     }
 
     private object? StaticResource(string key)

@@ -52,7 +52,7 @@ public class PopupRecordNonRealtimeMeetingViewModel : ViewModelBase
 		var totalSeconds = globalState.Quota?.QuotaSeconds ?? 0;
 		var availableSeconds = globalState.Quota?.AvailableQuotaSeconds ?? 0;
 		_quotaTimeValue = TimeUtil.SecondsToHours(totalSeconds);
-		_remainingSeconds = Math.Min(totalSeconds, availableSeconds);
+		RemainingSeconds = Math.Min(totalSeconds, availableSeconds);
 
 		_timer = new DispatcherTimer()
 		{
@@ -185,6 +185,7 @@ public class PopupRecordNonRealtimeMeetingViewModel : ViewModelBase
 
 	private void Stop()
 	{
+		_timer.Stop();
 		if (_dbHandler is not null)
 		{
 			_recorder.OnDbfsAvailable -= _dbHandler;
@@ -240,6 +241,7 @@ public class PopupRecordNonRealtimeMeetingViewModel : ViewModelBase
 
 	public void ForceDismiss()
 	{
+		_timer.Stop();
 		if (_dbHandler is not null)
 		{
 			_recorder.OnDbfsAvailable -= _dbHandler;

@@ -35,7 +35,7 @@ public class AudioFileLoader : FileLoaderBase<string>, IAudioFileReader
         else if (RuntimeInformation.IsOSPlatform(OSPlatform.OSX) || RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
         {
             var player = App.ServiceProvider.GetRequiredService<IAudioPlayer>();
-            player.LoadAudio(fileName);
+            if (!player.LoadAudio(fileName)) throw new InvalidDataException("No audio duration in " + fileName);
             return player.Duration / 1000.0;
         }
         else
