@@ -20,9 +20,9 @@ public class PopupShareSettingViewManager : ViewModelBase
 		ViewModel = new PopupShareSettingViewModel(this, shareLink, processHelper, valvaTorpiService, meetingId, errorViewManager, navigationManager);
 	}
 
-	internal void ClickBackgroundCommand() => Dismiss();
+	public void ClickBackgroundCommand() => Dismiss();
 
-	internal void ClickCloseCommand() => Dismiss();
+	public void ClickCloseCommand() => Dismiss();
 
 	internal void Dismiss()
 	{

@@ -60,7 +60,7 @@ public partial class PageReviewMeetingView : UserControl
         var backButton = new Button { Padding = new Thickness(0, 6, 0, 6) };
         Grid.SetColumn(backButton, 1);
         backButton.Classes.Add("pure");
-        backButton.Bind(Button.CommandProperty, new Binding("BackCommand"));
+        backButton.Bind(Button.CommandProperty, new Binding("GoBackCommand"));
 
         var backContent = new StackPanel { Orientation = Orientation.Horizontal };
         backContent.Children.Add(new Image
@@ -83,9 +83,9 @@ public partial class PageReviewMeetingView : UserControl
         backButton.Content = backContent;
         toolbar.Children.Add(backButton);
 
-        toolbar.Children.Add(CreateToolbarButton(3, "DownloadRecordingCommand", "icon_download.png", Assets.Resources.PageReviewMeetingDownloadRecording));
+        toolbar.Children.Add(CreateToolbarButton(3, "DownloadAudioFileCommand", "icon_download.png", Assets.Resources.PageReviewMeetingDownloadRecording));
         toolbar.Children.Add(CreateToolbarButton(5, "DownloadDocumentCommand", "icon_download_document.png", Assets.Resources.PageReviewMeetingDownloadDocument));
-        toolbar.Children.Add(CreateToolbarButton(7, "ShareCommand", "icon_enter.png", Assets.Resources.CommonShare));
+        toolbar.Children.Add(CreateToolbarButton(7, "ClickShareCommand", "icon_enter.png", Assets.Resources.CommonShare));
 
         return toolbar;
     }
@@ -152,7 +152,7 @@ public partial class PageReviewMeetingView : UserControl
         readonlyTitle.Classes.Add("h5");
         BindDynamicResource(readonlyTitle, TextBlock.ForegroundProperty, "GrayDarkTwo");
         readonlyTitle.SetValue(TextBlock.FontWeightProperty, FindStaticResource("NormalWeight"));
-        readonlyTitle.Bind(Visual.IsVisibleProperty, new Binding("IsMeetingTitleReadonly") { Mode = BindingMode.TwoWay });
+        readonlyTitle.Bind(Visual.IsVisibleProperty, new Binding("IsReadonlyMeetingTitleVisible") { Mode = BindingMode.TwoWay });
         readonlyTitle.Bind(TextBlock.TextProperty, new Binding("MeetingTitle"));
         titleRow.Children.Add(readonlyTitle);
 
@@ -163,7 +163,7 @@ public partial class PageReviewMeetingView : UserControl
         editableTitle.FontSize = 24;
         editableTitle.SetValue(TextBox.ForegroundProperty, FindStaticResource("GrayDarkTwo"));
         editableTitle.SetValue(TextBox.FontWeightProperty, FindStaticResource("NormalWeight"));
-        editableTitle.Bind(Visual.IsVisibleProperty, new Binding("IsMeetingTitleEditing") { Mode = BindingMode.TwoWay });
+        editableTitle.Bind(Visual.IsVisibleProperty, new Binding("IsEditableMeetingTitleVisible") { Mode = BindingMode.TwoWay });
         editableTitle.LineHeight = 30;
         editableTitle.Bind(TextBox.TextProperty, new Binding("MeetingTitle"));
         titleRow.Children.Add(editableTitle);
@@ -283,7 +283,7 @@ public partial class PageReviewMeetingView : UserControl
 
         var participants = new ItemsControl();
         Grid.SetColumn(participants, 0);
-        participants.Bind(ItemsControl.ItemsSourceProperty, new Binding("Meeting.Detail.Participants"));
+        participants.Bind(ItemsControl.ItemsSourceProperty, new Binding("TabContents.Speech.Participants"));
         participants.Bind(Layoutable.MaxWidthProperty, new Binding("ParticipantsMaxWidth"));
         participants.ItemsPanel = CreateParticipantsItemsPanel();
         participants.ItemTemplate = CreateParticipantItemTemplate();
@@ -291,7 +291,7 @@ public partial class PageReviewMeetingView : UserControl
 
         var moreParticipants = new TransitioningContentControl { VerticalAlignment = VerticalAlignment.Center };
         Grid.SetColumn(moreParticipants, 1);
-        moreParticipants.Bind(ContentControl.ContentProperty, new Binding("MoreParticipantsContent"));
+        moreParticipants.Bind(ContentControl.ContentProperty, new Binding("ButtonEditParticipantsControl"));
         participantsGrid.Children.Add(moreParticipants);
 
         participantsRow.Children.Add(participantsGrid);
@@ -306,9 +306,9 @@ public partial class PageReviewMeetingView : UserControl
         var tabs = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,Auto,Auto,*") };
         Grid.SetColumn(tabs, 1);
 
-        tabs.Children.Add(CreateTabButton(0, "SelectSpeechTabCommand", ReviewMeetingContentTab.Speech, Assets.Resources.PageReviewMeetingTabSpeech));
-        tabs.Children.Add(CreateTabButton(1, "SelectSummaryTabCommand", ReviewMeetingContentTab.Summary, Assets.Resources.PageReviewMeetingTabSummary));
-        tabs.Children.Add(CreateTabButton(2, "SelectTranslationTabCommand", ReviewMeetingContentTab.Translation, Assets.Resources.PageReviewMeetingTabTranslation));
+        tabs.Children.Add(CreateTabButton(0, "ClickTabSpeechCommand", ReviewMeetingContentTab.Speech, Assets.Resources.PageReviewMeetingTabSpeech));
+        tabs.Children.Add(CreateTabButton(1, "ClickTabSummaryCommand", ReviewMeetingContentTab.Summary, Assets.Resources.PageReviewMeetingTabSummary));
+        tabs.Children.Add(CreateTabButton(2, "ClickTabTranslationCommand", ReviewMeetingContentTab.Translation, Assets.Resources.PageReviewMeetingTabTranslation));
 
         var noiseReduction = new StackPanel
         {
@@ -316,7 +316,7 @@ public partial class PageReviewMeetingView : UserControl
             VerticalAlignment = VerticalAlignment.Center
         };
         Grid.SetColumn(noiseReduction, 3);
-        noiseReduction.Bind(Visual.IsVisibleProperty, new Binding("IsNoiseReductionVisible"));
+        noiseReduction.Bind(Visual.IsVisibleProperty, new Binding("IsIxvetoMode"));
         noiseReduction.Orientation = Orientation.Horizontal;
 
         var noiseReductionLabel = new TextBlock
@@ -332,7 +332,7 @@ public partial class PageReviewMeetingView : UserControl
         var toggleSwitch = new ToggleSwitch { Name = "ToogleSwitch" };
         nameScope.Register("ToogleSwitch", toggleSwitch);
         toggleSwitch.Classes.Add("common");
-        toggleSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("IsNoiseReductionEnabled"));
+        toggleSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("IsNoiseReduction"));
         noiseReduction.Children.Add(toggleSwitch);
 
         tabs.Children.Add(noiseReduction);
@@ -402,7 +402,7 @@ public partial class PageReviewMeetingView : UserControl
         Grid.SetRow(tabContent, 3);
 
         var presenter = new TransitioningContentControl();
-        presenter.Bind(ContentControl.ContentProperty, new Binding("CurrentTabContent"));
+        presenter.Bind(ContentControl.ContentProperty, new Binding("CurrentBody"));
         tabContent.Children.Add(presenter);
 
         return tabContent;
@@ -446,7 +446,7 @@ public partial class PageReviewMeetingView : UserControl
             Background = Brushes.Transparent
         };
         Grid.SetColumn(playButton, 0);
-        playButton.Bind(Button.CommandProperty, new Binding("PlayPauseCommand"));
+        playButton.Bind(Button.CommandProperty, new Binding("TogglePlayerStatusCommand"));
         playButton.CornerRadius = new CornerRadius(20);
 
         var playIcons = new Grid
@@ -479,7 +479,7 @@ public partial class PageReviewMeetingView : UserControl
 
         var position = CreateTimeText();
         position.MinWidth = 70;
-        position.Bind(TextBlock.TextProperty, new Binding("CurrentPosition")
+        position.Bind(TextBlock.TextProperty, new Binding("CurrentTime")
         {
             Converter = FindStaticResource("DurationToHhmmssConverter") as IValueConverter
         });
@@ -508,7 +508,7 @@ public partial class PageReviewMeetingView : UserControl
             SmallChange = 1
         };
         Grid.SetColumn(progress, 2);
-        progress.Bind(Slider.ValueProperty, new Binding("PlaybackProgress") { Mode = BindingMode.TwoWay });
+        progress.Bind(Slider.ValueProperty, new Binding("Progress") { Mode = BindingMode.TwoWay });
         player.Children.Add(progress);
 
         border.Child = player;

@@ -42,6 +42,10 @@ internal class FilesService : IFilesService
         {
             Process.Start("explorer.exe", "/select, \"" + filePath + "\"");
         }
+        else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
+        {
+            Process.Start("xdg-open", [Path.GetDirectoryName(filePath)!]);
+        }
         else
         {
             var startInfo = new ProcessStartInfo("open");

@@ -145,8 +145,9 @@ public class ButtonEditParticipantsViewModel : ViewModelBase
 
     private void ReplaceParticipant(int speakerIndex, SpeakerModel speakerModel)
     {
-        this.PageReviewMeetingViewModel.TabContents.Speech.Participants.RemoveAt(speakerIndex);
-        this.PageReviewMeetingViewModel.TabContents.Speech.Participants.Insert(speakerIndex, speakerModel);
+        var index = this.PageReviewMeetingViewModel.TabContents.Speech.Participants.IndexOf(GetParticipant(speakerIndex));
+        this.PageReviewMeetingViewModel.TabContents.Speech.Participants.RemoveAt(index);
+        this.PageReviewMeetingViewModel.TabContents.Speech.Participants.Insert(index, speakerModel);
     }
 
     public bool HasEditingParticipant()

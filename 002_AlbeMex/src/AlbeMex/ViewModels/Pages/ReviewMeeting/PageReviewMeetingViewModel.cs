@@ -339,7 +339,7 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
 
                 await DownloadFilesAndUpdatePathsAsync(MeetingId);
 
-                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+                if (!RuntimeInformation.IsOSPlatform(OSPlatform.OSX))
                     await ConvertAudioFileAsync();
 
                 await LoadFileAsync();

@@ -75,6 +75,7 @@ public class TabTranslationViewModel : PageViewModelBase
         set
         {
             this.RaiseAndSetIfChanged(ref _selectedIndex, value);
+            if (value < 0) return;
 
             // Show pop-up text
             _popupViewManager.Show(new PopupProperty

@@ -227,7 +227,7 @@ public class TabSummaryViewModel : PageViewModelBase
                 if (summary.Status == Status.Finished)
                 {
                     var filePath = await _pageReviewMeetingViewModel.DownloadFileAsync(meetingId, summary,
-                        Type, false, existedSummary.VersionNumber);
+                        Type, false, existedSummary.Id);
                     PathsById.Add(existedSummary.Id, filePath);
                 }
 
