@@ -11,6 +11,7 @@
 //   POST /test/app-version {the JSON GET /api/v2/app/version answers}
 //   POST /test/revoke                                  forgets every access and refresh token
 //   POST /test/eligibilities {"to_create_workspace":bool,"to_get_personal_studio":bool}
+//   POST /test/fail {"path","status","count"}          the next count requests whose path ends so answer that status
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,6 +58,17 @@ app.Use(async (context, next) =>
     if (requestPath.StartsWith("/test/") && !(context.Connection.RemoteIpAddress is { } address && IPAddress.IsLoopback(address)))
     {
         await Error(403, 403, "Test routes answer loopback only").ExecuteAsync(context);
+        return;
+    }
+    Failure? failure;
+    lock (state.Gate)
+    {
+        failure = state.Failures.Find(item => item.Count > 0 && requestPath.EndsWith(item.Path));
+        if (failure != null) failure.Count--;
+    }
+    if (failure != null)
+    {
+        await Error(failure.Status, failure.Status, "Failure asked by a test").ExecuteAsync(context);
         return;
     }
     if (requestPath.StartsWith("/api/") && !openRoutes.Contains(requestPath))
@@ -821,6 +833,13 @@ app.MapPost("/test/eligibilities", async (HttpContext context) =>
     return Results.NoContent();
 });
 
+app.MapPost("/test/fail", async (HttpContext context) =>
+{
+    var body = await Read<Failure>(context);
+    lock (state.Gate) state.Failures.Add(body ?? new Failure());
+    return Results.NoContent();
+});
+
 app.Run();
 
 // ---- Helpers ----
@@ -1019,4 +1038,5 @@ record TranslateBody(string? Text, string? LanguageCode);
 record CreateFilesBody(string? StorageType, string? Filename, bool? ChunkUpload, int NumChunks);
 record CompleteFilesBody(int NumChunks, bool? ChunkUpload);
 record LevelBody(int? Level);
+public class Failure { public string Path { get; set; } = "/"; public int Status { get; set; } = 500; public int Count { get; set; } = 1; }
 record WorkspaceBody(string? Alias, string? Name, string? Role, bool BidirectionalTranscript);

@@ -1,7 +1,8 @@
 // The stand-in backend's speech recognition: it finds speech by energy in audio (an uploaded file decoded by Debian's
 // ffmpeg, or the Opus packets of a live recording decoded by Concentus) and names each segment and its length as the
 // segment's text. Live sessions talk UDP on loopback with the SIPSorcery stand-in:
-//   client → backend: 0x01 + one Opus packet (48 kHz, 2 channels, 20 ms) | 0x02 = close (end of the session)
+//   client → backend: 0x01 + one Opus packet (48 kHz, 2 channels, 20 ms) | 0x02 = close (end of the session); 30 s
+//   without a datagram (the client is gone) also ends the session
 //   backend → client (to the port of the offer's m=audio line): UTF-8 JSON, partial {"id","txt","language"} and final
 //   {"id","txt","start","end","language"} (seconds), plus "translations" {"<language>":"<text>"} for stream-bidi.
 using System;
@@ -197,7 +198,7 @@ public sealed class LiveSession : IDisposable
             while (true)
             {
                 using var idle = CancellationTokenSource.CreateLinkedTokenSource(_stop.Token);
-                idle.CancelAfter(TimeSpan.FromHours(1));
+                idle.CancelAfter(TimeSpan.FromSeconds(30));
                 var datagram = await _socket.ReceiveAsync(idle.Token);
                 if (datagram.Buffer.Length == 0)
                 {

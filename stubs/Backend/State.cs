@@ -121,6 +121,7 @@ public class State
     public Dictionary<string, byte[]> Blobs = [];
     public Dictionary<string, string> ShortLinks = [];
     public List<LiveSession> LiveSessions = [];
+    public List<Failure> Failures = [];
     private int _nextId;
 
     public State(string seedPath)
@@ -140,7 +141,7 @@ public class State
         Eligibilities = Seed.Eligibilities;
         AppVersion = Seed.AppVersion.DeepClone();
         (AccessTokens, RefreshTokens, RedeemedCoupons) = ([], [], []);
-        (Workspaces, Meetings, CustomTemplates, Files, Blobs, ShortLinks, LiveSessions) = ([], [], [], [], [], [], []);
+        (Workspaces, Meetings, CustomTemplates, Files, Blobs, ShortLinks, LiveSessions, Failures) = ([], [], [], [], [], [], [], []);
         _nextId = 0;
     }
 

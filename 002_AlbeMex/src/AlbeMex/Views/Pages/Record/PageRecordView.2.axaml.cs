@@ -104,7 +104,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		readonlyMeetingTitle.Classes.Add("h5");
 		readonlyMeetingTitle.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("GrayDarkTwo"));
 		readonlyMeetingTitle.SetValue(TextBlock.FontWeightProperty, FindStaticResource("NormalWeight"));
-		readonlyMeetingTitle.Bind(Visual.IsVisibleProperty, new Binding("IsMeetingTitleReadonly") { Mode = BindingMode.TwoWay });
+		readonlyMeetingTitle.Bind(Visual.IsVisibleProperty, new Binding("IsReadonlyMeetingTitleVisible") { Mode = BindingMode.TwoWay });
 		readonlyMeetingTitle.Bind(TextBlock.TextProperty, new Binding("MeetingTitle"));
 
 		var editableMeetingTitle = new TextBox { Name = "EditableMeetingTitle" };
@@ -115,7 +115,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		editableMeetingTitle.FontSize = 24;
 		editableMeetingTitle.Bind(TextBox.ForegroundProperty, new DynamicResourceExtension("GrayDarkTwo"));
 		editableMeetingTitle.SetValue(TextBox.FontWeightProperty, FindStaticResource("NormalWeight"));
-		editableMeetingTitle.Bind(Visual.IsVisibleProperty, new Binding("IsMeetingTitleEditable") { Mode = BindingMode.TwoWay });
+		editableMeetingTitle.Bind(Visual.IsVisibleProperty, new Binding("IsEditableMeetingTitleVisible") { Mode = BindingMode.TwoWay });
 		editableMeetingTitle.LineHeight = 30;
 		editableMeetingTitle.Bind(TextBox.TextProperty, new Binding("MeetingTitle"));
 
@@ -167,7 +167,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		durationPanel.Children.Add(recordedDuration);
 		recordedDuration.Classes.Add("body2");
 		recordedDuration.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("GrayDarkTwo"));
-		recordedDuration.Bind(TextBlock.TextProperty, new Binding("RecordedDuration") { Converter = durationToHhmmssConverter });
+		recordedDuration.Bind(TextBlock.TextProperty, new Binding("TimeElapsedSeconds") { Converter = durationToHhmmssConverter });
 
 		var durationSeparator = new TextBlock { Text = "/" };
 		durationPanel.Children.Add(durationSeparator);
@@ -192,7 +192,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		durationPanel.Children.Add(remainingDuration);
 		remainingDuration.Classes.Add("body2");
 		remainingDuration.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("GrayDarkOne"));
-		remainingDuration.Bind(TextBlock.TextProperty, new Binding("RemainingDuration") { Converter = durationToHhmmssConverter });
+		remainingDuration.Bind(TextBlock.TextProperty, new Binding("TimeRemainingSeconds") { Converter = durationToHhmmssConverter });
 
 		var displayModePanel = new StackPanel
 		{
@@ -228,7 +228,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 
 		var displayModeList = new ListBox { Background = Brushes.Transparent };
 		displayModeFlyoutBorder.Child = displayModeList;
-		displayModeList.Bind(ItemsControl.ItemsSourceProperty, new Binding("DisplayModes"));
+		displayModeList.Bind(ItemsControl.ItemsSourceProperty, new Binding("AvailableDisplayModes"));
 		displayModeList.ItemTemplate = CreateDisplayModeItemTemplate();
 
 		displayModeButton.Flyout = displayModeFlyout;
@@ -254,7 +254,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		displayModeText.Classes.Add("body2");
 		displayModeText.SetValue(TextBlock.FontWeightProperty, FindStaticResource("BoldWeight"));
 		displayModeText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("GrayDarkTwo"));
-		displayModeText.Bind(TextBlock.TextProperty, new Binding("DisplayMode") { Converter = displayModeToStringConverter });
+		displayModeText.Bind(TextBlock.TextProperty, new Binding("CurrentDisplayMode") { Converter = displayModeToStringConverter });
 
 		var displayModeArrow = new Image
 		{
@@ -286,21 +286,21 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		};
 		controlsGrid.Children.Add(noiseReductionGrid);
 		Grid.SetColumn(noiseReductionGrid, 1);
-		noiseReductionGrid.Bind(Visual.IsVisibleProperty, new Binding("IsNoiseReductionVisible"));
+		noiseReductionGrid.Bind(Visual.IsVisibleProperty, new Binding("IsIxvetoMode"));
 
 		var microphoneNoiseReductionGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,8,Auto") };
 		noiseReductionGrid.Children.Add(microphoneNoiseReductionGrid);
 		Grid.SetColumn(microphoneNoiseReductionGrid, 0);
 		AddToggleLabel(microphoneNoiseReductionGrid, AppResources.PageRecordMicrophoneNoiseReduction);
 		var microphoneNoiseReductionSwitch = AddToggleSwitch(microphoneNoiseReductionGrid);
-		microphoneNoiseReductionSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("IsMicrophoneNoiseReductionEnabled"));
+		microphoneNoiseReductionSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("IsInputNoiseReduction"));
 
 		var speakerNoiseReductionGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,8,Auto") };
 		noiseReductionGrid.Children.Add(speakerNoiseReductionGrid);
 		Grid.SetColumn(speakerNoiseReductionGrid, 2);
 		AddToggleLabel(speakerNoiseReductionGrid, AppResources.PageRecordSpeakerNoiseReduction);
 		var speakerNoiseReductionSwitch = AddToggleSwitch(speakerNoiseReductionGrid);
-		speakerNoiseReductionSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("IsSpeakerNoiseReductionEnabled"));
+		speakerNoiseReductionSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("IsLoopbackNoiseReduction"));
 
 		// Live translation toggle beside the recording controls
 		var controlsTranslationGrid = new Grid
@@ -313,8 +313,8 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		controlsTranslationGrid.Bind(Visual.IsVisibleProperty, new Binding("IsLiveTranslationToggleVisible"));
 		AddToggleLabel(controlsTranslationGrid, AppResources.PageRecordLiveTranslation);
 		var controlsTranslationSwitch = AddToggleSwitch(controlsTranslationGrid);
-		controlsTranslationSwitch.Bind(Button.CommandProperty, new Binding("ToggleLiveTranslationCommand"));
-		controlsTranslationSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("TranslationSettings.IsEnabled"));
+		controlsTranslationSwitch.Bind(Button.CommandProperty, new Binding("ClickLiveTranslationCommand"));
+		controlsTranslationSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("LiveTranslation.IsToggleEnabled"));
 
 		// Subtitle tab header
 		var subtitleTabGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("112,*") };
@@ -342,11 +342,11 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		};
 		subtitleTabGrid.Children.Add(subtitleTranslationGrid);
 		Grid.SetColumn(subtitleTranslationGrid, 1);
-		subtitleTranslationGrid.Bind(Visual.IsVisibleProperty, new Binding("IsSubtitleTranslationToggleVisible"));
+		subtitleTranslationGrid.Bind(Visual.IsVisibleProperty, new Binding("IsLiveTranslationToggleVisibleInIxvetoMode"));
 		AddToggleLabel(subtitleTranslationGrid, AppResources.PageRecordLiveTranslation);
 		var subtitleTranslationSwitch = AddToggleSwitch(subtitleTranslationGrid);
-		subtitleTranslationSwitch.Bind(Button.CommandProperty, new Binding("ToggleLiveTranslationCommand"));
-		subtitleTranslationSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("TranslationSettings.IsEnabled"));
+		subtitleTranslationSwitch.Bind(Button.CommandProperty, new Binding("ClickLiveTranslationCommand"));
+		subtitleTranslationSwitch.Bind(ToggleSwitch.IsCheckedProperty, new Binding("LiveTranslation.IsToggleEnabled"));
 
 		var subtitleTabDivider = new Rectangle
 		{
@@ -386,14 +386,14 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		sentencesPanel.Children.Add(monolingualSentenceItemsControl);
 		nameScope.Register("MonolingualSentenceItemsControl", monolingualSentenceItemsControl);
 		monolingualSentenceItemsControl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Sentences"));
-		monolingualSentenceItemsControl.Bind(Visual.IsVisibleProperty, new Binding("IsMonolingual"));
+		monolingualSentenceItemsControl.Bind(Visual.IsVisibleProperty, new Binding("IsMonolingualMode"));
 		monolingualSentenceItemsControl.ItemTemplate = CreateMonolingualSentenceTemplate();
 
 		var bilingualSentenceItemsControl = new ItemsControl { Name = "BilingualSentenceItemsControl" };
 		sentencesPanel.Children.Add(bilingualSentenceItemsControl);
 		nameScope.Register("BilingualSentenceItemsControl", bilingualSentenceItemsControl);
 		bilingualSentenceItemsControl.Bind(ItemsControl.ItemsSourceProperty, new Binding("Sentences"));
-		bilingualSentenceItemsControl.Bind(Visual.IsVisibleProperty, new Binding("IsBilingual"));
+		bilingualSentenceItemsControl.Bind(Visual.IsVisibleProperty, new Binding("IsBilingualMode"));
 		bilingualSentenceItemsControl.ItemTemplate = CreateBilingualSentenceTemplate();
 
 		var recognizingGrid = new Grid { ColumnDefinitions = new ColumnDefinitions("110*,12,840*") };
@@ -421,7 +421,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 			RowDefinitions = new RowDefinitions("Auto,6,Auto")
 		};
 		liveSubtitleGrid.Children.Add(monolingualLiveGrid);
-		monolingualLiveGrid.Bind(Visual.IsVisibleProperty, new Binding("IsMonolingual"));
+		monolingualLiveGrid.Bind(Visual.IsVisibleProperty, new Binding("IsMonolingualMode"));
 
 		var monolingualLiveTranscriptScrollViewer = new ScrollViewer
 		{
@@ -442,7 +442,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		nameScope.Register("MonolingualLiveTranscriptTextBlock", monolingualLiveTranscriptTextBlock);
 		monolingualLiveTranscriptTextBlock.Classes.Add("body3");
 		monolingualLiveTranscriptTextBlock.SetValue(TextBlock.ForegroundProperty, FindStaticResource("GrayDarkEight"));
-		monolingualLiveTranscriptTextBlock.Bind(TextBlock.TextProperty, new Binding("LiveTranscript"));
+		monolingualLiveTranscriptTextBlock.Bind(TextBlock.TextProperty, new Binding("LiveTranscriptSentence"));
 
 		var monolingualLiveTranslationScrollViewer = new ScrollViewer
 		{
@@ -453,7 +453,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		nameScope.Register("MonolingualLiveTranslationScrollViewer", monolingualLiveTranslationScrollViewer);
 		Grid.SetRow(monolingualLiveTranslationScrollViewer, 2);
 		Grid.SetColumn(monolingualLiveTranslationScrollViewer, 2);
-		monolingualLiveTranslationScrollViewer.Bind(Visual.IsVisibleProperty, new Binding("TranslationSettings.IsLiveTranslationVisible"));
+		monolingualLiveTranslationScrollViewer.Bind(Visual.IsVisibleProperty, new Binding("IsTranslationVisible"));
 
 		var monolingualLiveTranslationTextBlock = new TextBlock
 		{
@@ -464,7 +464,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		nameScope.Register("MonolingualLiveTranslationTextBlock", monolingualLiveTranslationTextBlock);
 		monolingualLiveTranslationTextBlock.Classes.Add("body3");
 		monolingualLiveTranslationTextBlock.SetValue(TextBlock.ForegroundProperty, FindStaticResource("GrayDarkEight"));
-		monolingualLiveTranslationTextBlock.Bind(TextBlock.TextProperty, new Binding("LiveTranslation"));
+		monolingualLiveTranslationTextBlock.Bind(TextBlock.TextProperty, new Binding("LiveTranslationSentence"));
 
 		var bilingualLiveGrid = new Grid
 		{
@@ -472,7 +472,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 			RowDefinitions = new RowDefinitions("Auto,6,Auto")
 		};
 		liveSubtitleGrid.Children.Add(bilingualLiveGrid);
-		bilingualLiveGrid.Bind(Visual.IsVisibleProperty, new Binding("IsBilingual"));
+		bilingualLiveGrid.Bind(Visual.IsVisibleProperty, new Binding("IsBilingualMode"));
 
 		var bilingualLiveTranscriptScrollViewer = new ScrollViewer
 		{
@@ -494,7 +494,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		bilingualLiveTranscriptTextBlock.Classes.Add("body2");
 		bilingualLiveTranscriptTextBlock.SetValue(TextBlock.FontWeightProperty, FindStaticResource("BoldWeight"));
 		bilingualLiveTranscriptTextBlock.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("GrayDarkOne"));
-		bilingualLiveTranscriptTextBlock.Bind(TextBlock.TextProperty, new Binding("LiveTranscript"));
+		bilingualLiveTranscriptTextBlock.Bind(TextBlock.TextProperty, new Binding("LiveTranscriptSentence"));
 
 		var bilingualLiveTranslationScrollViewer = new ScrollViewer
 		{
@@ -515,7 +515,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 		nameScope.Register("BilingualLiveTranslationTextBlock", bilingualLiveTranslationTextBlock);
 		bilingualLiveTranslationTextBlock.Classes.Add("body3");
 		bilingualLiveTranslationTextBlock.SetValue(TextBlock.ForegroundProperty, FindStaticResource("GrayDarkTwo"));
-		bilingualLiveTranslationTextBlock.Bind(TextBlock.TextProperty, new Binding("LiveTranslation"));
+		bilingualLiveTranslationTextBlock.Bind(TextBlock.TextProperty, new Binding("LiveTranslationSentence"));
 
 		// Other display modes
 		var fullScreenView = new PageRecordFullScreenView { ZIndex = 100 };
@@ -535,7 +535,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 	}
 
 	private static Binding DisplayModeVisibility(IValueConverter converter, DisplayMode mode) =>
-		new("DisplayMode") { Converter = converter, ConverterParameter = mode };
+		new("CurrentDisplayMode") { Converter = converter, ConverterParameter = mode };
 
 	private static void AddToggleLabel(Grid grid, string text)
 	{

@@ -48,7 +48,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
         {
             Converter = this.FindResource("SpeakerColorConverter") as IMultiValueConverter
         };
-        speakerColor.Bindings.Add(new Binding("Speaker"));
+        speakerColor.Bindings.Add(new Binding("SpeakerId"));
         speakerColor.Bindings.Add(new Binding("SpeakerIndex"));
         timeBadge.Bind(Border.BackgroundProperty, speakerColor);
         timeHolder.Child = timeBadge;
@@ -81,12 +81,12 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 
         var sentenceText = new TextBlock();
         sentenceText.Classes.Add("body2");
-        sentenceText.Bind(TextBlock.FontWeightProperty, new Binding("IsActive")
+        sentenceText.Bind(TextBlock.FontWeightProperty, new Binding("IsLatestSentence")
         {
             Converter = this.FindResource("SentenceFontWeightConverter") as IValueConverter
         });
         sentenceText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("GrayDarkOne"));
-        sentenceText.Bind(TextBlock.TextProperty, new Binding("Text"));
+        sentenceText.Bind(TextBlock.TextProperty, new Binding("TextSpeech"));
         sentenceText.TextWrapping = TextWrapping.Wrap;
         contentStack.Children.Add(sentenceText);
 
@@ -95,7 +95,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
             CornerRadius = new CornerRadius(12),
             Padding = new Thickness(12, 16)
         };
-        translationBox.Bind(Border.BackgroundProperty, new Binding("IsActive")
+        translationBox.Bind(Border.BackgroundProperty, new Binding("IsLatestSentence")
         {
             Converter = this.FindResource("TranslationBackgroundConverter") as IValueConverter
         });
@@ -114,7 +114,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
             CornerRadius = new CornerRadius(6)
         };
         Grid.SetColumn(languageTag, 0);
-        languageTag.Bind(Border.BackgroundProperty, new Binding("IsActive")
+        languageTag.Bind(Border.BackgroundProperty, new Binding("IsLatestSentence")
         {
             Converter = this.FindResource("LanguageTagBackgroundConverter") as IValueConverter
         });
@@ -123,7 +123,7 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
         var languageText = new TextBlock();
         languageText.Classes.Add("body4");
         languageText.SetValue(TextBlock.ForegroundProperty, this.FindResource("White"));
-        languageText.Bind(TextBlock.TextProperty, new Binding("Language")
+        languageText.Bind(TextBlock.TextProperty, new Binding("TargetLanguage")
         {
             Converter = this.FindResource("LanguageToTagConverter") as IValueConverter
         });
@@ -136,11 +136,11 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
         {
             Converter = this.FindResource("TranslationForegroundConverter") as IValueConverter
         });
-        translationText.Bind(TextBlock.FontWeightProperty, new Binding("IsActive")
+        translationText.Bind(TextBlock.FontWeightProperty, new Binding("IsLatestSentence")
         {
             Converter = this.FindResource("SentenceFontWeightConverter") as IValueConverter
         });
-        translationText.Bind(TextBlock.TextProperty, new Binding("Translation"));
+        translationText.Bind(TextBlock.TextProperty, new Binding("TextTranslation"));
         translationText.TextWrapping = TextWrapping.Wrap;
         translationGrid.Children.Add(translationText);
 

@@ -70,12 +70,12 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
 
         var sentenceText = new TextBlock { TextWrapping = TextWrapping.Wrap };
         sentenceText.Classes.Add("body2");
-        sentenceText.Bind(TextBlock.FontWeightProperty, new Binding("IsActive")
+        sentenceText.Bind(TextBlock.FontWeightProperty, new Binding("IsLatestSentence")
         {
             Converter = (IValueConverter)this.FindResource("SentenceFontWeightConverter")!
         });
         sentenceText.Bind(TextBlock.ForegroundProperty, new DynamicResourceExtension("GrayDarkOne"));
-        sentenceText.Bind(TextBlock.TextProperty, new Binding("Text"));
+        sentenceText.Bind(TextBlock.TextProperty, new Binding("TextSpeech"));
         sentenceHolder.Child = sentenceText;
 
         var translationHolder = new Border
@@ -83,11 +83,11 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
             Padding = new Thickness(16, 16, 16, 16),
             CornerRadius = new CornerRadius(12, 12, 12, 12)
         };
-        translationHolder.Bind(Border.BackgroundProperty, new Binding("IsActive")
+        translationHolder.Bind(Border.BackgroundProperty, new Binding("IsLatestSentence")
         {
             Converter = (IValueConverter)this.FindResource("TranslationBackgroundConverter")!
         });
-        translationHolder.Bind(Visual.IsVisibleProperty, new Binding("DataContext.Settings.ShowTranslation")
+        translationHolder.Bind(Visual.IsVisibleProperty, new Binding("DataContext.IsTranslationVisible")
         {
             RelativeSource = new RelativeSource(RelativeSourceMode.FindAncestor) { AncestorType = typeof(ItemsControl) }
         });
@@ -102,11 +102,11 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
         {
             Converter = (IValueConverter)this.FindResource("TranslationForegroundConverter")!
         });
-        translationText.Bind(TextBlock.FontWeightProperty, new Binding("IsActive")
+        translationText.Bind(TextBlock.FontWeightProperty, new Binding("IsLatestSentence")
         {
             Converter = (IValueConverter)this.FindResource("SentenceFontWeightConverter")!
         });
-        translationText.Bind(TextBlock.TextProperty, new Binding("Translation"));
+        translationText.Bind(TextBlock.TextProperty, new Binding("TextTranslation"));
         translationPanel.Children.Add(translationText);
 
         return root;
