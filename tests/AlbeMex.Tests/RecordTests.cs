@@ -317,7 +317,6 @@ public class RecordTests(Backend backend)
         var dialog = Get<OverlayModel>().PopupRecordMinutesViewManager.ViewModel!;
         dialog.SelectedSourceLanguageIndex = dialog.SourceLanguageOptions.FindIndex(option => option.Key == "en-US");
         dialog.IsLiveTranslateOpen = true;
-        dialog.IsLiveTranslationOpen = false;
         dialog.ClickStartRecordingCommand.Execute(null);
         return (PageRecordViewModel)navigation.CurrentPage.ViewModel!;
     }
