@@ -5,12 +5,13 @@
 // /tmp/albemex-backend/localhost.pem, the key beside it as .key) for the clients' SSL_CERT_FILE. State in memory,
 // seeded from seed.json. Sign-in stand-in: GET /login?from=albemex. Billing answers unpaid.
 // Test routes (loopback only; the only way to change billing):
-//   POST /test/reset                                   back to the seed
+//   POST /test/reset                                   back to the seed (issued tokens stay valid)
 //   POST /test/subscription {"level":n}
 //   POST /test/workspaces {"alias","name","role":"owner"|"member","bidirectional_transcript":bool}
 //   POST /test/app-version {the JSON GET /api/v2/app/version answers}
 //   POST /test/revoke                                  forgets every access and refresh token
 //   POST /test/eligibilities {"to_create_workspace":bool,"to_get_personal_studio":bool}
+//   POST /test/fail {"path","status","count"}          the next count requests whose path ends so answer that status
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,6 +58,17 @@ app.Use(async (context, next) =>
     if (requestPath.StartsWith("/test/") && !(context.Connection.RemoteIpAddress is { } address && IPAddress.IsLoopback(address)))
     {
         await Error(403, 403, "Test routes answer loopback only").ExecuteAsync(context);
+        return;
+    }
+    Failure? failure;
+    lock (state.Gate)
+    {
+        failure = state.Failures.Find(item => item.Count > 0 && requestPath.EndsWith(item.Path));
+        if (failure != null) failure.Count--;
+    }
+    if (failure != null)
+    {
+        await Error(failure.Status, failure.Status, "Failure asked by a test").ExecuteAsync(context);
         return;
     }
     if (requestPath.StartsWith("/api/") && !openRoutes.Contains(requestPath))
@@ -826,6 +838,13 @@ app.MapPost("/test/eligibilities", async (HttpContext context) =>
     return Results.NoContent();
 });
 
+app.MapPost("/test/fail", async (HttpContext context) =>
+{
+    var body = await Read<Failure>(context);
+    lock (state.Gate) state.Failures.Add(body ?? new Failure());
+    return Results.NoContent();
+});
+
 app.Run();
 
 // ---- Helpers ----
@@ -1024,4 +1043,5 @@ record TranslateBody(string? Text, string? LanguageCode);
 record CreateFilesBody(string? StorageType, string? Filename, bool? ChunkUpload, int NumChunks);
 record CompleteFilesBody(int NumChunks, bool? ChunkUpload);
 record LevelBody(int? Level);
+public class Failure { public string Path { get; set; } = "/"; public int Status { get; set; } = 500; public int Count { get; set; } = 1; }
 record WorkspaceBody(string? Alias, string? Name, string? Role, bool BidirectionalTranscript);

@@ -121,6 +121,7 @@ public class State
     public Dictionary<string, byte[]> Blobs = [];
     public Dictionary<string, string> ShortLinks = [];
     public List<LiveSession> LiveSessions = [];
+    public List<Failure> Failures = [];
     private int _nextId;
 
     public State(string seedPath)
@@ -139,8 +140,9 @@ public class State
         (Password, Nickname, Language, Image, Level) = (Seed.Account.Password, Seed.Account.Nickname, Seed.Account.Language, null, 0);
         Eligibilities = Seed.Eligibilities;
         AppVersion = Seed.AppVersion.DeepClone();
-        (AccessTokens, RefreshTokens, RedeemedCoupons) = ([], [], []);
-        (Workspaces, Meetings, CustomTemplates, Files, Blobs, ShortLinks, LiveSessions) = ([], [], [], [], [], [], []);
+        // Issued tokens stay valid: a reset between tests must not log out requests still in flight (see /test/revoke).
+        RedeemedCoupons = [];
+        (Workspaces, Meetings, CustomTemplates, Files, Blobs, ShortLinks, LiveSessions, Failures) = ([], [], [], [], [], [], [], []);
         _nextId = 0;
     }
 

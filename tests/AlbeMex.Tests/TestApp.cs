@@ -59,18 +59,27 @@ public static class TestApp
     /// </summary>
     public static async Task SignInAsync(string workspaceAlias = "")
     {
-        var login = await Get<IValvaTorpiService>().UserLoginAsync(new UserLoginRequestModel
-        {
-            Account = "iamatest",
-            Password = "iamatest"
-        });
-        await SettledAsync();
-        Get<ILocalStorageService>().SetData(workspaceAlias: workspaceAlias, isSkipOnboarding: true);
-        Get<IAuthService>().IsInit = false;
         var navigation = Get<INavigationManager>();
-        var before = navigation.CurrentPage;
-        navigation.Login(login.AccessToken, login.RefreshToken);
-        await WaitUntil(() => navigation.CurrentPage != before && navigation.CurrentPage.Name == PageName.Lobby);
+        // A call of an earlier test's page may still be on its way with tokens a test revoked: its forced logout can
+        // meet this sign-in, which then signs in again.
+        for (var attempt = 1; ; attempt++)
+        {
+            var login = await Get<IValvaTorpiService>().UserLoginAsync(new UserLoginRequestModel
+            {
+                Account = "iamatest",
+                Password = "iamatest"
+            });
+            await SettledAsync();
+            Get<ILocalStorageService>().SetData(workspaceAlias: workspaceAlias, isSkipOnboarding: true);
+            Get<IAuthService>().IsInit = false;
+            var before = navigation.CurrentPage;
+            navigation.Login(login.AccessToken, login.RefreshToken);
+            await WaitUntil(() => navigation.CurrentPage != before &&
+                navigation.CurrentPage.Name is PageName.Lobby or PageName.Login or PageName.Intro);
+            if (navigation.CurrentPage.Name == PageName.Lobby || attempt == 3) break;
+        }
+
+        Assert.Equal(PageName.Lobby, navigation.CurrentPage.Name);
     }
 
     /// <summary>

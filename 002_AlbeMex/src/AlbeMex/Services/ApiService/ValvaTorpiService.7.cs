@@ -116,18 +116,30 @@ public partial class ValvaTorpiService : IValvaTorpiService
 
     private async Task<dynamic> InvokeApiAsync(HttpMethod httpMethod, Uri url, object body = null)
     {
-        SetCookie("access_token", localStorageService.Data.AccessToken);
-        ApplyHeaders();
+        // The client's default headers are shared by the calls in flight: each call sets them and starts its
+        // request (which copies them) under the lock.
+        Task<HttpResponseMessage> request;
+        lock (_headers)
+        {
+            SetCookie("access_token", localStorageService.Data.AccessToken);
+            ApplyHeaders();
+            request = FetchAsync(httpMethod, url, body);
+        }
 
-        HttpResponseMessage response = await FetchAsync(httpMethod, url, body);
+        HttpResponseMessage response = await request;
 
         if (response.StatusCode == HttpStatusCode.Unauthorized)
         {
             await RefreshTokenAsync();
-            SetCookie("access_token", localStorageService.Data.AccessToken);
+            lock (_headers)
+            {
+                SetCookie("access_token", localStorageService.Data.AccessToken);
 
-            ApplyHeaders();
-            response = await FetchAsync(httpMethod, url, body);
+                ApplyHeaders();
+                request = FetchAsync(httpMethod, url, body);
+            }
+
+            response = await request;
         }
 
         var responseContentString = await response.Content.ReadAsStringAsync();
@@ -157,10 +169,15 @@ public partial class ValvaTorpiService : IValvaTorpiService
     public async Task RefreshTokenAsync()
     {
         var refreshToken = localStorageService.Data.RefreshToken;
-        SetCookie("refresh_token", refreshToken);
-        ApplyHeaders();
+        Task<HttpResponseMessage> request;
+        lock (_headers)
+        {
+            SetCookie("refresh_token", refreshToken);
+            ApplyHeaders();
+            request = FetchAsync(HttpMethod.Post, RefreshTokenRequestUri);
+        }
 
-        var response = await FetchAsync(HttpMethod.Post, RefreshTokenRequestUri);
+        var response = await request;
         var responseContentString = await response.Content.ReadAsStringAsync();
         var responseContent = JsonConvert.DeserializeObject<ResponseModel>(responseContentString);
 
