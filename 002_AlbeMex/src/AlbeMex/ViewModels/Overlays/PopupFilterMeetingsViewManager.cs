@@ -32,7 +32,7 @@ public class PopupFilterMeetingsViewManager : ViewModelBase
 
     public ICommand ResetCommand { get; }
 
-    internal PopupFilterMeetingsViewModel ViewModel
+    public PopupFilterMeetingsViewModel ViewModel
     {
         get => _viewModel;
         set => this.RaiseAndSetIfChanged(ref _viewModel, value);

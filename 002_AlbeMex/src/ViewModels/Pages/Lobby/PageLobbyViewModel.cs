@@ -243,6 +243,9 @@ public class PageLobbyViewModel : PageViewModelBase
                     CurrentMenu = _settingsMenu;
                     CurrentBody = TabContents.ChangePassword;
                     break;
+                case LobbyContentTab.Invoice: // the redeem code is entered on the Settings tab
+                    CurrentTab = LobbyContentTab.Settings;
+                    return;
                 default:
                     CurrentMenu = _commonMenu;
                     CurrentBody = TabContents.Home;

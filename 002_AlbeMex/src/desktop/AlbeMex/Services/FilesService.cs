@@ -42,12 +42,17 @@ internal class FilesService : IFilesService
         {
             Process.Start("explorer.exe", "/select, \"" + filePath + "\"");
         }
-        else
+        else if (OperatingSystem.IsMacOS())
         {
             var startInfo = new ProcessStartInfo("open");
             startInfo.ArgumentList.Add("-R");
             startInfo.ArgumentList.Add(filePath ?? string.Empty);
             Process.Start(startInfo);
+        }
+        else
+        {
+            // Linux: the file manager opens the file's folder (xdg-open cannot select the file).
+            Process.Start("xdg-open", new[] { Path.GetDirectoryName(filePath) ?? string.Empty });
         }
     }
 
