@@ -326,9 +326,13 @@ Both(group => group.MapGet("/summary-templates/recommendations", (HttpContext co
         return Ok(favorites.Concat(basics).ToList());
     }
 }));
-Both(group => group.MapGet("/summary-custom-templates", (HttpContext context) =>
+Both(group => group.MapGet("/summary-custom-templates", (HttpContext context, bool? is_included_favorite) =>
 {
-    lock (state.Gate) return Ok(state.CustomTemplates.Where(custom => custom.Space == Space(context)).Select(CustomTemplateJson).ToList());
+    lock (state.Gate)
+    {
+        return Ok(state.CustomTemplates.Where(custom => custom.Space == Space(context) && (is_included_favorite != false || !custom.IsFavorite))
+            .Select(CustomTemplateJson).ToList());
+    }
 }));
 Both(group => group.MapGet("/summary-custom-templates/quota", (HttpContext context) =>
 {
@@ -337,7 +341,7 @@ Both(group => group.MapGet("/summary-custom-templates/quota", (HttpContext conte
         return Ok(new
         {
             total_summary_template_quota_count = state.Seed.SummaryTemplateQuotaCount,
-            used_summary_template_quota_count = state.CustomTemplates.Count(custom => custom.Space == Space(context))
+            used_summary_template_quota_count = state.CustomTemplates.Count(custom => custom.Space == Space(context) && !custom.IsFavorite)
         });
     }
 }));
@@ -354,7 +358,7 @@ Both(group => group.MapPut("/summary-custom-templates", async (HttpContext conte
         {
             return Error(400, 400, "A template is needed");
         }
-        if (state.CustomTemplates.Count(custom => custom.Space == Space(context)) >= state.Seed.SummaryTemplateQuotaCount)
+        if (!body.IsFavorite && state.CustomTemplates.Count(custom => custom.Space == Space(context) && !custom.IsFavorite) >= state.Seed.SummaryTemplateQuotaCount)
         {
             return Error(400, 400, "Custom template quota reached");
         }

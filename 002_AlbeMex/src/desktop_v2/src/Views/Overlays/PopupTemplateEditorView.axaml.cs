@@ -27,8 +27,8 @@ public partial class PopupTemplateEditorView : UserControl
 {
     public PopupTemplateEditorView()
     {
-        InitializeComponent();
         AddTemplateListResources();
+        InitializeComponent();
     }
 
     #region 拖拽管理类
@@ -113,8 +113,8 @@ public partial class PopupTemplateEditorView : UserControl
                 Bindings =
                 {
                     new Binding(),
-                    ListBoxViewModelBinding("MyTemplates"),
-                    ListBoxViewModelBinding("MaxCustomTemplateCount"),
+                    ListBoxViewModelBinding(nameof(PopupTemplateEditorViewModel.Templates)),
+                    ListBoxViewModelBinding(nameof(PopupTemplateEditorViewModel.TotalQuota)),
                 },
             });
 
@@ -133,7 +133,7 @@ public partial class PopupTemplateEditorView : UserControl
                 Bindings =
                 {
                     ListBoxViewModelBinding("SelectedTemplateType"),
-                    ListBoxViewModelBinding("SelectedCustomTemplateId"),
+                    ListBoxViewModelBinding(nameof(PopupTemplateEditorViewModel.SelectedTemplateId)),
                     new Binding("Id"),
                     new Binding { Source = TemplateType.Custom },
                 },

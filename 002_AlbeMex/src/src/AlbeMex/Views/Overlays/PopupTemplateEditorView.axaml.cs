@@ -27,11 +27,6 @@ public partial class PopupTemplateEditorView : UserControl
     private int _currentDropIndex = -1;
     private int _originalZIndex;
 
-    private void InitializeComponent()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     private void OnBackgroundTapped(object? sender, RoutedEventArgs e)
     {
         if (e.Source == sender)

@@ -59,8 +59,6 @@ namespace AlbeMex.ViewModels.Overlays
             _navigationManager = navigationManager;
             _popupTemplateEditorViewManager = popupTemplateEditorViewManager;
 
-            _popupTemplateEditorViewManager.OnTemplateApplied += OnTemplateApplied;
-
             // region for initiate update variable
             Manager = popupSummarySettingViewManager;
             Topic = meetingTitle;
@@ -195,6 +193,7 @@ namespace AlbeMex.ViewModels.Overlays
         public void ShowTemplateEditorCommand()
         {
             _popupTemplateEditorViewManager.Show(null, true);
+            _popupTemplateEditorViewManager.OnTemplateApplied += OnTemplateApplied;
         }
 
         private void OnTemplateApplied(TemplateContent template)

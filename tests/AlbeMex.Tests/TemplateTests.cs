@@ -1,0 +1,279 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using AlbeMex.Assets;
+using AlbeMex.Models;
+using AlbeMex.Models.RequestModels;
+using AlbeMex.Models.ResponseModels;
+using AlbeMex.Services;
+using AlbeMex.Services.ApiService;
+using AlbeMex.ViewModels.Overlays;
+using AlbeMex.ViewModels.Pages;
+using AlbeMex.ViewModels.Pages.Lobby;
+using Avalonia;
+using Avalonia.Collections;
+using Avalonia.Controls;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.VisualTree;
+using Xunit;
+using static AlbeMex.Tests.TestApp;
+
+namespace AlbeMex.Tests;
+
+[Collection("App")]
+public class TemplateTests(Backend backend)
+{
+    private static OverlayModel Overlay => Get<OverlayModel>();
+
+    private static PopupTemplateEditorViewModel Editor => Overlay.PopupTemplateEditorViewManager.ViewModel;
+
+    private static IValvaTorpiService Api => Get<IValvaTorpiService>();
+
+    // J34: Settings → templates shows "used / total" and the custom templates; a click opens one in the editor and the
+    // ticked templates are deleted (Delete with none ticked does nothing). Add: the next test.
+    [AvaloniaFact]
+    public async Task SettingsListShowsTheCountOpensAddsAndDeletesTheTickedTemplates()
+    {
+        var lobby = await SignInToLobbyAsync();
+        var weekly = await CreateTemplateAsync("Weekly sync");
+        await CreateTemplateAsync("Sales call");
+
+        lobby.SwitchSettingTemplate();
+        var tab = lobby.TabContents.SettingTemplate;
+        var window = Host(tab);
+        await WaitUntil(() => tab.Templates.Count == 2 && tab.TotalQuota == 5);
+        Assert.Equal(string.Format(Resources.SettingTemplateCount, 2, 5), tab.TemplateCount);
+        Assert.Equal(["Weekly sync", "Sales call"], tab.Templates.Select(template => template.Name));
+        await WaitUntil(() => Texts(window).IsSupersetOf([tab.TemplateCount, "Weekly sync", "Sales call"]));
+
+        tab.OnClickListItemBody(weekly);
+        await WaitUntil(() => Editor?.SelectedTemplate?.Title == "Weekly sync");
+        Assert.False(Editor.IsFooterVisible);
+        Overlay.PopupTemplateEditorViewManager.ClickCloseCommand();
+
+        tab.ClickDeleteTemplateCommand.Execute(null);
+        Assert.Equal(2, (await Api.GetSummaryCustomTemplatesAsync()).Count());
+
+        tab.Templates[0].IsChecked = true;
+        tab.OnClickListItemCheckBox();
+        Assert.True(tab.IsAnyOptionChecked);
+        tab.ClickDeleteTemplateCommand.Execute(null);
+        await WaitUntil(() => tab.Templates.Count == 1 && !tab.IsAnyOptionChecked);
+        Assert.Equal("Sales call", tab.Templates[0].Name);
+        Assert.Equal(string.Format(Resources.SettingTemplateCount, 1, 5), tab.TemplateCount);
+        window.Close();
+    }
+
+    // J34's Add and J35, editing in the editor's view: create a blank template, rename it, write the meeting concept, add a block
+    // and name it; each is saved when its box loses focus, and the Settings list shows the new name.
+    [AvaloniaFact]
+    public async Task EditorCreatesABlankTemplateAndSavesItsTitleAndSectionsOnLeavingTheField()
+    {
+        var lobby = await SignInToLobbyAsync();
+        lobby.SwitchSettingTemplate();
+        lobby.TabContents.SettingTemplate.ClickAddTemplateCommand.Execute(null);
+        var window = Host(Editor);
+        await WaitUntil(() => Editor.BasicTemplates.Count == 3 && Editor.SelectedTemplate != null);
+        Assert.Equal(TemplateType.Default, Editor.SelectedTemplateType);
+
+        Editor.AddTemplateCommand.Execute(null);
+        await WaitUntil(() => Editor.IsCustomTemplate && Editor.SelectedTemplate?.Title == Resources.TemplatesNewCustomTemplateTitle);
+        var id = Editor.SelectedTemplateId;
+
+        await WaitUntil(() => TextBoxes(window).Count == 4); // title, concept content, block title and content
+        await TypeAsync(window, TextBoxes(window)[0], "Sales call");
+        await WaitUntil(() => Saved(id)?.Name == "Sales call");
+        await TypeAsync(window, TextBoxes(window)[1], "Calls with customers");
+        await WaitUntil(() => Saved(id)?.Sections[0].Content == "Calls with customers");
+
+        Editor.AddNewCustomBlockCommand.Execute(null);
+        await WaitUntil(() => Saved(id)?.Sections.Count(section => section.Name == "custom_sections") == 2 && TextBoxes(window).Count == 6);
+        await TypeAsync(window, TextBoxes(window)[^2], "Pricing");
+        await WaitUntil(() => Saved(id)?.Sections.LastOrDefault(section => section.Name == "custom_sections")?.Title == "Pricing");
+
+        Overlay.PopupTemplateEditorViewManager.ClickCloseCommand();
+        await WaitUntil(() => lobby.TabContents.SettingTemplate.Templates.Any(template => template.Name == "Sales call"));
+        window.Close();
+    }
+
+    // J35, the template library: pick a basic template, copy it, favourite and unfavourite it, delete the copy;
+    // a section's enabled flag is saved from its toggle.
+    [AvaloniaFact]
+    public async Task EditorCopiesFavouritesAndDeletesTemplates()
+    {
+        await SignInToLobbyAsync();
+        Overlay.PopupTemplateEditorViewManager.Show(null);
+        await WaitUntil(() => Editor.BasicTemplates.Count == 3 && Editor.SelectedTemplate != null);
+        Assert.Equal(["Daily stand-up", "Meeting minutes"], Editor.BasicTemplates[0].Templates.Select(t => t.Name).Order());
+
+        Editor.OnClickBasicTemplateItem(3);
+        await WaitUntil(() => Editor.SelectedTemplate?.Title == "Product review");
+        Editor.AddFavoritesCommand.Execute(null);
+        await WaitUntil(() => Editor.Templates.Count == 1 && Editor.SelectedTemplateIsFavorite);
+        Assert.True(Editor.Templates[0].IsFavorite);
+        Editor.DeleteFavoritesCommand.Execute(null);
+        await WaitUntil(() => Editor.Templates.Count == 0 && Editor.SelectedTemplateType == TemplateType.Default);
+
+        Editor.OnClickBasicTemplateItem(1);
+        await WaitUntil(() => Editor.SelectedTemplate?.Title == "Meeting minutes");
+        Editor.CopyTemplateCommand.Execute(null);
+        await WaitUntil(() => Editor.IsCustomTemplate && Editor.Templates.Count == 1);
+        var copy = Editor.SelectedTemplateId;
+        Assert.Equal($"Meeting minutes ({Resources.CommonDuplication})", Saved(copy)!.Name);
+
+        var overview = Editor.SelectedTemplate!.Sections.First(section => section.Name == "overview");
+        overview.Enabled = false;
+        await Editor.OnSectionEnabledChanged(overview);
+        Assert.False(Saved(copy)!.Sections.First(section => section.Name == "overview").Enabled);
+
+        Editor.DeleteTemplateCommand.Execute(null);
+        await WaitUntil(() => Editor.Templates.Count == 0 && Saved(copy) == null);
+        Overlay.PopupTemplateEditorViewManager.ClickCloseCommand();
+    }
+
+    // J35 from the review page's summary popup: the editor opens with its Apply footer, and the applied template
+    // becomes the popup's template, also after the editor was closed once without applying.
+    [AvaloniaFact]
+    public async Task EditorOpenedFromTheSummaryPopupAppliesTheTemplate()
+    {
+        await SignInToLobbyAsync();
+        var id = await CreateTemplateAsync("Sales call");
+        var summary = new PopupSummarySettingViewModel(Overlay.PopupSummarySettingViewManager, "Weekly", new AvaloniaList<SpeakerModel>(), 0,
+            null!, Api, Overlay.ErrorViewManager, Get<AlbeMex.Utils.IProcessHelper>(), Get<ILocalStorageService>(),
+            Get<INavigationManager>(), Get<AppConfigModel>().SummaryLanguageOptions, Overlay.PopupTemplateEditorViewManager);
+
+        await WaitUntil(() => summary.IsSummaryTemplatesLoaded);
+        summary.ShowTemplateEditorCommand();
+        Overlay.PopupTemplateEditorViewManager.ClickCloseCommand();
+        summary.ShowTemplateEditorCommand();
+        Assert.True(Editor.IsFooterVisible);
+        await WaitUntil(() => Editor.SelectedTemplate?.Title == "Sales call");
+        Editor.ApplyTemplateCommand.Execute(null);
+
+        Assert.Null(Editor);
+        Assert.Equal("Sales call", summary.SelectedTemplate.DisplayName);
+        Assert.Equal((int?)id, summary.SelectedTemplate.SummaryCustomTemplateId);
+    }
+
+    // Quota check: with every template slot used, creating or copying shows the upgrade warning and creates nothing.
+    [AvaloniaFact]
+    public async Task CreatingOrCopyingBeyondTheQuotaShowsTheUpgradeWarning()
+    {
+        await SignInToLobbyAsync();
+        for (var i = 0; i < 5; i++) await CreateTemplateAsync($"Template {i}");
+        Overlay.PopupTemplateEditorViewManager.Show(null);
+        await WaitUntil(() => Editor.TotalQuota == 5 && Editor.SelectedTemplate != null);
+
+        Editor.AddTemplateCommand.Execute(null);
+        await WaitUntil(() => Overlay.PopupCommonWarningViewManager.ViewModel != null);
+        var warning = Host(Overlay.PopupCommonWarningViewManager.ViewModel!);
+        Assert.Subset(Texts(warning), new HashSet<string> { Resources.PopupSummaryTemplateLimitTitle, Resources.CommonUpgradeNow });
+        warning.Close();
+        Overlay.PopupCommonWarningViewManager.Dismiss();
+
+        Editor.CopyTemplateCommand.Execute(null);
+        await WaitUntil(() => Overlay.PopupCommonWarningViewManager.ViewModel != null);
+        Overlay.PopupCommonWarningViewManager.Dismiss();
+        Assert.Equal(5, (await Api.GetSummaryCustomTemplatesAsync()).Count());
+        Overlay.PopupTemplateEditorViewManager.ClickCloseCommand();
+    }
+
+    // An empty title is not saved: on leaving the box the saved title comes back.
+    [AvaloniaFact]
+    public async Task AnEmptyTitleRevertsToTheSavedTitle()
+    {
+        await SignInToLobbyAsync();
+        var id = await CreateTemplateAsync("Weekly sync");
+        Overlay.PopupTemplateEditorViewManager.Show(id);
+        await WaitUntil(() => Editor.SelectedTemplate?.Title == "Weekly sync");
+
+        Editor.SelectedTemplate!.Title = "";
+        await Editor.OnTitleBoxBlur();
+
+        Assert.Equal("Weekly sync", Editor.SelectedTemplate.Title);
+        Assert.Equal("Weekly sync", Saved(id)!.Name);
+        Overlay.PopupTemplateEditorViewManager.ClickCloseCommand();
+    }
+
+    // Dragging a section by its handle onto another moves it there and saves the order; the meeting concept stays first.
+    [AvaloniaFact]
+    public async Task DraggingASectionSavesTheNewOrder()
+    {
+        await SignInToLobbyAsync();
+        var id = await CreateTemplateAsync("Weekly sync", "First", "Second", "Third");
+        Overlay.PopupTemplateEditorViewManager.Show(id);
+        var window = Host(Editor);
+        await WaitUntil(() => Editor.SelectedTemplate?.Title == "Weekly sync");
+        window.UpdateLayout();
+
+        var handles = window.GetVisualDescendants().OfType<TextBlock>().Where(block => block.Text == "≡" && block.IsVisible).ToList();
+        Assert.Equal(3, handles.Count);
+        var from = handles[2].TranslatePoint(new Point(5, 5), window)!.Value;
+        var to = handles[0].TranslatePoint(new Point(5, 5), window)!.Value;
+        window.MouseDown(from, MouseButton.Left);
+        window.MouseMove(to);
+        window.MouseUp(to, MouseButton.Left);
+
+        string[] order = ["meeting_concept", "Third", "First", "Second"];
+        await WaitUntil(() => Saved(id)?.Sections.Take(4).Select(section => section.Name == "custom_sections" ? section.Title : section.Name).SequenceEqual(order) == true);
+        Assert.Equal(order[1..], Editor.VisibleSections.Skip(1).Select(section => section.Title));
+        window.Close();
+    }
+
+    private async Task<PageLobbyViewModel> SignInToLobbyAsync()
+    {
+        backend.Post("/test/reset");
+        Overlay.ClearAll();
+        var navigation = Get<INavigationManager>();
+        var before = navigation.CurrentPage;
+        await SignInAsync();
+        await WaitUntil(() => navigation.CurrentPage != before && navigation.CurrentPage.Name == PageName.Lobby);
+        return (PageLobbyViewModel)navigation.CurrentPage.ViewModel!;
+    }
+
+    private static async Task<int> CreateTemplateAsync(string name, params string[] blocks)
+    {
+        var sections = new List<SummaryCustomTemplateSection> { new() { Name = "meeting_concept", Title = Resources.TemplatesConceptLabel, Enabled = true } };
+        sections.AddRange(blocks.Select(block => new SummaryCustomTemplateSection { Name = "custom_sections", Title = block, Content = "" }));
+        var created = await Api.CreateSummaryCustomTemplateAsync(new CreateSummaryCustomTemplateRequestModel { CustomTemplateName = name, Sections = sections });
+        return created.Id!.Value;
+    }
+
+    // What the backend holds (fetched off the UI thread, so that the tests' conditions can ask for it).
+    private static SummaryCustomTemplateModel? Saved(int id) => Task.Run(() => Api.GetSummaryCustomTemplatesAsync(
+        new SummaryCustomTemplatesRequestModel { IsIncludedFavorite = true })).Result.FirstOrDefault(template => template.Id == id);
+
+    // The editor as MainWindow hosts it: the view model as content, its view found by the App's ViewLocator.
+    private static Window Host(object viewModel)
+    {
+        var window = new Window { Width = 1440, Height = 900, Content = viewModel };
+        window.Show();
+        window.UpdateLayout();
+        return window;
+    }
+
+    private static HashSet<string> Texts(Window window)
+    {
+        window.UpdateLayout();
+        return window.GetVisualDescendants().OfType<TextBlock>().Select(block => block.Text ?? "").ToHashSet();
+    }
+
+    private static List<TextBox> TextBoxes(Window window)
+    {
+        window.UpdateLayout();
+        return window.GetVisualDescendants().OfType<TextBox>().Where(box => !box.IsReadOnly).ToList();
+    }
+
+    // Types into the box as a user does (focus, replace the text), then leaves it for the title box or another box.
+    private static async Task TypeAsync(Window window, TextBox box, string text)
+    {
+        box.Focus();
+        box.SelectAll();
+        window.KeyTextInput(text);
+        Assert.Equal(text, box.Text);
+        window.GetVisualDescendants().OfType<Button>().First().Focus();
+        await Task.Delay(100);
+    }
+}
