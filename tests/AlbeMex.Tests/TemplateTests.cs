@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -34,21 +35,18 @@ public class TemplateTests(Backend backend)
     // J34: Settings → templates shows "used / total" and the custom templates; a click opens one in the editor and the
     // ticked templates are deleted (Delete with none ticked does nothing). Add: the next test.
     [AvaloniaFact]
-    public async Task SettingsListShowsTheCountOpensAddsAndDeletesTheTickedTemplates()
+    public async Task SettingsListShowsTheCountOpensAndDeletesTheTickedTemplates()
     {
         var lobby = await SignInToLobbyAsync();
-        var weekly = await CreateTemplateAsync("Weekly sync");
+        await CreateTemplateAsync("Weekly sync");
         await CreateTemplateAsync("Sales call");
 
         lobby.SwitchSettingTemplate();
         var tab = lobby.TabContents.SettingTemplate;
         var window = Host(tab);
-        await WaitUntil(() => tab.Templates.Count == 2 && tab.TotalQuota == 5);
-        Assert.Equal(string.Format(Resources.SettingTemplateCount, 2, 5), tab.TemplateCount);
-        Assert.Equal(["Weekly sync", "Sales call"], tab.Templates.Select(template => template.Name));
-        await WaitUntil(() => Texts(window).IsSupersetOf([tab.TemplateCount, "Weekly sync", "Sales call"]));
+        await WaitUntil(() => Texts(window).IsSupersetOf([string.Format(Resources.SettingTemplateCount, 2, 5), "Weekly sync", "Sales call"]));
 
-        tab.OnClickListItemBody(weekly);
+        await ClickAsync(window, control => control is TextBlock { Text: "Weekly sync" });
         await WaitUntil(() => Editor?.SelectedTemplate?.Title == "Weekly sync");
         Assert.False(Editor.IsFooterVisible);
         Overlay.PopupTemplateEditorViewManager.ClickCloseCommand();
@@ -56,13 +54,10 @@ public class TemplateTests(Backend backend)
         tab.ClickDeleteTemplateCommand.Execute(null);
         Assert.Equal(2, (await Api.GetSummaryCustomTemplatesAsync()).Count());
 
-        tab.Templates[0].IsChecked = true;
-        tab.OnClickListItemCheckBox();
-        Assert.True(tab.IsAnyOptionChecked);
-        tab.ClickDeleteTemplateCommand.Execute(null);
-        await WaitUntil(() => tab.Templates.Count == 1 && !tab.IsAnyOptionChecked);
-        Assert.Equal("Sales call", tab.Templates[0].Name);
-        Assert.Equal(string.Format(Resources.SettingTemplateCount, 1, 5), tab.TemplateCount);
+        await ClickAsync(window, control => control is CheckBox { DataContext: SummaryCustomTemplateUiModel { Name: "Weekly sync" } });
+        await ClickAsync(window, control => control is Button button && button.Command == tab.ClickDeleteTemplateCommand);
+        await WaitUntil(() => Texts(window).Contains(string.Format(Resources.SettingTemplateCount, 1, 5)) && !tab.IsAnyOptionChecked);
+        Assert.Equal(["Sales call"], tab.Templates.Select(template => template.Name));
         window.Close();
     }
 
@@ -78,7 +73,7 @@ public class TemplateTests(Backend backend)
         await WaitUntil(() => Editor.BasicTemplates.Count == 3 && Editor.SelectedTemplate != null);
         Assert.Equal(TemplateType.Default, Editor.SelectedTemplateType);
 
-        Editor.AddTemplateCommand.Execute(null);
+        await ClickAsync(window, control => control is Button button && button.Command == Editor.AddTemplateCommand);
         await WaitUntil(() => Editor.IsCustomTemplate && Editor.SelectedTemplate?.Title == Resources.TemplatesNewCustomTemplateTitle);
         var id = Editor.SelectedTemplateId;
 
@@ -88,7 +83,7 @@ public class TemplateTests(Backend backend)
         await TypeAsync(window, TextBoxes(window)[1], "Calls with customers");
         await WaitUntil(() => Saved(id)?.Sections[0].Content == "Calls with customers");
 
-        Editor.AddNewCustomBlockCommand.Execute(null);
+        await ClickAsync(window, control => control is Button button && button.Command == Editor.AddNewCustomBlockCommand);
         await WaitUntil(() => Saved(id)?.Sections.Count(section => section.Name == "custom_sections") == 2 && TextBoxes(window).Count == 6);
         await TypeAsync(window, TextBoxes(window)[^2], "Pricing");
         await WaitUntil(() => Saved(id)?.Sections.LastOrDefault(section => section.Name == "custom_sections")?.Title == "Pricing");
@@ -98,39 +93,40 @@ public class TemplateTests(Backend backend)
         window.Close();
     }
 
-    // J35, the template library: pick a basic template, copy it, favourite and unfavourite it, delete the copy;
-    // a section's enabled flag is saved from its toggle.
+    // J35, the template library: basic templates by category; pick one, favourite and unfavourite it, copy another,
+    // switch the copy's section off, pick the copy in "My templates" and delete it.
     [AvaloniaFact]
-    public async Task EditorCopiesFavouritesAndDeletesTemplates()
+    public async Task EditorFavouritesCopiesAndDeletesTemplates()
     {
         await SignInToLobbyAsync();
         Overlay.PopupTemplateEditorViewManager.Show(null);
-        await WaitUntil(() => Editor.BasicTemplates.Count == 3 && Editor.SelectedTemplate != null);
-        Assert.Equal(["Daily stand-up", "Meeting minutes"], Editor.BasicTemplates[0].Templates.Select(t => t.Name).Order());
+        var window = Host(Editor);
+        await WaitUntil(() => Texts(window).IsSupersetOf([Resources.TemplatesCategoryBasic, "Meeting minutes", "Daily stand-up",
+            Resources.TemplatesCategoryProduct, "Product review", Resources.TemplatesCategoryInterview, "Interview notes"]));
 
-        Editor.OnClickBasicTemplateItem(3);
+        await ClickAsync(window, control => control is TextBlock { Text: "Product review" });
         await WaitUntil(() => Editor.SelectedTemplate?.Title == "Product review");
-        Editor.AddFavoritesCommand.Execute(null);
-        await WaitUntil(() => Editor.Templates.Count == 1 && Editor.SelectedTemplateIsFavorite);
-        Assert.True(Editor.Templates[0].IsFavorite);
-        Editor.DeleteFavoritesCommand.Execute(null);
+        await ClickAsync(window, control => control is Button button && button.Command == Editor.AddFavoritesCommand);
+        await WaitUntil(() => Editor.SelectedTemplateIsFavorite && Editor.Templates.Single().IsFavorite);
+        await ClickAsync(window, control => control is Button button && button.Command == Editor.DeleteFavoritesCommand);
         await WaitUntil(() => Editor.Templates.Count == 0 && Editor.SelectedTemplateType == TemplateType.Default);
 
-        Editor.OnClickBasicTemplateItem(1);
+        await ClickAsync(window, control => control is TextBlock { Text: "Meeting minutes" });
         await WaitUntil(() => Editor.SelectedTemplate?.Title == "Meeting minutes");
-        Editor.CopyTemplateCommand.Execute(null);
-        await WaitUntil(() => Editor.IsCustomTemplate && Editor.Templates.Count == 1);
+        await ClickAsync(window, control => control is Button button && button.Command == Editor.CopyTemplateCommand);
+        var copyName = $"Meeting minutes ({Resources.CommonDuplication})";
+        await WaitUntil(() => Editor.IsCustomTemplate && Editor.SelectedTemplate?.Title == copyName);
         var copy = Editor.SelectedTemplateId;
-        Assert.Equal($"Meeting minutes ({Resources.CommonDuplication})", Saved(copy)!.Name);
+        await ClickAsync(window, control => control is ToggleSwitch { DataContext: SummaryCustomTemplateSection { Name: "overview" } });
+        await WaitUntil(() => Saved(copy)?.Sections.First(section => section.Name == "overview").Enabled == false);
 
-        var overview = Editor.SelectedTemplate!.Sections.First(section => section.Name == "overview");
-        overview.Enabled = false;
-        await Editor.OnSectionEnabledChanged(overview);
-        Assert.False(Saved(copy)!.Sections.First(section => section.Name == "overview").Enabled);
-
-        Editor.DeleteTemplateCommand.Execute(null);
+        await ClickAsync(window, control => control is TextBlock { Text: "Daily stand-up" });
+        await WaitUntil(() => Editor.SelectedTemplate?.Title == "Daily stand-up");
+        await ClickAsync(window, control => control is TextBlock { Text: var text } && text == copyName);
+        await WaitUntil(() => Editor.SelectedTemplateId == copy && Editor.IsCustomTemplate);
+        await ClickAsync(window, control => control is Button button && button.Command == Editor.DeleteTemplateCommand);
         await WaitUntil(() => Editor.Templates.Count == 0 && Saved(copy) == null);
-        Overlay.PopupTemplateEditorViewManager.ClickCloseCommand();
+        window.Close();
     }
 
     // J35 from the review page's summary popup: the editor opens with its Apply footer, and the applied template
@@ -205,11 +201,15 @@ public class TemplateTests(Backend backend)
         var id = await CreateTemplateAsync("Weekly sync", "First", "Second", "Third");
         Overlay.PopupTemplateEditorViewManager.Show(id);
         var window = Host(Editor);
-        await WaitUntil(() => Editor.SelectedTemplate?.Title == "Weekly sync");
-        window.UpdateLayout();
+        List<TextBlock> Handles()
+        {
+            window.UpdateLayout();
+            return window.GetVisualDescendants().OfType<TextBlock>().Where(block => block.Text == "≡" && block.IsEffectivelyVisible).ToList();
+        }
 
-        var handles = window.GetVisualDescendants().OfType<TextBlock>().Where(block => block.Text == "≡" && block.IsVisible).ToList();
-        Assert.Equal(3, handles.Count);
+        await WaitUntil(() => Handles().Count == 3);
+
+        var handles = Handles();
         var from = handles[2].TranslatePoint(new Point(5, 5), window)!.Value;
         var to = handles[0].TranslatePoint(new Point(5, 5), window)!.Value;
         window.MouseDown(from, MouseButton.Left);
@@ -245,13 +245,29 @@ public class TemplateTests(Backend backend)
     private static SummaryCustomTemplateModel? Saved(int id) => Task.Run(() => Api.GetSummaryCustomTemplatesAsync(
         new SummaryCustomTemplatesRequestModel { IsIncludedFavorite = true })).Result.FirstOrDefault(template => template.Id == id);
 
-    // The editor as MainWindow hosts it: the view model as content, its view found by the App's ViewLocator.
+    // A view model as MainWindow hosts it: as content, its view found by the App's ViewLocator.
     private static Window Host(object viewModel)
     {
         var window = new Window { Width = 1440, Height = 900, Content = viewModel };
         window.Show();
         window.UpdateLayout();
         return window;
+    }
+
+    // A mouse click on the middle of the first visible control that matches, once there is one.
+    private static async Task ClickAsync(Window window, Func<Control, bool> match)
+    {
+        Control? Find()
+        {
+            window.UpdateLayout();
+            return window.GetVisualDescendants().OfType<Control>().FirstOrDefault(control => control.IsEffectivelyVisible && match(control));
+        }
+
+        await WaitUntil(() => Find() != null);
+        var control = Find()!;
+        var middle = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+        window.MouseDown(middle, MouseButton.Left);
+        window.MouseUp(middle, MouseButton.Left);
     }
 
     private static HashSet<string> Texts(Window window)
@@ -266,7 +282,7 @@ public class TemplateTests(Backend backend)
         return window.GetVisualDescendants().OfType<TextBox>().Where(box => !box.IsReadOnly).ToList();
     }
 
-    // Types into the box as a user does (focus, replace the text), then leaves it for the title box or another box.
+    // Types into the box as a user does (focus, replace the text), then leaves it (the focus moves to the close button).
     private static async Task TypeAsync(Window window, TextBox box, string text)
     {
         box.Focus();

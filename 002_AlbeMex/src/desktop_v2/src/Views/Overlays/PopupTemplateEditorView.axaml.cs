@@ -105,8 +105,7 @@ public partial class PopupTemplateEditorView : UserControl
                 VerticalAlignment = VerticalAlignment.Center,
             };
             button.Classes.Add("pure");
-            button.Bind(Button.CommandParameterProperty, new Binding("Id"));
-            button.Bind(Button.CommandProperty, ListBoxViewModelBinding(nameof(PopupTemplateEditorViewModel.OnClickMyTemplateItem)));
+            button.Click += (_, _) => (DataContext as PopupTemplateEditorViewModel)?.OnClickMyTemplateItem((button.DataContext as SummaryCustomTemplateUiModel)?.Id ?? 0);
             button.Bind(Button.TagProperty, new MultiBinding
             {
                 Converter = this.FindResource("TemplateOverQuotaConverter") as IMultiValueConverter,
