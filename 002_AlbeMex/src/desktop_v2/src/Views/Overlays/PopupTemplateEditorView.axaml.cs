@@ -27,8 +27,8 @@ public partial class PopupTemplateEditorView : UserControl
 {
     public PopupTemplateEditorView()
     {
-        InitializeComponent();
         AddTemplateListResources();
+        InitializeComponent();
     }
 
     #region 拖拽管理类
@@ -105,16 +105,15 @@ public partial class PopupTemplateEditorView : UserControl
                 VerticalAlignment = VerticalAlignment.Center,
             };
             button.Classes.Add("pure");
-            button.Bind(Button.CommandParameterProperty, new Binding("Id"));
-            button.Bind(Button.CommandProperty, ListBoxViewModelBinding(nameof(PopupTemplateEditorViewModel.OnClickMyTemplateItem)));
+            button.Click += (_, _) => (DataContext as PopupTemplateEditorViewModel)?.OnClickMyTemplateItem((button.DataContext as SummaryCustomTemplateUiModel)?.Id ?? 0);
             button.Bind(Button.TagProperty, new MultiBinding
             {
                 Converter = this.FindResource("TemplateOverQuotaConverter") as IMultiValueConverter,
                 Bindings =
                 {
                     new Binding(),
-                    ListBoxViewModelBinding("MyTemplates"),
-                    ListBoxViewModelBinding("MaxCustomTemplateCount"),
+                    ListBoxViewModelBinding(nameof(PopupTemplateEditorViewModel.Templates)),
+                    ListBoxViewModelBinding(nameof(PopupTemplateEditorViewModel.TotalQuota)),
                 },
             });
 
@@ -133,7 +132,7 @@ public partial class PopupTemplateEditorView : UserControl
                 Bindings =
                 {
                     ListBoxViewModelBinding("SelectedTemplateType"),
-                    ListBoxViewModelBinding("SelectedCustomTemplateId"),
+                    ListBoxViewModelBinding(nameof(PopupTemplateEditorViewModel.SelectedTemplateId)),
                     new Binding("Id"),
                     new Binding { Source = TemplateType.Custom },
                 },
