@@ -236,6 +236,17 @@ app.MapGet("/s/{code}", (string code) =>
 {
     lock (state.Gate) return state.ShortLinks.TryGetValue(code, out var target) ? Results.Redirect(target) : NotFound();
 });
+// The web domain's shared-meeting page: the meeting's transcript while it is public.
+app.MapGet("/share/{id:int}", (int id) =>
+{
+    lock (state.Gate)
+    {
+        return state.Meetings.Find(meeting => meeting.Id == id) is { IsPublic: true } meeting
+            ? Page($"<h1>{WebUtility.HtmlEncode(meeting.Name)}</h1>" + string.Concat((LatestTranscript(meeting)?.Content ?? [])
+                .Select(sentence => $"<p>{WebUtility.HtmlEncode(sentence.SpeakerId)}: {WebUtility.HtmlEncode(sentence.Text)}</p>")))
+            : Results.Content("Access denied", statusCode: 403);
+    }
+});
 app.MapPost("/api/v1/coupon-receive", async (HttpContext context) =>
 {
     var body = await Read<CouponBody>(context);

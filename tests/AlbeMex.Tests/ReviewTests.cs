@@ -14,6 +14,7 @@ using AlbeMex.ViewModels.Overlays;
 using AlbeMex.ViewModels.Pages;
 using AlbeMex.ViewModels.Pages.ReviewMeeting;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Xunit;
 using static AlbeMex.Tests.TestApp;
@@ -322,7 +323,8 @@ public class ReviewTests(Backend backend)
     }
 
     // J28: Share makes the meeting public and shows its short link, which leads to the meeting's page; the view-page
-    // button opens it; the toggle makes it private. Guard: setting the value it already has makes no call.
+    // button opens it and Copy puts it on the clipboard; the toggle makes it private. Guard: setting the value it
+    // already has makes no call.
     [AvaloniaFact]
     public async Task ShareMakesTheMeetingPublicWithAShortLink()
     {
@@ -335,6 +337,9 @@ public class ReviewTests(Backend backend)
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
         Assert.EndsWith($"/share/{meeting.Id}", (await client.GetAsync(share.ShareLink)).Headers.Location!.ToString());
         Assert.Equal(share.ShareLink, await OpenLinksThroughBrowserAsync(() => share.ViewPageCommand.Execute(null)));
+        share.CopyCommand.Execute(null);
+        var window = ((IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current!.ApplicationLifetime!).MainWindow!;
+        Assert.Equal(share.ShareLink, await window.Clipboard!.GetTextAsync());
 
         share.IsPublic = false;
         Assert.False((await PollAsync(() => Api.GetMeetingAsync(meeting.Id), m => !m.IsPublic)).IsPublic);

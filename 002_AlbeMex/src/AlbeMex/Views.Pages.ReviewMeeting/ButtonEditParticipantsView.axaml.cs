@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.ReactiveUI;
@@ -55,6 +56,13 @@ public partial class ButtonEditParticipantsView : ReactiveUserControl<ButtonEdit
         {
             _ = Task.Run(viewModel.UpdateOrRestoreParticipantAsync);
         }
+    }
+
+    // The name's text box takes the keys as soon as it shows (else Enter clicks the focused merge button).
+    private void ParticipantTextBoxPropertyChanged(object? sender, AvaloniaPropertyChangedEventArgs e)
+    {
+        if (e.Property == IsVisibleProperty && e.NewValue is true)
+            ((TextBox)sender!).Focus();
     }
 
     private void ParticipantTextBlockPointerPressed(object? sender, PointerPressedEventArgs e)
