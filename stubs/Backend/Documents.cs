@@ -21,15 +21,16 @@ public static class Documents
     public static List<Sentence> Translate(List<Sentence> sentences, string language) =>
         sentences.Select(sentence => sentence with { Text = Mark(language, sentence.Text) }).ToList();
 
-    /// <summary>The transcript spread over the template's enabled sections in order, each section holding its
-    /// share of the sentences, then (if asked) each speaker's turns.</summary>
+    /// <summary>The transcript spread over the template's enabled sections in order (its custom blocks always: the
+    /// program has no switch for them), each section holding its share of the sentences, then (if asked) each
+    /// speaker's turns.</summary>
     public static string SummaryText(Summary summary, string meetingName, List<Sentence> sentences, string? role, string? purpose)
     {
         var text = new StringBuilder();
         text.Append($"# {(string.IsNullOrWhiteSpace(summary.Topic) ? meetingName : summary.Topic)}\n\n");
         var labels = new[] { summary.TemplateName, summary.Language, role, purpose }.Where(label => !string.IsNullOrEmpty(label));
         text.Append($"_{string.Join(" · ", labels)}_\n\n");
-        var sections = summary.Sections.Where(section => section.Enabled).ToList();
+        var sections = summary.Sections.Where(section => section.Enabled || section.Name == "custom_sections").ToList();
         if (sections.Count == 0)
         {
             sections = [new Section("summary", "Summary", "", true)];

@@ -14,9 +14,13 @@ using AlbeMex.ViewModels.Pages;
 using AlbeMex.ViewModels.Pages.Lobby;
 using AlbeMex.Views.Overlays;
 using AlbeMex.Views.Pages.Lobby;
+using Avalonia;
 using Avalonia.Collections;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using Xunit;
@@ -95,6 +99,16 @@ public class LobbyTests(Backend backend)
 
     private static IEnumerable<string> VisibleNames(TabMeetingListViewModel list) => list.Meetings.Where(m => m.IsVisible).Select(m => m.Name);
 
+    // A mouse click on the middle of the button, in the window or popup that shows it.
+    private static void Click(Button button)
+    {
+        Dispatcher.UIThread.RunJobs();
+        var topLevel = TopLevel.GetTopLevel(button)!;
+        var middle = button.TranslatePoint(new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), topLevel)!.Value;
+        topLevel.MouseDown(middle, MouseButton.Left);
+        topLevel.MouseUp(middle, MouseButton.Left);
+    }
+
     private static IEnumerable<Type> Shown(Window window)
     {
         Dispatcher.UIThread.RunJobs();
@@ -127,7 +141,8 @@ public class LobbyTests(Backend backend)
         Assert.Same(Lobby.TabContents.Settings, Lobby.CurrentBody);
     }
 
-    // The Lobby shows its menu and every tab through their views, and the popups of the tabs through theirs.
+    // The Lobby shows its menu and every tab through their views, and the popups of the tabs through theirs. The user
+    // menu's Settings entry leads to Settings, whose menu leads to the template list.
     [AvaloniaFact]
     public async Task TheLobbyTabsAndPopupsShowThroughTheirViews()
     {
@@ -135,6 +150,16 @@ public class LobbyTests(Backend backend)
         var lobby = Lobby;
         var window = new Window { Content = lobby };
         window.Show();
+        Shown(window);
+        var userButton = window.GetVisualDescendants().OfType<Button>().First(button => button.Name == "UserInfoButton");
+        userButton.Flyout!.ShowAt(userButton);
+        Click(((Control)((Flyout)userButton.Flyout).Content!).GetLogicalDescendants().OfType<Button>()
+            .First(button => button.Content is TextBlock { Text: var text } && text == Resources.LobbyFlyoutButtonSettings));
+        Assert.Equal(LobbyContentTab.Settings, lobby.CurrentTab);
+        Assert.False(userButton.Flyout.IsOpen);
+        Assert.Contains(typeof(TabSettingsView), Shown(window));
+        Click(window.GetVisualDescendants().OfType<Button>().First(button => button.Command == ((MenuSettingsViewModel)lobby.CurrentMenu).ClickSettingTemplateCommand));
+        Assert.Contains(typeof(TabSettingTemplateView), Shown(window));
         var tabs = new (LobbyContentTab Tab, Type Menu, Type Body)[]
         {
             (LobbyContentTab.Home, typeof(MenuCommonView), typeof(TabHomeMeetingCardsRecentlyTypeView)),
