@@ -75,6 +75,10 @@ public class RecordTests(Backend backend)
         File.Delete(Microphone);
         navigation.NavigateRecordPage();
         await WaitUntil(() => popups.ViewModel?.Props.Title == Resources.PopupDeviceNotConnectTitle);
+        // The hint dismissed by something else (the start-up version check does so) shows again when asked.
+        popups.ForceDismiss();
+        navigation.NavigateRecordPage();
+        await WaitUntil(() => popups.ViewModel?.Props.Title == Resources.PopupDeviceNotConnectTitle);
         popups.ForceDismiss();
         AudioDevice.IsDeviceHintShowing = false;
 

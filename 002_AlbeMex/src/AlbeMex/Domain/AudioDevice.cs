@@ -118,18 +118,20 @@ public abstract class AudioDevice
         device >= 0 && device < PortAudio.DeviceCount ? PortAudio.GetDeviceInfo(device).name : string.Empty;
 
     /// <summary>
-    /// Returns true, and shows the device hint, when there is no input device to record from.
+    /// Returns true, and shows the device hint, when there is no input device to record from; when asked (not by the
+    /// watch), also when the hint was dismissed by something else.
     /// </summary>
-    public static bool CheckDevice()
+    public static bool CheckDevice(bool isAsked = true)
     {
         UpdateDeviceListAndDefaultDevices();
         if ((int)DefaultInputDevice >= 0) return false;
 
-        if (!IsDeviceHintShowing)
+        var popupViewManager = App.ServiceProvider.GetRequiredService<OverlayModel>().PopupViewManager;
+        if (!IsDeviceHintShowing || isAsked && popupViewManager.ViewModel == null)
         {
             IsDeviceHintShowing = true;
             Dispatcher.UIThread.Post(() =>
-                App.ServiceProvider.GetRequiredService<OverlayModel>().PopupViewManager.Show(new PopupProperty
+                popupViewManager.Show(new PopupProperty
                 {
                     Title = Resources.PopupDeviceNotConnectTitle,
                     Description = Resources.PopupDeviceNotConnectDescription,
@@ -153,7 +155,7 @@ public abstract class AudioDevice
             {
                 try
                 {
-                    if (!CheckDevice() && IsDeviceHintShowing)
+                    if (!CheckDevice(false) && IsDeviceHintShowing)
                     {
                         IsDeviceHintShowing = false;
                         Dispatcher.UIThread.Post(() =>

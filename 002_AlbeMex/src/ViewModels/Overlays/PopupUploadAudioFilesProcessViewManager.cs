@@ -149,7 +149,7 @@ public class PopupUploadAudioFilesProcessViewModel : ViewModelBase
         };
         _popupViewManager.OnCancel += () =>
         {
-            IEnumerable<UploadAudioFileModel> uploadingFiles = UploadAudioFiles.Where(x => x.UploadStatus == UploadStatus.Uploading);
+            IEnumerable<UploadAudioFileModel> uploadingFiles = UploadAudioFiles.Where(x => x.UploadStatus == UploadStatus.Uploading).ToList();
 
             foreach (UploadAudioFileModel file in uploadingFiles)
             {
