@@ -39,12 +39,7 @@ public class LobbyTests(Backend backend)
     private async Task SignInAfreshAsync()
     {
         backend.Post("/test/reset");
-        await Task.Delay(1000); // requests of the previous test still in flight meet the reset backend and end in a forced logout
-        var navigation = Get<INavigationManager>();
-        var before = navigation.CurrentPage;
-        Get<IAuthService>().IsInit = false;
         await SignInAsync();
-        await WaitUntil(() => navigation.CurrentPage != before && navigation.CurrentPage.Name == PageName.Lobby);
     }
 
     // The seeded account signed in afresh, with the meetings named (created through the program's API client, in

@@ -309,7 +309,6 @@ public class RecordTests(Backend backend)
         backend.Post("/test/reset");
         backend.Post("/test/subscription", """{"level":2}""");
         await SignInAsync();
-        await Get<IAuthService>().FetchAllInfoAsync("en-US");
     }
 
     /// <summary>Speaks into the microphone, then starts a live recording in English from the dialog.</summary>

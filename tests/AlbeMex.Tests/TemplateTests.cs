@@ -226,11 +226,8 @@ public class TemplateTests(Backend backend)
     {
         backend.Post("/test/reset");
         Overlay.ClearAll();
-        var navigation = Get<INavigationManager>();
-        var before = navigation.CurrentPage;
         await SignInAsync();
-        await WaitUntil(() => navigation.CurrentPage != before && navigation.CurrentPage.Name == PageName.Lobby);
-        return (PageLobbyViewModel)navigation.CurrentPage.ViewModel!;
+        return (PageLobbyViewModel)Get<INavigationManager>().CurrentPage.ViewModel!;
     }
 
     private static async Task<int> CreateTemplateAsync(string name, params string[] blocks)

@@ -193,12 +193,8 @@ public class UploadTests(Backend backend)
     {
         backend.Post("/test/reset");
         backend.Post("/test/subscription", $"{{\"level\":{level}}}");
-        var navigation = Get<INavigationManager>();
-        var previousPage = navigation.CurrentPage;
         await TestApp.SignInAsync();
-        // The sign-in builds new pages: wait for the new Lobby when the last test ended on one.
-        await WaitUntil(() => navigation.CurrentPage != previousPage && navigation.CurrentPage.Name == PageName.Lobby);
-        return (Get<OverlayModel>(), (PageLobbyViewModel)navigation.CurrentPage.ViewModel!);
+        return (Get<OverlayModel>(), (PageLobbyViewModel)Get<INavigationManager>().CurrentPage.ViewModel!);
     }
 
     private static PopupUploadAudioFilesViewModel OpenUploadPopup(OverlayModel overlay, PageLobbyViewModel lobby)

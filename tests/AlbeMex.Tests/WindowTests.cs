@@ -17,7 +17,7 @@ using static AlbeMex.Tests.TestApp;
 namespace AlbeMex.Tests;
 
 [Collection("App")]
-public class WindowTests(Backend backend)
+public class WindowTests
 {
     // The main window App.OnFrameworkInitializationCompleted made.
     private static Window ShowMainWindow()
