@@ -5,6 +5,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using AlbeMex.Models;
 using PortAudioSharp;
+using ErrorCode = PortAudioSharp.ErrorCode;
+using Stream = System.IO.Stream;
 
 namespace AlbeMex.Domain
 {
