@@ -253,7 +253,7 @@ public class RecordTests(Backend backend)
         Assert.Equal(PageName.Lobby, navigation.CurrentPage.Name);
     }
 
-    // J19: appdata still holding a recording in progress (the program was killed) is finished at the next start:
+    // J19: a recording whose session closed (AsrSession.Close wrote ReadyToSetDuration) is finished at the next start:
     // duration, then transcript; a cache with nothing to send is skipped.
     [AvaloniaFact]
     public async Task AnInterruptedRecordingIsFinishedFromTheCacheAtTheNextStart()
@@ -266,7 +266,7 @@ public class RecordTests(Backend backend)
         var sentence = new SentenceModel { SpeakerId = "1", SpeakerIndex = 0, TextSpeech = "Segment 1, 2.0 seconds of speech", Language = "en-US", StartTime = 0.5f, EndTime = 2.5f };
         storage.SetData(currentMeetingInfo: new MeetingCacheModel
         {
-            Status = MeetingCacheStatus.InProgress, MeetingId = meeting!.Id, RecordFileDuration = 12400, MeetingDuration = 0, Sentences = [sentence]
+            Status = MeetingCacheStatus.ReadyToSetDuration, MeetingId = meeting!.Id, RecordFileDuration = 12400, MeetingDuration = 0, Sentences = [sentence]
         });
 
         processor.StartForRecovery(Get<INavigationManager>().CurrentPage);

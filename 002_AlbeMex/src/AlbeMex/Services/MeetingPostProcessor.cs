@@ -37,9 +37,6 @@ public class MeetingPostProcessor
             {
                 _globalState.IsUploadingForRecovery = true;
                 App.Logger.Info($"MeetingPostProcessor StartForRecovery go");
-                // Still in progress at start: the program stopped while recording; finish it from the cache.
-                if (_localStorageService.Data.CurrentMeetingInfo.Status == MeetingCacheStatus.InProgress)
-                    UpdateStatus(MeetingCacheStatus.ReadyToSetDuration);
                 var hasProcessed = await StartAsync(isRunningInBackground:true);
                 var isOnLobbyPage = currentPage.Name == PageName.Lobby;
                 if (hasProcessed && isOnLobbyPage)
