@@ -200,9 +200,7 @@ public class TabSettingsViewModel : PageViewModelBase
             SentrySdk.CaptureException(exception);
             App.Logger.PrintExceptionDetails(exception);
             
-            ResponseModel? responseModel = null;
-            try { responseModel = JsonConvert.DeserializeObject<ResponseModel>(ex.Message); }
-            catch (JsonException) { } // not an API answer (e.g. the server is unreachable): the unknown-error message
+            var responseModel = JsonConvert.DeserializeObject<ResponseModel>(ex.Message);
             var errorCode = responseModel?.Error?.Code;
             
             var fullErrorDescription = $"[StatusCode = {responseModel?.Error?.StatusCode} | ErrorCode = {errorCode} | Message = {responseModel?.Error?.Message}]";
