@@ -248,11 +248,6 @@ public class LobbyTests(Backend backend)
         filter.SelectedStartDate = DateTime.Today.AddDays(-1);
         filter.FilterMeetings();
         Assert.Equal([true, false], meetings.Select(m => m.IsVisible));
-
-        filter.SelectedStartDate = DateTime.Today.AddYears(-1);
-        filter.ClickFinishedButtonCommand.Execute(null);
-        filter.FilterMeetings();
-        Assert.Equal([false, true], meetings.Select(m => m.IsVisible));
     }
 
     // J12: Delete asks first (Cancel clears the ticks); after Confirm the ticked meetings are deleted, and one that

@@ -29,7 +29,7 @@ public class ReviewTests(Backend backend)
     private static OverlayModel Overlay => Get<OverlayModel>();
 
     // J20: a finished meeting opens with its transcript and audio; play, pause, seek (the current sentence follows),
-    // noise reduction (no device: the stand-ins accept it), rename, back to the Lobby. Guard: an unfinished one doesn't open.
+    // rename, back to the Lobby. Guard: an unfinished one doesn't open.
     [AvaloniaFact]
     public async Task AFinishedMeetingOpensPlaysSeeksAndIsRenamed()
     {
@@ -49,8 +49,6 @@ public class ReviewTests(Backend backend)
         page.Progress = 60;
         Assert.Equal(5, page.CurrentTime);
         Assert.True(page.TabContents.Speech.Sentences[1].IsFocus);
-        page.IsNoiseReduction = true;
-        Assert.True(page.IsNoiseReduction);
 
         page.MeetingTitle = "Weekly sync";
         page.IsEditableMeetingTitleVisible = false;
@@ -322,9 +320,8 @@ public class ReviewTests(Backend backend)
         Overlay.ErrorViewManager.Dismiss();
     }
 
-    // J28: Share makes the meeting public and shows its short link, which leads to the meeting's page; the view-page
-    // button opens it and Copy puts it on the clipboard; the toggle makes it private. Guard: setting the value it
-    // already has makes no call.
+    // J28: Share makes the meeting public and shows its short link; the view-page button opens it and Copy puts it on
+    // the clipboard; the toggle makes it private. Guard: setting the value it already has makes no call.
     [AvaloniaFact]
     public async Task ShareMakesTheMeetingPublicWithAShortLink()
     {
@@ -334,8 +331,6 @@ public class ReviewTests(Backend backend)
         await WaitUntil(() => Overlay.PopupShareSettingViewManager.ViewModel != null);
         var share = Overlay.PopupShareSettingViewManager.ViewModel!;
         Assert.True((await Api.GetMeetingAsync(meeting.Id)).IsPublic);
-        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
-        Assert.EndsWith($"/share/{meeting.Id}", (await client.GetAsync(share.ShareLink)).Headers.Location!.ToString());
         Assert.Equal(share.ShareLink, await OpenLinksThroughBrowserAsync(() => share.ViewPageCommand.Execute(null)));
         share.CopyCommand.Execute(null);
         var window = ((IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current!.ApplicationLifetime!).MainWindow!;

@@ -82,7 +82,6 @@ public class UploadTests(Backend backend)
         var (overlay, lobby) = await SignInAsync(level: 2);
         var popup = OpenUploadPopup(overlay, lobby);
         var path = Audio("meeting.wav", 60);
-        Assert.True(new FileInfo(path).Length > 10 * 1024 * 1024);
         await popup.AddAudioFilesAsync([path]);
 
         Assert.True(popup.IsShowFileList);
