@@ -1,6 +1,6 @@
 // Stand-in for PortAudioSharp's Stream: blocking (callback-less) PortAudio streams of interleaved Int16 over
 // libportaudio2. ALSA devices without a clock (the file microphone of stubs/alsa) answer at once, so reads and
-// writes wait until the audio they carry has taken its real time since Start().
+// writes wait until the audio they carry has taken its real time since Start() (or since a pause).
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
@@ -89,10 +89,20 @@ public class Stream
             throw new PortAudioException(result);
     }
 
+    // A stream left unread (or unwritten) for longer than a device's buffer holds (a quarter of a second here) loses
+    // that time, as a device does: the pace starts again from now.
     private void WaitForRealTime(uint frames)
     {
         var ahead = TimeSpan.FromSeconds((_frames += frames) / _sampleRate) - _clock.Elapsed;
-        if (ahead > TimeSpan.Zero) Thread.Sleep(ahead);
+        if (ahead > TimeSpan.Zero)
+        {
+            Thread.Sleep(ahead);
+        }
+        else if (ahead < TimeSpan.FromSeconds(-0.25))
+        {
+            _frames = 0;
+            _clock.Restart();
+        }
     }
 
     private static Native.PaStreamParameters ToNative(StreamParameters? parameters) => new()

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using AlbeMex.Domain.Audio.Device;
 using AlbeMex.Models;
@@ -38,12 +39,18 @@ public class ReviewTests(Backend backend)
         Navigation.NavigateReviewMeetingPage(pending!);
         Assert.Equal(PageName.Lobby, Navigation.CurrentPage.Name);
 
+        AudioDevice.CheckDevice(); // the device watch the main window starts: finds the default output device
+        // The watch reads PortAudio's devices again while the page opens its player (here without its pause).
+        using var watching = new CancellationTokenSource();
+        var watch = Task.Run(() => { while (!watching.IsCancellationRequested) AudioDevice.CheckDevice(false); });
         var page = await OpenAsync(meeting);
         Assert.Equal(["1", "2", "1"], page.TabContents.Speech.Sentences.Select(sentence => sentence.SpeakerId));
         Assert.Equal(2, page.TabContents.Speech.Participants.Count);
-        AudioDevice.CheckDevice(); // the device watch the main window starts: finds the default output device
         page.TogglePlayerStatusCommand.Execute(null);
-        await WaitUntil(() => page.IsPlaying && page.CurrentTime >= 1);
+        try { await WaitUntil(() => page.IsPlaying && page.CurrentTime >= 1); }
+        catch (TimeoutException) { throw new Exception($"DEBUG popup={Overlay.PopupViewManager.ViewModel?.Props.Title} playing={page.IsPlaying} time={page.CurrentTime} watch={watch.Status}"); }
+        watching.Cancel();
+        await watch;
         page.TogglePlayerStatusCommand.Execute(null);
         await WaitUntil(() => !page.IsPlaying);
         page.Progress = 60;
@@ -352,6 +359,7 @@ public class ReviewTests(Backend backend)
     /// <summary>
     /// Signs in afresh and makes a finished meeting as an upload does: a WAV of three tone bursts 2 s apart (the
     /// backend finds three segments; each pause hands the turn to the other speaker), uploaded and transcribed.
+    /// It lasts 8.4 s, a meeting of 8 whole seconds.
     /// The program's cache of earlier meetings of the same id (ids start again after a reset) is cleared.
     /// </summary>
     private async Task<MeetingModel> MakeMeetingAsync()
@@ -365,7 +373,7 @@ public class ReviewTests(Backend backend)
 
         var wav = Path.Combine(Path.GetTempPath(), "albemex-review-meeting.wav");
         Process.Start("ffmpeg", ["-y", "-v", "error", "-f", "lavfi", "-i",
-            "aevalsrc=if(between(t\\,0.5\\,1.5)+between(t\\,3.5\\,4.5)+between(t\\,6.5\\,7.5)\\,0.3*sin(2*PI*440*t)\\,0):s=16000:d=8", wav])!.WaitForExit();
+            "aevalsrc=if(between(t\\,0.5\\,1.5)+between(t\\,3.5\\,4.5)+between(t\\,6.5\\,7.5)\\,0.3*sin(2*PI*440*t)\\,0):s=16000:d=8.4", wav])!.WaitForExit();
         var file = await Api.CreateFilesAsync(new CreateFilesRequestModel { FileName = "weekly.wav" });
         using (var client = new HttpClient())
         {

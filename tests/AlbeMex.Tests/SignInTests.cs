@@ -70,19 +70,28 @@ public class SignInTests(Backend backend)
     }
 
     // J06: an account that may create a workspace gets the SelectWorkspace page; a list with nothing in it hides
-    // its section; picking a workspace opens its Lobby.
+    // its section; a new install closed there starts again in the personal studio; picking a workspace opens its Lobby.
     [AvaloniaFact]
     public async Task SelectWorkspaceOpensThePickedWorkspace()
     {
         backend.Post("/test/reset");
         backend.Post("/test/workspaces", """{"alias":"acme","name":"Acme","role":"owner"}""");
         backend.Post("/test/eligibilities", """{"to_create_workspace":true,"to_get_personal_studio":true}""");
+        var storage = Get<ILocalStorageService>();
+        storage.GetType().GetProperty(nameof(storage.Data))!.SetValue(storage, new StorageModel { IsSkipOnboarding = true });
         await Navigation.ProcessReceivedUrlAsync(await SignInPageCallbackAsync());
         var select = Assert.IsType<PageSelectWorkspaceViewModel>(Navigation.CurrentPage.ViewModel);
         Assert.Equal("acme", Assert.Single(select.CreatedWorkspaces!).WorkspaceAlias);
         Assert.False(select.HasJoinedWorkspaces);
         Assert.True(select.Eligibilities!.ToGetPersonalStudio);
 
+        Get<IAuthService>().IsInit = false;
+        Get<GlobalStateModel>().IsVersionVerified = false;
+        Navigation.ResetRouterAndOnFocus();
+        await WaitUntil(() => Navigation.CurrentPage.ViewModel is PageLobbyViewModel { IsUsingWorkspace: false });
+        Get<IAuthService>().IsInit = false;
+        await Navigation.ProcessReceivedUrlAsync(await SignInPageCallbackAsync());
+        select = Assert.IsType<PageSelectWorkspaceViewModel>(Navigation.CurrentPage.ViewModel);
         select.ClickWorkspaceCommand.Execute("acme");
         await WaitUntil(() => Navigation.CurrentPage.ViewModel is PageLobbyViewModel { IsUsingWorkspace: true });
         Assert.Equal("acme", Get<GlobalStateModel>().Workspace.WorkspaceAlias);
@@ -202,18 +211,5 @@ public class SignInTests(Backend backend)
         var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["account"] = "iamatest", ["password"] = "iamatest" });
         var page = await (await client.PostAsync("https://localhost/login?from=albemex", form)).Content.ReadAsStringAsync();
         return new Uri(Regex.Match(page, "albemex://[^\"<]+").Value);
-    }
-
-    /// <summary>
-    /// Makes xdg-open hand links to a browser stand-in that writes them to the returned file.
-    /// </summary>
-    private static string CaptureOpenedLinks()
-    {
-        var links = Path.GetTempFileName();
-        var browser = links + ".sh";
-        File.WriteAllText(browser, $"#!/bin/sh\necho \"$1\" >> {links}\n");
-        File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        Environment.SetEnvironmentVariable("BROWSER", browser);
-        return links;
     }
 }

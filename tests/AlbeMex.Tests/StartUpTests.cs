@@ -167,21 +167,24 @@ public class StartUpTests(Backend backend)
         }
     }
 
-    // J36: maintenance blocks the start with a notice that stays; a recommended update lets the start go on and
-    // Later dismisses it.
+    // J36: maintenance blocks the start with a notice that stays, shown again by each start, whose button opens the
+    // site once; a recommended update lets the start go on and Later dismisses it.
     [AvaloniaFact]
     public async Task MaintenanceStopsTheStartAndARecommendedUpdateCanWait()
     {
         var overlay = Get<OverlayModel>();
         var checker = Get<IVersionChecker>();
+        var links = CaptureOpenedLinks();
         try
         {
             backend.Post("/test/app-version", """{"version_mandatory":"0.0.0","version_recommend":"0.0.0","is_maintenance":true}""");
-            Assert.False(await checker.CheckAppVersionAsync());
+            for (var start = 0; start < 3; start++) Assert.False(await checker.CheckAppVersionAsync());
             Assert.Equal(Resources.PopupCheckVersionServerInMaintenanceTitle, overlay.PopupViewManager.ViewModel!.Props.Title);
             overlay.PopupViewManager.Confirm();
             Assert.NotNull(overlay.PopupViewManager.ViewModel);
-            overlay.PopupViewManager.ForceDismiss();
+            await WaitUntil(() => File.ReadAllText(links).Length > 0);
+            await Task.Delay(1000);
+            Assert.Equal(["https://localhost/"], File.ReadAllLines(links));
 
             backend.Post("/test/app-version", """{"version_mandatory":"0.0.0","version_recommend":"99.0.0","is_maintenance":false}""");
             Assert.True(await checker.CheckAppVersionAsync());

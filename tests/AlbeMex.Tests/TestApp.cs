@@ -89,6 +89,19 @@ public static class TestApp
         && Get<INavigationManager>().CurrentPage.Name != PageName.Launch);
 
     /// <summary>
+    /// Makes xdg-open hand links to a browser stand-in that writes them to the returned file.
+    /// </summary>
+    public static string CaptureOpenedLinks()
+    {
+        var links = Path.GetTempFileName();
+        var browser = links + ".sh";
+        File.WriteAllText(browser, $"#!/bin/sh\necho \"$1\" >> {links}\n");
+        File.SetUnixFileMode(browser, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        Environment.SetEnvironmentVariable("BROWSER", browser);
+        return links;
+    }
+
+    /// <summary>
     /// Lets the UI thread run until the condition holds.
     /// </summary>
     public static async Task WaitUntil(Func<bool> condition, int timeoutSeconds = 20)

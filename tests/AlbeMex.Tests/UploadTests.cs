@@ -24,7 +24,7 @@ public class UploadTests(Backend backend)
     private static readonly string s_folder = Directory.CreateTempSubdirectory("albemex-upload-").FullName;
 
     // J17: live transcribe off → the offline bar records the microphone to MP3 (elapsed time, waveform, pause and
-    // resume); Done asks first, then the process popup uploads it, the meeting is transcribed and the file deleted.
+    // resume, the paused time left out); Done asks first, then the process popup uploads it, the meeting is transcribed and the file deleted.
     [AvaloniaFact]
     public async Task RecordsOfflineThenUploadsTheRecording()
     {
@@ -38,6 +38,7 @@ public class UploadTests(Backend backend)
         await WaitUntil(() => string.CompareOrdinal(recorder.RecordedSecondsString, "00:00:02") >= 0);
         recorder.PauseCommand.Execute(null);
         Assert.Equal(Assets.Resources.CommonRecordPause, recorder.RecordedSecondsStringForNormalMode);
+        await Task.Delay(4000);
         recorder.StartCommand.Execute(null);
         await WaitUntil(() => string.CompareOrdinal(recorder.RecordedSecondsString, "00:00:04") >= 0);
         Assert.Contains(recorder.DbValues, db => db > -40);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using AlbeMex.Assets;
+using AlbeMex.Domain.Audio.Device;
 using AlbeMex.Models;
 using AlbeMex.ViewModels.Overlays;
 using AlbeMex.Views;
@@ -11,6 +12,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Platform;
+using PortAudioSharp;
 using Xunit;
 using static AlbeMex.Tests.TestApp;
 
@@ -81,11 +83,12 @@ public class WindowTests
     }
 
     // J38: the device watch shows the "no device" hint when the default input goes and dismisses it when it comes
-    // back (the ALSA configuration is switched to one without a microphone and back).
+    // back (the ALSA configuration is switched to one without a microphone and back), also after a device failed to open.
     [AvaloniaFact]
     public async Task TheDeviceHintShowsWhenTheMicrophoneGoesAndGoesWhenItComesBack()
     {
         ShowMainWindow();
+        Assert.Throws<PortAudioException>(() => new InputAudioDevice(PortAudio.DeviceCount, 16000, 1).Open());
         var popup = Get<OverlayModel>().PopupViewManager;
         var withMicrophone = Environment.GetEnvironmentVariable("ALSA_CONFIG_PATH")!;
         var withoutMicrophone = Path.GetTempFileName();

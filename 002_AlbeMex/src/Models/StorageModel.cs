@@ -16,6 +16,6 @@ public class StorageModel
     public bool IsSkipOnboarding { get; set; }
     public MeetingCacheModel CurrentMeetingInfo { get; set; } = new();
     public int TestInt { get; set; }
-    public string WorkspaceAlias { get; set; }
+    public string WorkspaceAlias { get; set; } = string.Empty;
     public HashSet<int> MeetingIdsOfNeedReloadTranscript { get; set; } = new();
 }

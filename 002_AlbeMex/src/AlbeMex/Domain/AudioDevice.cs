@@ -59,7 +59,15 @@ public abstract class AudioDevice
     public void Open()
     {
         lock (s_lock) s_openDeviceCount++;
-        OnOpen();
+        try
+        {
+            OnOpen();
+        }
+        catch
+        {
+            lock (s_lock) s_openDeviceCount--;
+            throw;
+        }
     }
 
     public void Close()
@@ -89,11 +97,13 @@ public abstract class AudioDevice
     /// <summary>
     /// Reads PortAudio's device list again (it only changes after a new initialization, which closes every
     /// stream, so it is done only while no device is open) and the default devices, and tells the listeners when a
-    /// default device changed.
+    /// default device changed. It holds the locks the devices read PortAudio under.
     /// </summary>
     protected static void UpdateDeviceListAndDefaultDevices()
     {
         lock (s_lock)
+        lock (DefaultInputDevice)
+        lock (DefaultOutputDevice)
         {
             if (s_openDeviceCount == 0)
             {
@@ -105,8 +115,9 @@ public abstract class AudioDevice
             var previousOutput = (int)DefaultOutputDevice;
             var previousInputName = GetDeviceName(previousInput);
             var previousOutputName = GetDeviceName(previousOutput);
-            DefaultInputDevice = PortAudio.DefaultInputDevice;
-            DefaultOutputDevice = PortAudio.DefaultOutputDevice;
+            // A default device is boxed anew only when it changed: its box is the lock the devices take.
+            if (PortAudio.DefaultInputDevice != previousInput) DefaultInputDevice = PortAudio.DefaultInputDevice;
+            if (PortAudio.DefaultOutputDevice != previousOutput) DefaultOutputDevice = PortAudio.DefaultOutputDevice;
             var inputName = GetDeviceName((int)DefaultInputDevice);
             var outputName = GetDeviceName((int)DefaultOutputDevice);
             if (inputName != previousInputName) OnInputDeviceChange?.Invoke(inputName, previousInputName);

@@ -26,21 +26,30 @@ public class PopupViewManager : ViewModelBase
     public event Action OnConfirm = () => { };
     public event Action OnCancel = () => { };
 
+    // The handlers added before the showing popup's Show: they act for that popup alone.
+    private Action _onConfirmOfPopup = () => { };
+    private Action _onCancelOfPopup = () => { };
+
+    /// <summary>
+    /// Shows the popup in place of the one showing, whose handlers go with it.
+    /// </summary>
     public void Show(PopupProperty props, Func<bool>? canConfirm = null)
     {
+        (_onConfirmOfPopup, _onCancelOfPopup) = (OnConfirm, OnCancel);
+        OnConfirm = OnCancel = () => { };
         ViewModel = new PopupViewModel(this, props, canConfirm?.Invoke() ?? true);
     }
 
     public void Confirm()
     {
-        var onConfirm = OnConfirm;
+        var onConfirm = _onConfirmOfPopup + OnConfirm;
         Dismiss();
         onConfirm();
     }
 
     public void Cancel()
     {
-        var onCancel = OnCancel;
+        var onCancel = _onCancelOfPopup + OnCancel;
         ForceDismiss();
         onCancel();
     }
@@ -67,7 +76,6 @@ public class PopupViewManager : ViewModelBase
     public void ForceDismiss()
     {
         ViewModel = null;
-        OnConfirm = () => { };
-        OnCancel = () => { };
+        OnConfirm = OnCancel = _onConfirmOfPopup = _onCancelOfPopup = () => { };
     }
 }

@@ -309,7 +309,7 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
 
         private void OnProgressChange(double percentage)
         {
-            var seconds = (0.01 * percentage) * Duration;
+            var seconds = (0.01 * percentage) * _audioPlayer.Duration / 1000;
             CurrentTime = (int)Math.Round(seconds);
             SetSentenceFocus(seconds, TabContents.Speech.Sentences);
             SetSentenceFocus(seconds, TabContents.Translation.Sentences);
