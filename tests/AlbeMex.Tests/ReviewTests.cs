@@ -47,8 +47,7 @@ public class ReviewTests(Backend backend)
         Assert.Equal(["1", "2", "1"], page.TabContents.Speech.Sentences.Select(sentence => sentence.SpeakerId));
         Assert.Equal(2, page.TabContents.Speech.Participants.Count);
         page.TogglePlayerStatusCommand.Execute(null);
-        try { await WaitUntil(() => page.IsPlaying && page.CurrentTime >= 1); }
-        catch (TimeoutException) { throw new Exception($"DEBUG popup={Overlay.PopupViewManager.ViewModel?.Props.Title} playing={page.IsPlaying} time={page.CurrentTime} watch={watch.Status}"); }
+        await WaitUntil(() => page.IsPlaying && page.CurrentTime >= 1);
         watching.Cancel();
         await watch;
         page.TogglePlayerStatusCommand.Execute(null);
