@@ -351,9 +351,9 @@ public class ReviewTests(Backend backend)
     }
 
     /// <summary>
-    /// Signs in afresh and makes a finished meeting as an upload does: a WAV of three tone bursts 2 s apart (the
+    /// Signs in afresh and makes a finished meeting as an upload does: a WAV of three tone bursts about 2 s apart (the
     /// backend finds three segments; each pause hands the turn to the other speaker), uploaded and transcribed.
-    /// It lasts 8.4 s, a meeting of 8 whole seconds.
+    /// It lasts 8.4 s, a meeting of 8 whole seconds; the last burst starts at 6.44 s, which a float holds as a bit more.
     /// The program's cache of earlier meetings of the same id (ids start again after a reset) is cleared.
     /// </summary>
     private async Task<MeetingModel> MakeMeetingAsync()
@@ -367,7 +367,7 @@ public class ReviewTests(Backend backend)
 
         var wav = Path.Combine(Path.GetTempPath(), "albemex-review-meeting.wav");
         Process.Start("ffmpeg", ["-y", "-v", "error", "-f", "lavfi", "-i",
-            "aevalsrc=if(between(t\\,0.5\\,1.5)+between(t\\,3.5\\,4.5)+between(t\\,6.5\\,7.5)\\,0.3*sin(2*PI*440*t)\\,0):s=16000:d=8.4", wav])!.WaitForExit();
+            "aevalsrc=if(between(t\\,0.5\\,1.5)+between(t\\,3.5\\,4.5)+between(t\\,6.44\\,7.5)\\,0.3*sin(2*PI*440*t)\\,0):s=16000:d=8.4", wav])!.WaitForExit();
         var file = await Api.CreateFilesAsync(new CreateFilesRequestModel { FileName = "weekly.wav" });
         using (var client = new HttpClient())
         {

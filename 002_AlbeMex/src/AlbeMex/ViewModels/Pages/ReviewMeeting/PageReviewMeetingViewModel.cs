@@ -309,7 +309,8 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
 
         private void OnProgressChange(double percentage)
         {
-            var seconds = (0.01 * percentage) * _audioPlayer.Duration / 1000;
+            // In the float the sentences' start times are: a seek to a sentence's start lands on it.
+            var seconds = (float)((0.01 * percentage) * _audioPlayer.Duration / 1000);
             CurrentTime = (int)Math.Round(seconds);
             SetSentenceFocus(seconds, TabContents.Speech.Sentences);
             SetSentenceFocus(seconds, TabContents.Translation.Sentences);
