@@ -20,7 +20,9 @@ public class AppDataBase
         string basePath;
         if (OperatingSystem.IsWindows() || OperatingSystem.IsLinux())
         {
-            basePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+            // On Linux the folder (~/.config) may not exist yet: it is made with BaseFolderPath.
+            basePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData,
+                Environment.SpecialFolderOption.DoNotVerify);
         }
         else if (OperatingSystem.IsMacOS())
         {
