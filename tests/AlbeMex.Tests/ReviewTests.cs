@@ -421,17 +421,12 @@ public class ReviewTests(Backend backend)
     // Links open through xdg-open, which hands them to $BROWSER: here a script that writes the link down.
     private static async Task<string> OpenLinksThroughBrowserAsync(Action open)
     {
-        var log = Path.Combine(Path.GetTempPath(), "albemex-review-browser.log");
-        var script = log + ".sh";
-        File.Delete(log);
-        await File.WriteAllTextAsync(script, $"#!/bin/sh\necho \"$1\" > {log}\n");
-        File.SetUnixFileMode(script, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-        Environment.SetEnvironmentVariable("BROWSER", script);
+        var links = CaptureOpenedLinks();
         try
         {
             open();
-            await WaitUntil(() => File.Exists(log) && new FileInfo(log).Length > 0);
-            return (await File.ReadAllTextAsync(log)).Trim();
+            await WaitUntil(() => new FileInfo(links).Length > 0);
+            return (await File.ReadAllTextAsync(links)).Trim();
         }
         finally
         {
