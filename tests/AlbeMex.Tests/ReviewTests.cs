@@ -44,7 +44,7 @@ public class ReviewTests(Backend backend)
         using var watching = new CancellationTokenSource();
         var watch = Task.Run(() => { while (!watching.IsCancellationRequested) AudioDevice.CheckDevice(false); });
         var page = await OpenAsync(meeting);
-        Assert.Equal(["1", "2", "1"], page.TabContents.Speech.Sentences.Select(sentence => sentence.SpeakerId));
+        Assert.Equal(["1", "2", "1", "2"], page.TabContents.Speech.Sentences.Select(sentence => sentence.SpeakerId));
         Assert.Equal(2, page.TabContents.Speech.Participants.Count);
         page.TogglePlayerStatusCommand.Execute(null);
         await WaitUntil(() => page.IsPlaying && page.CurrentTime >= 1);
@@ -52,7 +52,7 @@ public class ReviewTests(Backend backend)
         await watch;
         page.TogglePlayerStatusCommand.Execute(null);
         await WaitUntil(() => !page.IsPlaying);
-        page.Progress = 60;
+        page.Progress = 30;
         Assert.Equal(5, page.CurrentTime);
         Assert.True(page.TabContents.Speech.Sentences[1].IsFocus);
 
@@ -74,6 +74,9 @@ public class ReviewTests(Backend backend)
         speech.ClickTextSpeechCommand.Execute(speech.Sentences[2]);
         Assert.True(speech.Sentences[2].IsFocus);
         Assert.InRange(page.CurrentTime, 6, 7);
+        speech.ClickTextSpeechCommand.Execute(speech.Sentences[3]);
+        Assert.True(speech.Sentences[3].IsFocus);
+        Assert.Equal(16, page.CurrentTime);
 
         // Each save marks the meeting's transcript for downloading again at the next opening.
         var saved = Get<ILocalStorageService>().Data.MeetingIdsOfNeedReloadTranscript;
@@ -92,7 +95,7 @@ public class ReviewTests(Backend backend)
         page.GoBackCommand.Execute(null);
         speech = (await OpenAsync(meeting)).TabContents.Speech;
         Assert.Equal("Hello team", speech.Sentences[0].TextSpeech);
-        Assert.Equal(["1", "2", "2"], speech.Sentences.Select(sentence => sentence.SpeakerId));
+        Assert.Equal(["1", "2", "2", "2"], speech.Sentences.Select(sentence => sentence.SpeakerId));
     }
 
     // J22: rename a speaker, add a guest, merge speakers after the confirm popup; saved for the next opening.
@@ -104,7 +107,7 @@ public class ReviewTests(Backend backend)
         var speech = page.TabContents.Speech;
         var participants = page.ButtonEditParticipantsControl;
         await RenameAsync(participants, speech.Participants[0], "Alice");
-        Assert.Equal(["Alice", "2", "Alice"], speech.Sentences.Select(sentence => sentence.SpeakerId));
+        Assert.Equal(["Alice", "2", "Alice", "2"], speech.Sentences.Select(sentence => sentence.SpeakerId));
 
         page.AddParticipantCommand.Execute(null);
         Assert.Equal("Guest-1", speech.Participants[2].SpeakerId);
@@ -246,9 +249,9 @@ public class ReviewTests(Backend backend)
 
         translation.SelectedIndex = japanese;
         Overlay.PopupViewManager.Confirm();
-        await WaitUntil(() => translation.TranslationStatus == TranslationStatus.Finished && translation.Sentences.Count == 3);
+        await WaitUntil(() => translation.TranslationStatus == TranslationStatus.Finished && translation.Sentences.Count == 4);
         Assert.All(translation.Sentences, sentence => Assert.StartsWith("[ja-JP] Segment", sentence.TextSpeech));
-        Assert.Equal(["1", "2", "1"], translation.Sentences.Select(sentence => sentence.SpeakerId));
+        Assert.Equal(["1", "2", "1", "2"], translation.Sentences.Select(sentence => sentence.SpeakerId));
     }
 
     // J25 error path: a translation request that fails shows the failed state and clears the choice, without asking again.
@@ -351,9 +354,10 @@ public class ReviewTests(Backend backend)
     }
 
     /// <summary>
-    /// Signs in afresh and makes a finished meeting as an upload does: a WAV of three tone bursts about 2 s apart (the
-    /// backend finds three segments; each pause hands the turn to the other speaker), uploaded and transcribed.
-    /// It lasts 8.4 s, a meeting of 8 whole seconds; the last burst starts at 6.44 s, which a float holds as a bit more.
+    /// Signs in afresh and makes a finished meeting as an upload does: a WAV of four tone bursts, 2 s apart or more (the
+    /// backend finds four segments; each pause hands the turn to the other speaker), uploaded and transcribed.
+    /// It lasts 17.4 s, a meeting of 17 whole seconds; the third burst starts at 6.44 s, which a float holds as a bit more,
+    /// the fourth at 16.06 s, whose milliseconds a float holds as a bit less.
     /// The program's cache of earlier meetings of the same id (ids start again after a reset) is cleared.
     /// </summary>
     private async Task<MeetingModel> MakeMeetingAsync()
@@ -367,7 +371,7 @@ public class ReviewTests(Backend backend)
 
         var wav = Path.Combine(Path.GetTempPath(), "albemex-review-meeting.wav");
         Process.Start("ffmpeg", ["-y", "-v", "error", "-f", "lavfi", "-i",
-            "aevalsrc=if(between(t\\,0.5\\,1.5)+between(t\\,3.5\\,4.5)+between(t\\,6.44\\,7.5)\\,0.3*sin(2*PI*440*t)\\,0):s=16000:d=8.4", wav])!.WaitForExit();
+            "aevalsrc=if(between(t\\,0.5\\,1.5)+between(t\\,3.5\\,4.5)+between(t\\,6.44\\,7.5)+between(t\\,16.06\\,17)\\,0.3*sin(2*PI*440*t)\\,0):s=16000:d=17.4", wav])!.WaitForExit();
         var file = await Api.CreateFilesAsync(new CreateFilesRequestModel { FileName = "weekly.wav" });
         using (var client = new HttpClient())
         {

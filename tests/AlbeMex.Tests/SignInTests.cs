@@ -89,7 +89,6 @@ public class SignInTests(Backend backend)
         Get<GlobalStateModel>().IsVersionVerified = false;
         Navigation.ResetRouterAndOnFocus();
         await WaitUntil(() => Navigation.CurrentPage.ViewModel is PageLobbyViewModel { IsUsingWorkspace: false });
-        Get<IAuthService>().IsInit = false;
         await Navigation.ProcessReceivedUrlAsync(await SignInPageCallbackAsync());
         select = Assert.IsType<PageSelectWorkspaceViewModel>(Navigation.CurrentPage.ViewModel);
         select.ClickWorkspaceCommand.Execute("acme");

@@ -71,7 +71,6 @@ public static class TestApp
             });
             await SettledAsync();
             Get<ILocalStorageService>().SetData(workspaceAlias: workspaceAlias, isSkipOnboarding: true);
-            Get<IAuthService>().IsInit = false;
             var before = navigation.CurrentPage;
             navigation.Login(login.AccessToken, login.RefreshToken);
             await WaitUntil(() => navigation.CurrentPage != before &&

@@ -338,6 +338,7 @@ public class NavigationManager : ViewModelBase, INavigationManager
     {
         _localStorageService.SetData(accessToken: accessToken);
         _localStorageService.SetData(refreshToken: refreshToken);
+        _authService.IsInit = false;
         ResetRouterAndOnFocus();
         _globalState.ForceLogoutMessage = "";
     }

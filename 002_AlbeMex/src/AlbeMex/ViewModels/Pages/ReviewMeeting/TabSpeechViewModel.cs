@@ -222,6 +222,6 @@ public class TabSpeechViewModel : PageViewModelBase
         }
 
         sentence.IsFocus = true;
-        _audioPlayer.Seek((int)(sentence.StartTime * 1000));
+        _audioPlayer.Seek((int)Math.Round(sentence.StartTime * 1000));
     }
 }
