@@ -114,7 +114,7 @@ namespace AlbeMex.Domain.Audio.Source
         }
         private void StartAudioTask()
         {
-            isActivated = true;
+            if (!isActivated) return;
             isPaused = false;
             _inputAudioDevice.Open();
             _loopbackAudioDevice?.Open();
@@ -130,7 +130,7 @@ namespace AlbeMex.Domain.Audio.Source
                     }
 
                     Task<byte[]> task = Task.Run(_inputAudioDevice.ReadTask);
-                    byte[] inputBuffer = task.Result;
+                    byte[] inputBuffer = task.GetAwaiter().GetResult();
                     byte[] outputBuffer = inputBuffer;
                     if (_loopbackAudioDevice != null)
                     {
@@ -147,7 +147,7 @@ namespace AlbeMex.Domain.Audio.Source
                     
                     if (encodedSample != null)
                     {
-                        OnAudioSourceEncodedSample?.Invoke((uint)encodedSample.Length, encodedSample);
+                        OnAudioSourceEncodedSample?.Invoke((uint)(pcm.Length / formatManager.SelectedFormat.ChannelCount), encodedSample);
                         _recorder?.Send(data);
                     }
                     
