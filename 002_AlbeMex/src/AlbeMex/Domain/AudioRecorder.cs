@@ -33,6 +33,7 @@ namespace AlbeMex.Domain
 
         private bool isActivated;
         private bool isPaused;
+        private Thread? _audioThread;
 
         private double? _emaDb = null;              // EMA 平滑後的 dBFS
         private long _lastMeterMs = 0;              // 上次送 UI 的時間戳(ms)
@@ -87,7 +88,8 @@ namespace AlbeMex.Domain
 
             isActivated = true;
             _recorder.Start();
-            new Thread(StartAudioTask) { IsBackground = true }.Start();
+            _audioThread = new Thread(StartAudioTask) { IsBackground = true };
+            _audioThread.Start();
         }
 
         public void Pause()
@@ -103,6 +105,7 @@ namespace AlbeMex.Domain
         public (string filePath, double durationSec, UInt64 sizeBytes) StopAndSave()
         {
             isActivated = false;
+            if (_audioThread != null && _audioThread != Thread.CurrentThread) _audioThread.Join();
             _recorder.Close();
 
             var fp = _recorder.FilePath;
@@ -129,7 +132,7 @@ namespace AlbeMex.Domain
 
         private void StartAudioTask()
         {
-            isActivated = true;
+            if (!isActivated) return;
             isPaused = false;
             _inputAudioDevice.Open();
             _loopbackAudioDevice?.Open();
@@ -169,7 +172,7 @@ namespace AlbeMex.Domain
                         }
                     }
                     Task<byte[]> task = Task.Run(_inputAudioDevice.ReadTask);
-                    byte[] inputBuffer = task.Result;
+                    byte[] inputBuffer = task.GetAwaiter().GetResult();
                     byte[] outputBuffer = inputBuffer;
                     if (_loopbackAudioDevice != null)
                     {
@@ -200,7 +203,7 @@ namespace AlbeMex.Domain
 
                     if (encodedSample != null)
                     {
-                        OnAudioSourceEncodedSample?.Invoke((uint)encodedSample.Length, encodedSample);
+                        OnAudioSourceEncodedSample?.Invoke((uint)(pcm.Length / formatManager.SelectedFormat.ChannelCount), encodedSample);
                         _recorder?.Send(data);
                     }
 
