@@ -76,7 +76,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
 
         var response = await InvokeApiAsync(HttpMethod.Put, request, modifyTranscriptRequestModel);
         
-        return JsonConvert.DeserializeObject<ResponseModel>(response);
+        return JsonConvert.DeserializeObject<ResponseModel>(JsonConvert.SerializeObject(response));
     }
 
     public static Uri BuildMeetingTranscriptRequestUri(int meetingId, int transcriptId)
