@@ -57,7 +57,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
         var result =
             await InvokeApiAsync(HttpMethod.Delete, apiRequestUri, null);
 
-        return JsonConvert.DeserializeObject<ResponseModel>(result);
+        return JsonConvert.DeserializeObject<ResponseModel>(result.ToString());
     }
     
     public static Uri BuildMeetingRequestUri(int meetingId)
