@@ -69,18 +69,23 @@ public class MeetingPostProcessor
         App.Logger.Info($"MeetingPostProcessor start status = {status}");
         SetLoadingView(true);
 
-        while (true)
+        try
         {
-            var currentStatus = _localStorageService.Data.CurrentMeetingInfo.Status;
-            SetLoadingMsg($"Event scheduler current status = {currentStatus}");
+            while (true)
+            {
+                var currentStatus = _localStorageService.Data.CurrentMeetingInfo.Status;
+                SetLoadingMsg($"Event scheduler current status = {currentStatus}");
             
-            if (!IsMeetingReadyForProcessing(currentStatus))
-                break;
+                if (!IsMeetingReadyForProcessing(currentStatus))
+                    break;
             
-            await RunTaskAsync();
+                await RunTaskAsync();
+            }
         }
-
-        SetLoadingView(false);
+        finally
+        {
+            SetLoadingView(false);
+        }
 
         return true;
     }
