@@ -396,11 +396,8 @@ public class NavigationManager : ViewModelBase, INavigationManager
 
     public void ResetRouterAndOnFocus()
     {
-        _ = Task.Run(() =>
-        {
-            ResetRouter();
-            CurrentPage.OnFocus();
-        });
+        ResetRouter();
+        CurrentPage.OnFocus();
     }
 
     private void ResetRouter()
