@@ -96,15 +96,19 @@ public class SignInTests(Backend backend)
         Assert.Equal("acme", Get<GlobalStateModel>().Workspace.WorkspaceAlias);
     }
 
-    // J07: the user menu switches to a workspace and back to the personal studio; picking the current one does
-    // nothing; the create-workspace link opens in the browser.
+    // J07: the user menu switches to a workspace (a failed switch switches on the error overlay's Retry) and back to
+    // the personal studio; picking the current one does nothing; the create-workspace link opens in the browser.
     [AvaloniaFact]
     public async Task TheUserMenuSwitchesTheSpace()
     {
         backend.Post("/test/reset");
         backend.Post("/test/workspaces", """{"alias":"acme","name":"Acme","role":"member"}""");
         await SignInAsync();
+        backend.Post("/test/fail", """{"path":"/acme/members/me","status":500,"count":1}""");
         await SwitchAsync(Menu().ClickWorkspaceCommand, "acme");
+        var error = Get<OverlayModel>().ErrorViewManager;
+        Assert.NotNull(error.ViewModel);
+        error.OnClickRetry();
         await WaitUntil(() => Navigation.CurrentPage.ViewModel is PageLobbyViewModel { IsUsingWorkspace: true });
         Assert.Equal("acme", Get<GlobalStateModel>().Workspace.WorkspaceAlias);
 

@@ -55,6 +55,7 @@ public class ButtonUserInfoViewModel : PageViewModelBase
 
     private async Task ResetWorkspaceAliasAndRouterAsync(string workspaceAlias)
     {
+        var previousAlias = _localStorageService.Data.WorkspaceAlias;
         try
         {
             if (_localStorageService.Data.WorkspaceAlias != workspaceAlias)
@@ -71,6 +72,7 @@ public class ButtonUserInfoViewModel : PageViewModelBase
         }
         catch (Exception e)
         {
+            _localStorageService.SetData(workspaceAlias: previousAlias);
             var extra = $"workspace alias: {workspaceAlias}";
             var fullException = new Exception(message: extra, e);
             SentrySdk.CaptureException(fullException);
