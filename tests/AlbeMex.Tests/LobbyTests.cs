@@ -250,12 +250,19 @@ public class LobbyTests(Backend backend)
         Assert.Equal([true, false], meetings.Select(m => m.IsVisible));
     }
 
-    // J12: Delete asks first (Cancel clears the ticks); after Confirm the ticked meetings are deleted, and one that
-    // fails to delete stays, unticked, named in the error popup.
+    // J12: Delete asks first (Cancel clears the ticks); ticking all ticks only the meetings the search shows; after
+    // Confirm the ticked meetings are deleted, and one that fails to delete stays, unticked, named in the error popup.
     [AvaloniaFact]
     public async Task DeleteAsksFirstAndReportsTheMeetingsItCouldNotDelete()
     {
         var list = await SignInWithMeetingsAsync("Budget review", "Customer call", "Weekly planning");
+        list.SearchText = "planning";
+        list.IsCheckedAll = true;
+        list.ClickDeleteCommand.Execute(null);
+        Assert.Equal(Resources.PopupDeleteSingleMeetingTitle, Popup.ViewModel!.Props.Title);
+        Popup.Cancel();
+        list.SearchText = "";
+
         list.IsCheckedAll = true;
         list.ClickDeleteCommand.Execute(null);
         Assert.Equal(string.Format(Resources.PopupDeleteMultipleMeetingsTitle, 3), Popup.ViewModel!.Props.Title);

@@ -95,8 +95,8 @@ public class TabMeetingListViewModel : PageViewModelBase
         set
         {
             this.RaiseAndSetIfChanged(ref _isCheckedAll, value);
-            foreach (var p in Meetings) p.IsChecked = value;
-            IsAnyOptionChecked = value;
+            foreach (var p in Meetings) p.IsChecked = value && p.IsVisible;
+            IsAnyOptionChecked = Meetings.Any(p => p.IsChecked);
         }
     }
 
