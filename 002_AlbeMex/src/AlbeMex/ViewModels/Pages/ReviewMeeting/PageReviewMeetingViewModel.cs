@@ -275,36 +275,40 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
 
         public override void OnFocus()
         {
-            _audioPlayer.OnProgress += delegate (int timestamp)
-            {
-                if (_audioPlayer.IsSeeking)
-                {
-                    return;
-                }
-
-                _progress = (100.0 * timestamp) / _audioPlayer.Duration;
-                this.RaisePropertyChanged(nameof(Progress));
-                OnProgressChange(Progress);
-            };
-
-            _audioPlayer.OnStateChanged += delegate (PlayerState state)
-            {
-                IsPlaying = state == PlayerState.Playing;
-            };
-
-            _audioPlayer.OnError += delegate (Exception ex)
-            {
-                SentrySdk.CaptureException(ex);
-                App.Logger.PrintExceptionDetails(ex);
-                _overlay.PopupViewManager.Show(new PopupProperty
-                {
-                    Description = Resources.PopupOutputDeviceInitializeFailedDescription,
-                    IsVisibleCancelButton = false,
-                    Title = Resources.PopupDeviceInitializeFailedTitle
-                });
-            };
+            _audioPlayer.OnProgress += OnAudioPlayerProgress;
+            _audioPlayer.OnStateChanged += OnAudioPlayerStateChanged;
+            _audioPlayer.OnError += OnAudioPlayerError;
 
             Task.Run(InitializeAsync);
+        }
+
+        private void OnAudioPlayerProgress(int timestamp)
+        {
+            if (_audioPlayer.IsSeeking)
+            {
+                return;
+            }
+
+            _progress = (100.0 * timestamp) / _audioPlayer.Duration;
+            this.RaisePropertyChanged(nameof(Progress));
+            OnProgressChange(Progress);
+        }
+
+        private void OnAudioPlayerStateChanged(PlayerState state)
+        {
+            IsPlaying = state == PlayerState.Playing;
+        }
+
+        private void OnAudioPlayerError(Exception ex)
+        {
+            SentrySdk.CaptureException(ex);
+            App.Logger.PrintExceptionDetails(ex);
+            _overlay.PopupViewManager.Show(new PopupProperty
+            {
+                Description = Resources.PopupOutputDeviceInitializeFailedDescription,
+                IsVisibleCancelButton = false,
+                Title = Resources.PopupDeviceInitializeFailedTitle
+            });
         }
 
         private void OnProgressChange(double percentage)
@@ -468,6 +472,9 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
         public override void OnBlur()
         {
             StopAudio();
+            _audioPlayer.OnProgress -= OnAudioPlayerProgress;
+            _audioPlayer.OnStateChanged -= OnAudioPlayerStateChanged;
+            _audioPlayer.OnError -= OnAudioPlayerError;
             TabContents.Summary.DestroySummaryTimer();
             TabContents.Translation.DestroyTranslationTimer();
             AudioDevice.ClearOutputDeviceChangeListener();
