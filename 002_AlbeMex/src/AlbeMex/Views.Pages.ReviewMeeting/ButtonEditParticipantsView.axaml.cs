@@ -5,6 +5,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.ReactiveUI;
+using Avalonia.Threading;
 using AlbeMex.Models;
 using AlbeMex.ViewModels.Pages.ReviewMeeting;
 using ReactiveUI;
@@ -78,7 +79,7 @@ public partial class ButtonEditParticipantsView : ReactiveUserControl<ButtonEdit
 
             if (viewModel.HasEditingParticipant())
             {
-                _ = Task.Run(
+                _ = Dispatcher.UIThread.InvokeAsync(
                     async () =>
                     {
                         await viewModel.UpdateOrRestoreParticipantAsync();
