@@ -228,8 +228,22 @@ public partial class PageRecordView : ReactiveUserControl<PageRecordViewModel>
         {
             App.Logger.Info("[OnDetachedFromVisualTree] reset (exit record page)");
             // Restore default window state
+            window.SystemDecorations = SystemDecorations.Full;
+            window.TransparencyLevelHint = new List<WindowTransparencyLevel> { WindowTransparencyLevel.None };
+            if (Application.Current?.TryFindResource("BackgroundMain", out object? brushResource) == true &&
+                brushResource is IBrush backgroundBrush)
+            {
+                window.Background = backgroundBrush;
+                var rootGrid = window.FindControl<Grid>("RootGrid");
+                if (rootGrid != null)
+                {
+                    rootGrid.Background = backgroundBrush;
+                }
+            }
             window.WindowState = WindowState.Normal;
             window.SizeToContent = SizeToContent.Manual;
+            window.MinHeight = 0;
+            window.MaxHeight = double.PositiveInfinity;
             MainWindowHelper.SetWindowSizeSafe(window, DefaultWindowWidth, DefaultWindowHeight);
             window.Topmost = false;
             window.CanResize = true;
