@@ -60,18 +60,18 @@ public class InputAudioDevice : AudioDevice
     {
         _isReading = true;
         
-        // Thread-safe read
-        lock (DefaultInputDevice)
-        {
-            if (_isAutoDetect && _deviceId != (int)DefaultInputDevice)
-            {
-                UpdateDeviceIdAndRestartStream();
-            }
-        }
-        
         var audioData = Array.Empty<byte>();
         try
         {
+            // Thread-safe read
+            lock (DefaultInputDevice)
+            {
+                if (_isAutoDetect && _deviceId != (int)DefaultInputDevice)
+                {
+                    UpdateDeviceIdAndRestartStream();
+                }
+            }
+
             audioData = _resampler.Resample(_stream.ReadStream());
             
             if (IsDeviceHintShowing)
@@ -89,7 +89,10 @@ public class InputAudioDevice : AudioDevice
             UpdateDeviceIdAndRestartStream();
         }
         
-        _isReading = false;
+        finally
+        {
+            _isReading = false;
+        }
         return audioData;
     }
 
@@ -121,7 +124,7 @@ public class InputAudioDevice : AudioDevice
 
         if (completedTask == readTask)
         {
-            result = readTask.Result;
+            result = await readTask;
         }
         else
         {
