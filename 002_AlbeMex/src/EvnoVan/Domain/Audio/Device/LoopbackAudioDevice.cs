@@ -61,6 +61,7 @@ public class LoopbackAudioDevice : AudioDevice
     protected override void OnClose()
     {
         _stream?.Close();
+        _outStream?.Close();
     }
 
     public override byte[] Read()
