@@ -31,7 +31,7 @@ internal static class Program
         var ownsMutex = false;
         try
         {
-            if (!s_mutex.WaitOne(TimeSpan.Zero, true))
+            if (!TryAcquireMutex())
             {
                 Console.WriteLine("Another instance is already running!");
                 IpcService.SendDataViaPipe(args);
@@ -62,6 +62,19 @@ internal static class Program
         finally
         {
             if (ownsMutex) s_mutex.ReleaseMutex();
+        }
+    }
+
+    private static bool TryAcquireMutex()
+    {
+        try
+        {
+            return s_mutex.WaitOne(TimeSpan.Zero, true);
+        }
+        catch (AbandonedMutexException)
+        {
+            // The previous owner exited without releasing; this thread now owns the mutex.
+            return true;
         }
     }
 
