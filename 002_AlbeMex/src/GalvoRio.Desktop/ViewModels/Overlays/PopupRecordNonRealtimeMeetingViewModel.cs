@@ -195,25 +195,33 @@ public class PopupRecordNonRealtimeMeetingViewModel : ViewModelBase
 		{
 			_overlay.LoadingViewManager.ToggleDisplay(true);
 			_overlay.LoadingViewManager.SetMessage("Saving audio file…");
-			var (path, duration, size) = _recorder.StopAndSave();
-			App.Logger.Info("Stop saved to: " + path);
-
-			var fileName = Path.GetFileName(path);
-			var files = new AvaloniaList<UploadAudioFileModel>();
-			files.Add(new UploadAudioFileModel
+			try
 			{
-				FilePath = path,
-				FileName = fileName,
-				MeetingTopic = Path.GetFileNameWithoutExtension(fileName),
-				Status = UploadFileInvalidStatus.None,
-				Duration = duration,
-				Size = size,
-				QuotaTimeValue = _quotaTimeValue
-			});
+				var (path, duration, size) = _recorder.StopAndSave();
+				App.Logger.Info("Stop saved to: " + path);
 
-			_overlay.LoadingViewManager.ToggleDisplay(false);
+				var fileName = Path.GetFileName(path);
+				var files = new AvaloniaList<UploadAudioFileModel>();
+				files.Add(new UploadAudioFileModel
+				{
+					FilePath = path,
+					FileName = fileName,
+					MeetingTopic = Path.GetFileNameWithoutExtension(fileName),
+					Status = UploadFileInvalidStatus.None,
+					Duration = duration,
+					Size = size,
+					QuotaTimeValue = _quotaTimeValue
+				});
 
-			_overlay.PopupUploadAudioFilesProcessViewManager.Show(files, _overlay.PopupViewManager, true);
+				_overlay.LoadingViewManager.ToggleDisplay(false);
+
+				_overlay.PopupUploadAudioFilesProcessViewManager.Show(files, _overlay.PopupViewManager, true);
+			}
+			catch (Exception ex)
+			{
+				App.Logger.Error("Saving audio file failed: " + ex);
+				_overlay.LoadingViewManager.ToggleDisplay(false);
+			}
 		});
 
 		_dismissAction.Invoke();
