@@ -152,7 +152,7 @@ namespace AlbeMex.ViewModels.Overlays
                 SummaryPurposeId = null,
                 SummaryCustomTemplateId = SelectedTemplate?.SummaryCustomTemplateId,
                 SummaryTemplateId = SelectedTemplate?.SummaryTemplateId,
-                Language = SummaryLanguages[SelectedIndexOfLanguage].Key,
+                Language = SelectedLanguage?.Key,
                 GenerateSpeakerDialogue = IsGenerateSummaryByEachParticipants
             };
             var workspaceAlias = _localStorageService.Data.WorkspaceAlias;
