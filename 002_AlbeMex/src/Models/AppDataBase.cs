@@ -26,7 +26,7 @@ public class AppDataBase
         }
         else if (OperatingSystem.IsMacOS())
         {
-            basePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Library",
+            basePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library",
                 "Application Support");
         }
         else
