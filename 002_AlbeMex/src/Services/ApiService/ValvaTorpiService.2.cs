@@ -59,7 +59,7 @@ namespace AlbeMex.Services.ApiService
         public async Task<ResponseModel> IncreaseMeetingDurationAsync(int meetingId, IncreaseMeetingDurationRequestModel increaseMeetingDurationRequestModel)
         {
             dynamic resultObject = await InvokeApiAsync(HttpMethod.Patch, ValvaTorpiService.MeetingsRequestUri.AppendPathSegments(meetingId, "increase-duration").ToUri(), increaseMeetingDurationRequestModel);
-            return JsonConvert.DeserializeObject<ResponseModel>(resultObject);
+            return JsonConvert.DeserializeObject<ResponseModel>(resultObject.ToString());
         }
 
         /// <summary>
