@@ -50,8 +50,15 @@ public class IpcService
                     }
                     else if (Uri.TryCreate(message, UriKind.Absolute, out Uri? uri))
                     {
-                        await App.ServiceProvider.GetRequiredService<INavigationManager>()
-                            .ProcessReceivedUrlAsync(uri);
+                        try
+                        {
+                            await App.ServiceProvider.GetRequiredService<INavigationManager>()
+                                .ProcessReceivedUrlAsync(uri);
+                        }
+                        catch (Exception e)
+                        {
+                            SentrySdk.CaptureException(e);
+                        }
 
                         MainWindowHelper.OpenMainWindowInUIThread();
                     }
