@@ -20,6 +20,7 @@ internal static class IxvetoEventListener
     private static Timer? s_bluetoothTimer;
     private static Timer? s_usbTimerOfIxvetoCsp102;
     private static bool s_isTryToConnect;
+    private static int s_bluetoothBusy;
     private static bool s_hidDeviceOfIxvetoCsp102Reading;
 
     internal static void StartListenEvent()
@@ -45,6 +46,11 @@ internal static class IxvetoEventListener
 
     private static void TryConnectByBluetoothAndExecuteActionOnReadData()
     {
+        if (Interlocked.Exchange(ref s_bluetoothBusy, 1) == 1)
+        {
+            return;
+        }
+
         try
         {
             BluetoothDeviceInfo? bluetoothDevice = s_bluetoothClient.DiscoverDevices()
@@ -67,6 +73,10 @@ internal static class IxvetoEventListener
             SentrySdk.CaptureException(e);
             App.Logger.PrintExceptionDetails(e);
             s_isTryToConnect = false;
+        }
+        finally
+        {
+            Interlocked.Exchange(ref s_bluetoothBusy, 0);
         }
     }
 
