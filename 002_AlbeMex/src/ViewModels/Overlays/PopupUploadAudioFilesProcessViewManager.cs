@@ -18,6 +18,7 @@ using Newtonsoft.Json;
 using System.Windows.Input;
 using System.Reactive.Linq;
 using Avalonia.Collections;
+using Avalonia.Threading;
 using AlbeMex.Services.ApiService;
 
 namespace AlbeMex.ViewModels.Overlays;
@@ -310,13 +311,16 @@ public class PopupUploadAudioFilesProcessViewModel : ViewModelBase
     {
         uploadAudioFile.UploadStatus = uploadStatus;
 
-        var orderByUploadAudioFiles = new AvaloniaList<UploadAudioFileModel>();
-        foreach (var file in UploadAudioFiles.OrderByDescending(x => x.UploadStatus))
+        Dispatcher.UIThread.Post(() =>
         {
-            orderByUploadAudioFiles.Add(file);
-        }
-        UploadAudioFiles = orderByUploadAudioFiles;
-        this.RaisePropertyChanged(nameof(UploadAudioFiles));
+            var orderByUploadAudioFiles = new AvaloniaList<UploadAudioFileModel>();
+            foreach (var file in UploadAudioFiles.OrderByDescending(x => x.UploadStatus))
+            {
+                orderByUploadAudioFiles.Add(file);
+            }
+            UploadAudioFiles = orderByUploadAudioFiles;
+            this.RaisePropertyChanged(nameof(UploadAudioFiles));
+        });
     }
     
     private void Shrink()
