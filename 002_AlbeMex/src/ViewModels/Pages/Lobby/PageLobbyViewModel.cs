@@ -534,7 +534,7 @@ public class PageLobbyViewModel : PageViewModelBase
             {
                 SentrySdk.CaptureException(ex);
                 App.Logger.PrintExceptionDetails(ex);
-                backoffMs = Math.Min(backoffMs * 2, MillisecondsDelayForRetry);
+                backoffMs = (int)Math.Min(Math.Max(backoffMs, MillisecondsDelayForRetry) * 2L, int.MaxValue);
             }
             finally
             {
