@@ -21,7 +21,7 @@ public partial class TabTranslationView : UserControl
         InitializeComponent();
 
         // Initialize the timer
-        _timer = new Timer(_ => { _isUserScrolling = false; }, null, 0, 1000);
+        _timer = new Timer(_ => { _isUserScrolling = false; }, null, Timeout.Infinite, Timeout.Infinite);
 
         scrollViewer.ScrollChanged += OnScrollViewerScrollChanged;
 
@@ -35,6 +35,7 @@ public partial class TabTranslationView : UserControl
     private void OnScrollViewerScrollChanged(object sender, ScrollChangedEventArgs e)
     {
         _isUserScrolling = true; // Set the flag when the user manually scrolls
+        _timer.Change(1000, Timeout.Infinite);
     }
 
     private void ScrollToFoucsSentence()
