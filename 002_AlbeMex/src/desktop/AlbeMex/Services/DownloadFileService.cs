@@ -52,7 +52,11 @@ public class DownloadFileService : AppDataBase, IDownloadFileService
     public async Task DownloadFileAsync(string downloadUrl, string destination)
     {
         var s = await _httpClient.GetStreamAsync(downloadUrl);
-        using var fs = new FileStream(destination, FileMode.Create);
-        await s.CopyToAsync(fs);
+        var tempPath = destination + ".tmp";
+        using (var fs = new FileStream(tempPath, FileMode.Create))
+        {
+            await s.CopyToAsync(fs);
+        }
+        File.Move(tempPath, destination, true);
     }
 }
