@@ -55,6 +55,8 @@ public class PopupTemplateEditorViewModel: ViewModelBase
     
     private int _totalQuota;
 
+    private bool _isRetryingFetchCustomTemplates;
+
     public PopupTemplateEditorViewModel(PopupTemplateEditorViewManager manager, int? templateId, bool isFooterVisible)
     {
         Manager = manager;
@@ -758,8 +760,13 @@ public class PopupTemplateEditorViewModel: ViewModelBase
         {
             SentrySdk.CaptureException(e);
             App.Logger.PrintExceptionDetails(e);
-            await Task.Delay(MillisecondsDelayForRetry);
-            await FetchCustomTemplatesIncludedFavorite();
+            if (!_isRetryingFetchCustomTemplates)
+            {
+                _isRetryingFetchCustomTemplates = true;
+                await Task.Delay(MillisecondsDelayForRetry);
+                await FetchCustomTemplatesIncludedFavorite();
+                _isRetryingFetchCustomTemplates = false;
+            }
         }
     }
 
