@@ -27,6 +27,7 @@ public class TabSettingTemplateViewModel : PageViewModelBase
     private bool _isCheckedAll;
     private bool _isAnyOptionChecked;
     private bool _isFetchingCustomTemplates;
+    private bool _isRetryingFetchCustomTemplates;
     private int _totalQuota;
     private int _usedQuota;
     private readonly IValvaTorpiService _valvaTorpiService;
@@ -205,8 +206,14 @@ public class TabSettingTemplateViewModel : PageViewModelBase
         {
             SentrySdk.CaptureException(exception);
             App.Logger.PrintExceptionDetails(exception);
-            await Task.Delay(MillisecondsDelayForRetry);
-            await FetchCustomTemplates();
+            if (!_isRetryingFetchCustomTemplates)
+            {
+                _isRetryingFetchCustomTemplates = true;
+                await Task.Delay(MillisecondsDelayForRetry);
+                _isFetchingCustomTemplates = false;
+                await FetchCustomTemplates();
+                _isRetryingFetchCustomTemplates = false;
+            }
         }
         finally
         {
