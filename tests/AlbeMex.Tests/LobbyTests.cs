@@ -388,7 +388,8 @@ public class LobbyTests(Backend backend)
         Assert.Equal("", Get<ILocalStorageService>().Data.AccessToken);
     }
 
-    // J32: an empty code does nothing; a good code shows its days and is cleared; 824 and 825 have their own messages.
+    // J32: an empty code does nothing; a good code shows its days and is cleared; 824, 825 and an unreachable
+    // server have their own messages.
     [AvaloniaFact]
     public async Task RedeemShowsTheDaysOrTheErrorOfTheCode()
     {
@@ -410,6 +411,16 @@ public class LobbyTests(Backend backend)
         Assert.Equal("", settings.Code);
         Assert.Equal(Resources.ErrorCouponRedemptionFailedReceiptLimit, await Redeem("TRIAL7"));
         Assert.Equal(Resources.ErrorCouponRedemptionFailedNotFound, await Redeem("NOPE"));
+        backend.Stop();
+        try
+        {
+            Assert.Equal(string.Format(Resources.ErrorUnknownWithCode, "[StatusCode =  | ErrorCode =  | Message = ]"), await Redeem("NOPE"));
+        }
+        finally
+        {
+            backend.Start();
+            Popup.ForceDismiss();
+        }
     }
 
     // J33: choosing a language the settings offer stores it and rebuilds every page in it; the current language and

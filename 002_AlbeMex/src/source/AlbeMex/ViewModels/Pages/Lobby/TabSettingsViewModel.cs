@@ -200,7 +200,14 @@ public class TabSettingsViewModel : PageViewModelBase
             SentrySdk.CaptureException(exception);
             App.Logger.PrintExceptionDetails(exception);
             
-            var responseModel = JsonConvert.DeserializeObject<ResponseModel>(ex.Message);
+            ResponseModel? responseModel = null;
+            try
+            {
+                responseModel = JsonConvert.DeserializeObject<ResponseModel>(ex.Message);
+            }
+            catch (JsonException)
+            {
+            }
             var errorCode = responseModel?.Error?.Code;
             
             var fullErrorDescription = $"[StatusCode = {responseModel?.Error?.StatusCode} | ErrorCode = {errorCode} | Message = {responseModel?.Error?.Message}]";
