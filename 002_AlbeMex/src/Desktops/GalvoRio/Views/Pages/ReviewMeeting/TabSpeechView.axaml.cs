@@ -18,7 +18,7 @@ public partial class TabSpeechView : UserControl
         _timer = new Timer(_ =>
         {
             _isUserScrolling = false;
-        }, null, 0, 1000);
+        }, null, Timeout.Infinite, Timeout.Infinite);
 
         scrollViewer.ScrollChanged += OnScrollViewerScrollChanged;
         
@@ -35,6 +35,7 @@ public partial class TabSpeechView : UserControl
     private void OnScrollViewerScrollChanged(object? sender, ScrollChangedEventArgs e)
     {
         _isUserScrolling = true;
+        _timer.Change(1000, Timeout.Infinite);
     }
 
     private void ScrollToFoucsSentence()
