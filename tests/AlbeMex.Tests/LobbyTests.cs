@@ -250,12 +250,19 @@ public class LobbyTests(Backend backend)
         Assert.Equal([true, false], meetings.Select(m => m.IsVisible));
     }
 
-    // J12: Delete asks first (Cancel clears the ticks); after Confirm the ticked meetings are deleted, and one that
-    // fails to delete stays, unticked, named in the error popup.
+    // J12: Delete asks first (Cancel clears the ticks); ticking all ticks only the meetings the search shows; after
+    // Confirm the ticked meetings are deleted, and one that fails to delete stays, unticked, named in the error popup.
     [AvaloniaFact]
     public async Task DeleteAsksFirstAndReportsTheMeetingsItCouldNotDelete()
     {
         var list = await SignInWithMeetingsAsync("Budget review", "Customer call", "Weekly planning");
+        list.SearchText = "planning";
+        list.IsCheckedAll = true;
+        list.ClickDeleteCommand.Execute(null);
+        Assert.Equal(Resources.PopupDeleteSingleMeetingTitle, Popup.ViewModel!.Props.Title);
+        Popup.Cancel();
+        list.SearchText = "";
+
         list.IsCheckedAll = true;
         list.ClickDeleteCommand.Execute(null);
         Assert.Equal(string.Format(Resources.PopupDeleteMultipleMeetingsTitle, 3), Popup.ViewModel!.Props.Title);
@@ -381,7 +388,8 @@ public class LobbyTests(Backend backend)
         Assert.Equal("", Get<ILocalStorageService>().Data.AccessToken);
     }
 
-    // J32: an empty code does nothing; a good code shows its days and is cleared; 824 and 825 have their own messages.
+    // J32: an empty code does nothing; a good code shows its days and is cleared; 824, 825 and an unreachable
+    // server have their own messages.
     [AvaloniaFact]
     public async Task RedeemShowsTheDaysOrTheErrorOfTheCode()
     {
@@ -403,6 +411,16 @@ public class LobbyTests(Backend backend)
         Assert.Equal("", settings.Code);
         Assert.Equal(Resources.ErrorCouponRedemptionFailedReceiptLimit, await Redeem("TRIAL7"));
         Assert.Equal(Resources.ErrorCouponRedemptionFailedNotFound, await Redeem("NOPE"));
+        backend.Stop();
+        try
+        {
+            Assert.Equal(string.Format(Resources.ErrorUnknownWithCode, "[StatusCode =  | ErrorCode =  | Message = ]"), await Redeem("NOPE"));
+        }
+        finally
+        {
+            backend.Start();
+            Popup.ForceDismiss();
+        }
     }
 
     // J33: choosing a language the settings offer stores it and rebuilds every page in it; the current language and
