@@ -1,5 +1,5 @@
 /* Stand-in for the vendor's HDASDKHelper.dll (the Ixveto CSP-102 / X-Ear 1 audio driver SDK that
-   001_Util's FenteVo.cs calls). There is no such device here: every call answers "no device" (-1),
+   the program's FenteVo.cs calls). There is no such device here: every call answers "no device" (-1),
    so the program's own "not present" path runs. Built as a shared library named HDASDKHelper.dll. */
 #include <stddef.h>
 
