@@ -214,11 +214,11 @@ public partial class ValvaTorpiService : IValvaTorpiService
 
     private void ApplyHeaders()
     {
-        _internetClient.DefaultRequestHeaders.Clear();
+        _httpClient.DefaultRequestHeaders.Clear();
 
         foreach (var header in _headers)
         {
-            _internetClient.DefaultRequestHeaders.Add(header.Key, header.Value);
+            _httpClient.DefaultRequestHeaders.Add(header.Key, header.Value);
         }
 
         _cookies.Clear();
@@ -243,19 +243,19 @@ public partial class ValvaTorpiService : IValvaTorpiService
         switch (httpMethod.ToString())
         {
             case "GET":
-                response = await _internetClient.GetAsync(requestUri);
+                response = await _httpClient.GetAsync(requestUri);
                 break;
             case "POST":
-                response = await _internetClient.PostAsync(requestUri, content);
+                response = await _httpClient.PostAsync(requestUri, content);
                 break;
             case "PATCH":
-                response = await _internetClient.PatchAsync(requestUri, content);
+                response = await _httpClient.PatchAsync(requestUri, content);
                 break;
             case "PUT":
-                response = await _internetClient.PutAsync(requestUri, content);
+                response = await _httpClient.PutAsync(requestUri, content);
                 break;
             case "DELETE":
-                response = await _internetClient.DeleteAsync(requestUri);
+                response = await _httpClient.DeleteAsync(requestUri);
                 break;
             default:
                 throw new ArgumentException("Only support http verbs with: GET, POST, PUT, PATCH, DELETE.");

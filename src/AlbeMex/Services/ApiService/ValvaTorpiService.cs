@@ -16,7 +16,7 @@ namespace AlbeMex.Services.ApiService
 {
     public partial class ValvaTorpiService : IValvaTorpiService
     {
-        private HttpClient _internetClient;
+        private HttpClient _httpClient;
         private ILocalStorageService localStorageService;
         private AppConfigModel _appConfig;
 
@@ -42,7 +42,7 @@ namespace AlbeMex.Services.ApiService
 
         public ValvaTorpiService(HttpClient httpClient, ILocalStorageService localStorageService, AppConfigModel appConfig)
         {
-            _internetClient = httpClient;
+            _httpClient = httpClient;
             this.localStorageService = localStorageService;
             _appConfig = appConfig;
 
