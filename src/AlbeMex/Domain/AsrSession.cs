@@ -178,13 +178,13 @@ public class AsrSession
     
     private async Task<RTCPeerConnection> CreateDataChannel(RTCPeerConnection pc)
     {
-        pc.ondatachannel += rdc =>
+        pc.ondatachannel += remoteDataChannel =>
         {
-            rdc.onerror += error =>
+            remoteDataChannel.onerror += error =>
                 OnSpeechError?.Invoke(new AppException(
-                    $"Data Channel[{rdc.label}] error: {error}", ErrorCode.PageRecordAsrDataChannel));
+                    $"Data Channel[{remoteDataChannel.label}] error: {error}", ErrorCode.PageRecordAsrDataChannel));
 
-            rdc.onmessage += (dc, type, data) =>
+            remoteDataChannel.onmessage += (dc, type, data) =>
             {
                 if (type == DataChannelPayloadProtocols.WebRTC_String)
                 {

@@ -11,7 +11,7 @@ namespace AlbeMex.Models.ResponseModels
         public class OfferModel
         {
             [JsonProperty("ice_servers")]
-            public IEnumerable<IceServerModel>? IceServices { get; set; }
+            public IEnumerable<IceServerModel>? IceServers { get; set; }
 
             [JsonProperty("sdp")]
             public string SDP { get; set; } = string.Empty;

@@ -17,9 +17,9 @@ namespace AlbeMex.Models.ResponseModels
 
         public override string ToString()
         {
-            string? mappedV = GetValue(Alias);
+            string? mappedValue = GetValue(Alias);
 
-            return mappedV ?? Name;
+            return mappedValue ?? Name;
         }
 
         private static string? GetValue(string alias)

@@ -232,12 +232,12 @@ public class PopupUploadAudioFilesProcessViewModel : ViewModelBase
             UpdateUploadStatus(uploadAudioFile, UploadStatus.Uploading);
 
             var numberOfChunks = (int)Math.Ceiling((decimal)uploadAudioFile.Size.Value / MaxChunkSize);
-            var isChuckUpload = numberOfChunks > 1;
+            var isChunkUpload = numberOfChunks > 1;
 
             var files = await _valvaTorpiService.CreateFilesAsync(new CreateFilesRequestModel
             {
                 StorageType = EnumUtils.GetDescription(StorageType.AzureBlob),
-                ChunkUpload = isChuckUpload,
+                ChunkUpload = isChunkUpload,
                 NumberOfChunks = numberOfChunks,
                 FileName = Path.GetFileName(uploadAudioFile.FileName)
             });
@@ -247,7 +247,7 @@ public class PopupUploadAudioFilesProcessViewModel : ViewModelBase
             await _valvaTorpiService.CompleteFilesAsync(files.Id, new CompleteFilesRequestModel
             {
                 NumberOfChunks = numberOfChunks,
-                ChunkUpload = isChuckUpload
+                ChunkUpload = isChunkUpload
             });
 
             var meeting = await _valvaTorpiService.CreateMeetingAsync(new CreateMeetingRequestModel

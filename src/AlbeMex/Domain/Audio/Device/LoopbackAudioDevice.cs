@@ -49,9 +49,9 @@ public class LoopbackAudioDevice : AudioDevice
     {
         _outStream = PortAudioHelper.CreateOutputStream(_deviceId);
 
-        var supportLoopbackDevice = PortAudioHelper.FindLoopbackDevice(_deviceId);
-        var deviceInfo = PortAudio.GetDeviceInfo(supportLoopbackDevice);
-        _stream = PortAudioHelper.CreateInputStream(supportLoopbackDevice);
+        var loopbackDeviceIndex = PortAudioHelper.FindLoopbackDevice(_deviceId);
+        var deviceInfo = PortAudio.GetDeviceInfo(loopbackDeviceIndex);
+        _stream = PortAudioHelper.CreateInputStream(loopbackDeviceIndex);
 
         _resampler = new FFmpegAudioResampler(
             (int)deviceInfo.defaultSampleRate, deviceInfo.maxInputChannels,

@@ -18,14 +18,14 @@ public class ButtonUserInfoViewModel : PageViewModelBase
     private readonly INavigationManager _navigationManager;
 
     public ButtonUserInfoViewModel(
-        PageLobbyViewModel pModel,
+        PageLobbyViewModel parentModel,
         INavigationManager navigationManager,
         IProcessHelper processHelper,
         ILocalStorageService localStorageService,
         IAuthService authService,
         ErrorViewManager errorViewManager)
     {
-        ParentModel = pModel;
+        ParentModel = parentModel;
         _navigationManager = navigationManager;
         _localStorageService = localStorageService;
         _authService = authService;

@@ -2,9 +2,9 @@ namespace AlbeMex.ViewModels.Pages.Lobby;
 
 public class MenuCommonViewModel : PageViewModelBase
 {
-    public MenuCommonViewModel(PageLobbyViewModel pModel)
+    public MenuCommonViewModel(PageLobbyViewModel parentModel)
     {
-        ParentModel = pModel;
+        ParentModel = parentModel;
     }
 
     public PageLobbyViewModel ParentModel { get; }

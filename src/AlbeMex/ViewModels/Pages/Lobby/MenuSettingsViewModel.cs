@@ -7,11 +7,11 @@ public class MenuSettingsViewModel : PageViewModelBase
 {
     private bool _isFocusSettings;
 
-    public MenuSettingsViewModel(PageLobbyViewModel pModel)
+    public MenuSettingsViewModel(PageLobbyViewModel parentModel)
     {
-        ParentModel = pModel;
-        ClickSettingBasicCommand = ReactiveUI.ReactiveCommand.Create(pModel.SwitchIntoSettingsTab);
-        ClickSettingTemplateCommand = ReactiveUI.ReactiveCommand.Create(pModel.SwitchSettingTemplate);
+        ParentModel = parentModel;
+        ClickSettingBasicCommand = ReactiveUI.ReactiveCommand.Create(parentModel.SwitchIntoSettingsTab);
+        ClickSettingTemplateCommand = ReactiveUI.ReactiveCommand.Create(parentModel.SwitchSettingTemplate);
         this.WhenAnyValue(x => x.ParentModel.CurrentTab).Select(tab => tab is LobbyContentTab.ChangePassword or LobbyContentTab.Settings)
             .BindTo(this, x => x.IsFocusSettings);
     }

@@ -38,7 +38,7 @@ public class PageLobbyViewModel : PageViewModelBase
 
     private Timer? _timer;
     private CancellationTokenSource? _cts; // Controls the background refresh loop
-    private readonly SemaphoreSlim _refreshGate = new(1, 1); // Concurrency guard for RequireAndUpdateMeetings
+    private readonly SemaphoreSlim _refreshGate = new(1, 1); // Concurrency guard for FetchAndUpdateMeetingsAsync
     private string? _lastSignature; // Store the latest meetings data signature to avoid redundant updates to the UI
 
     // 初值为 null!
@@ -457,7 +457,7 @@ public class PageLobbyViewModel : PageViewModelBase
     /// - Retries after API errors
     /// This mechanism ensures the UI visually reflects the latest meeting data without overwhelming the server.
     /// </summary>
-    private void StartRefreshingAsync()
+    private void StartRefreshing()
     {
         // Cancels any previous refresh loop before starting a new one
         _cts?.Cancel();
@@ -465,7 +465,7 @@ public class PageLobbyViewModel : PageViewModelBase
         _ = Task.Run(() => this.RefreshLoopAsync(_cts.Token));
     }
 
-    private async Task<List<MeetingModel>> RequireAndUpdateMeetings()
+    private async Task<List<MeetingModel>> FetchAndUpdateMeetingsAsync()
     {
         var todayEnd = DateTimeOffset.UtcNow.Date.AddDays(1);
         var defaultStart = todayEnd.AddYears(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture); //  Last year to today
@@ -514,7 +514,7 @@ public class PageLobbyViewModel : PageViewModelBase
             await _refreshGate.WaitAsync(ct);
             try
             {
-                var meetings = await RequireAndUpdateMeetings();
+                var meetings = await FetchAndUpdateMeetingsAsync();
                 var isProcessAtLeastAMeeting = meetings.Any(x => x.Status is Status.Pending or Status.Processing);
 
                 if (!isProcessAtLeastAMeeting)
@@ -548,7 +548,7 @@ public class PageLobbyViewModel : PageViewModelBase
     public void RefreshMeetings()
     {
         // Start the background polling loop to continuously refresh meeting data
-        StartRefreshingAsync();
+        StartRefreshing();
     }
 
     private void RefreshNews()

@@ -18,20 +18,20 @@ public class TabHomeViewModel : PageViewModelBase
     private bool _isEnabledRecord = true;
 
     public TabHomeViewModel(
-        PageLobbyViewModel pModel,
+        PageLobbyViewModel parentModel,
         IProcessHelper processHelper,
         INavigationManager navigationManager)
     {
         _processHelper = processHelper;
         _navigationManager = navigationManager;
 
-        ParentModel = pModel;
+        ParentModel = parentModel;
         MeetingCardsViewModel = new TabHomeMeetingCardsNoRecordTypeViewModel(this, processHelper);
         ClickStartRecordCommand = ReactiveCommand.Create(navigationManager.NavigateRecordPage);
         ClickStartRedeemCommand = ReactiveCommand.Create(
             () =>
             {
-                pModel.CurrentTab = LobbyContentTab.Invoice;
+                parentModel.CurrentTab = LobbyContentTab.Invoice;
                 return LobbyContentTab.Invoice;
             });
         ClickBannerCommand = ReactiveCommand.Create(() =>

@@ -203,10 +203,10 @@ public class TabMeetingListViewModel : PageViewModelBase
             }
             catch (Exception exception)
             {
-                var confiedException = new Exception($"meeting ID: {meeting.Id}, workspace alias: {workspaceAlias}",
+                var fullException = new Exception($"meeting ID: {meeting.Id}, workspace alias: {workspaceAlias}",
                     exception);
-                SentrySdk.CaptureException(confiedException);
-                App.Logger.PrintExceptionDetails(confiedException);
+                SentrySdk.CaptureException(fullException);
+                App.Logger.PrintExceptionDetails(fullException);
                 meeting.IsChecked = false;
                 failToDeleteMeetingNames.Add(meeting.Name);
             }
@@ -252,11 +252,11 @@ public class TabMeetingListViewModel : PageViewModelBase
                 }
                 catch (Exception exception)
                 {
-                    var confiedException =
+                    var fullException =
                         new Exception($"meeting ID: {checkedFailedMeetingId}, workspace alias: {workspaceAlias}",
                             exception);
-                    SentrySdk.CaptureException(confiedException);
-                    App.Logger.PrintExceptionDetails(confiedException);
+                    SentrySdk.CaptureException(fullException);
+                    App.Logger.PrintExceptionDetails(fullException);
                 }
             }
 

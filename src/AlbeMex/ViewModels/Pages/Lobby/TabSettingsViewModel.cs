@@ -38,7 +38,7 @@ public class TabSettingsViewModel : PageViewModelBase
     private bool _isExchanging;
     private bool _isVisibleSave;
 
-    public TabSettingsViewModel(PageLobbyViewModel pModel, PopupViewManager popupViewManager,
+    public TabSettingsViewModel(PageLobbyViewModel parentModel, PopupViewManager popupViewManager,
         IProcessHelper processHelper,
         ILocalStorageService localStorageService, IValvaTorpiService valvaTorpiService,
         GlobalStateModel globalState, ErrorViewManager errorViewManager, INavigationManager navigationManager,
@@ -51,7 +51,7 @@ public class TabSettingsViewModel : PageViewModelBase
         _globalState = globalState;
         _errorViewManager = errorViewManager;
         _appConfig = appConfig;
-        ParentModel = pModel;
+        ParentModel = parentModel;
         
         ClickRedeemCommand = ReactiveCommand.CreateFromTask(() => CreateCouponReceiveAsync(valvaTorpiService, navigationManager));
         ClickSaveCommand = ReactiveCommand.CreateFromTask(() => ModifyUserInfoAsync(valvaTorpiService, navigationManager));

@@ -413,7 +413,7 @@ namespace AlbeMex.ViewModels.Pages.Record
             string id = idToken?.ToString() ?? "Unknown";
 
             int idx = -1;
-            int sIndex = 0;
+            int sentenceIndex = 0;
             if (startToken != null && endToken != null)
             {
                 _isStartBilling = true;
@@ -440,10 +440,10 @@ namespace AlbeMex.ViewModels.Pages.Record
 
                 lock (_sentencesLock)
                 {
-                    sIndex = Sentences.Count;
+                    sentenceIndex = Sentences.Count;
                     var sentence = new SentenceModel
                     {
-                        Index = sIndex,
+                        Index = sentenceIndex,
                         SpeakerId = id,
                         SpeakerIndex = idx,
                         TextTranslation = textTranslation,
@@ -468,7 +468,7 @@ namespace AlbeMex.ViewModels.Pages.Record
 
                 if (SelectedLanguageMode == LanguageMode.Monolingual && LiveTranslation.IsEnabled)
                 {
-                    Task.Run(async () => await UpdateTranslationOfSentenceBackoffAsync(speech, sIndex));
+                    Task.Run(async () => await UpdateTranslationOfSentenceBackoffAsync(speech, sentenceIndex));
                 }
             }
 
@@ -549,17 +549,17 @@ namespace AlbeMex.ViewModels.Pages.Record
             }
         }
 
-        private async Task UpdateTranslationOfSentenceBackoffAsync(string speech, int sIndex, int retryCount = 0)
+        private async Task UpdateTranslationOfSentenceBackoffAsync(string speech, int sentenceIndex, int retryCount = 0)
         {
             if (retryCount >= 3)
             {
-                App.Logger.Info($"Max retries reached for sentence translation at index {sIndex}");
-                Sentences[sIndex].IsTranslationSuccess = false;
-                Sentences[sIndex].IsWaitingForTranslationResponse = false;
+                App.Logger.Info($"Max retries reached for sentence translation at index {sentenceIndex}");
+                Sentences[sentenceIndex].IsTranslationSuccess = false;
+                Sentences[sentenceIndex].IsWaitingForTranslationResponse = false;
                 return;
             }
 
-            Sentences[sIndex].IsWaitingForTranslationResponse = true;
+            Sentences[sentenceIndex].IsWaitingForTranslationResponse = true;
             if (NumberOfConsecutiveFailures > 0)
             {
                 await Task.Delay((int)Math.Pow(2, Math.Min(NumberOfConsecutiveFailures, MaxNumberForDelayPenalty)) * BaseOfDelayMilliseconds);
@@ -569,9 +569,9 @@ namespace AlbeMex.ViewModels.Pages.Record
 
             lock (_sentencesLock)
             {
-                Sentences[sIndex].TextTranslation = translation;
-                Sentences[sIndex].IsTranslationSuccess = isSuccess;
-                Sentences[sIndex].IsWaitingForTranslationResponse = false;
+                Sentences[sentenceIndex].TextTranslation = translation;
+                Sentences[sentenceIndex].IsTranslationSuccess = isSuccess;
+                Sentences[sentenceIndex].IsWaitingForTranslationResponse = false;
                 UpdateMeetingCache(MeetingCacheStatus.InProgress);
             }
 
@@ -583,7 +583,7 @@ namespace AlbeMex.ViewModels.Pages.Record
             else
             {
                 NumberOfConsecutiveFailures++;
-                await UpdateTranslationOfSentenceBackoffAsync(speech, sIndex, retryCount + 1);
+                await UpdateTranslationOfSentenceBackoffAsync(speech, sentenceIndex, retryCount + 1);
             }
         }
 

@@ -320,7 +320,7 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
             SetSentenceFocus(seconds, TabContents.Translation.Sentences);
         }
 
-        private void SetSentenceFocus(double cTime, AvaloniaList<SentenceModel> sentences)
+        private void SetSentenceFocus(double currentTime, AvaloniaList<SentenceModel> sentences)
         {
             for (int i = 0; i < sentences.Count; i++)
             {
@@ -328,7 +328,7 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
                 var j = i + 1;
                 var lowerRange = i == 0 ? 0 : sentence.StartTime;
                 var upperRange = j < sentences.Count ? sentences[j].StartTime : Duration + 1;
-                var isFocus = cTime >= lowerRange && cTime < upperRange;
+                var isFocus = currentTime >= lowerRange && currentTime < upperRange;
                 if (sentence.IsFocus != isFocus)
                 {
                     sentence.IsFocus = isFocus;

@@ -43,12 +43,12 @@ public class TabSummaryViewModel : PageViewModelBase
     private bool _summaryExisted;
     private string _summaryContent = string.Empty;
 
-    public TabSummaryViewModel(PageReviewMeetingViewModel pModel, IFileLoader<string> textFileLoader,
+    public TabSummaryViewModel(PageReviewMeetingViewModel parentModel, IFileLoader<string> textFileLoader,
         IValvaTorpiService valvaTorpiService, OverlayModel overlay, IProcessHelper processHelper,
         ILocalStorageService localStorageService, ExceptionHandler exceptionHandler, GlobalStateModel globalState,
         INavigationManager navigationManager)
     {
-        _pageReviewMeetingViewModel = pModel;
+        _pageReviewMeetingViewModel = parentModel;
         _textFileLoader = textFileLoader;
         _valvaTorpiService = valvaTorpiService;
         _overlay = overlay;

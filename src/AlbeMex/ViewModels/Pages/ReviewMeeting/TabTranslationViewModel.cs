@@ -247,9 +247,9 @@ public class TabTranslationViewModel : PageViewModelBase
     {
         void ReplaceSpeaker(SentenceModel sentence)
         {
-            var menteesSentence = _parentModel.TabContents.Speech.Sentences[sentence.Index];
-            sentence.SpeakerId = menteesSentence.SpeakerId;
-            sentence.SpeakerIndex = menteesSentence.SpeakerIndex;
+            var speechSentence = _parentModel.TabContents.Speech.Sentences[sentence.Index];
+            sentence.SpeakerId = speechSentence.SpeakerId;
+            sentence.SpeakerIndex = speechSentence.SpeakerIndex;
         }
 
         foreach (var sentence in Sentences)

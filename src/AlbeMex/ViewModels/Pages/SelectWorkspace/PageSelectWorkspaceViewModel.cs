@@ -82,16 +82,16 @@ public class PageSelectWorkspaceViewModel : PageViewModelBase
     private void SwitchToPersonalStudio()
     {
         _localStorageService.SetData(null, null, null, null, null, null, null, null, null, null, string.Empty, null, null);
-        StartLunchPage();
+        StartLaunchPage();
     }
 
     private void SwitchToJoinedWorkspace(string workspaceAlias)
     {
         _localStorageService.SetData(null, null, null, null, null, null, null, null, null, null, workspaceAlias, null, null);
-        StartLunchPage();
+        StartLaunchPage();
     }
 
-    private void StartLunchPage()
+    private void StartLaunchPage()
     {
         _navigationManager.StartLaunchPage(_pageName, _accessToken, _refreshToken);
     }
