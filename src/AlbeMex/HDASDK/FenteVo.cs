@@ -239,11 +239,11 @@ namespace HDASDK
             return result;
         }
 
-        private static int GetSelectedDeviceId(CmDevice deivce, CmDataFlow dataFlow)
+        private static int GetSelectedDeviceId(CmDevice device, CmDataFlow dataFlow)
         {
             string deviceName = "";
             string jackType = "";
-            if (deivce == CmDevice.CSP102_USB)
+            if (device == CmDevice.CSP102_USB)
             {
                 deviceName = "Ixveto CSP-102";
                 if (dataFlow == CmDataFlow.eRender)
@@ -255,7 +255,7 @@ namespace HDASDK
                     jackType = "Microphone";
                 }
             }
-            else if (deivce == CmDevice.CSP102_Bluetooth)
+            else if (device == CmDevice.CSP102_Bluetooth)
             {
                 deviceName = "Ixveto CSP-102";
                 if (dataFlow == CmDataFlow.eRender)
@@ -267,7 +267,7 @@ namespace HDASDK
                     jackType = "Headset";
                 }
             }
-            else if (deivce == CmDevice.XEar1)
+            else if (device == CmDevice.XEar1)
             {
                 deviceName = "X-Ear 1";
                 if (dataFlow == CmDataFlow.eRender)
@@ -300,14 +300,14 @@ namespace HDASDK
             return selectedDeviceId;
         }
 
-        public static int GetAINREnable2(CmDevice deivce, CmDataFlow dataFlow, ref bool enable)
+        public static int GetAINREnable2(CmDevice device, CmDataFlow dataFlow, ref bool enable)
         {
             if (DriverInstance.getInstance().SDKInit() != 0)
             {
                 return -1;
             }
 
-            int deviceId = GetSelectedDeviceId(deivce, dataFlow);
+            int deviceId = GetSelectedDeviceId(device, dataFlow);
             if (deviceId == -1)
             {
                 return -2;
@@ -325,13 +325,13 @@ namespace HDASDK
             return status;
         }
 
-        public static int SetAINREnable2(CmDevice deivce, CmDataFlow dataFlow, bool enable)
+        public static int SetAINREnable2(CmDevice device, CmDataFlow dataFlow, bool enable)
         {
             if (DriverInstance.getInstance().SDKInit() != 0)
             {
                 return -1;
             }
-            int deviceId = GetSelectedDeviceId(deivce, dataFlow);
+            int deviceId = GetSelectedDeviceId(device, dataFlow);
             if (deviceId == -1)
             {
                 return -2;

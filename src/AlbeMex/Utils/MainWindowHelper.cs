@@ -56,7 +56,7 @@ internal static class MainWindowHelper
                 mainWindow.Activate();
                 mainWindow.Topmost = false;
 
-                await CheckVersionAndOnFocusLanuchIfNeedAsync();
+                await CheckVersionAndOnFocusLaunchIfNeedAsync();
             }
             else
             {
@@ -65,7 +65,7 @@ internal static class MainWindowHelper
         });
     }
 
-    private static async Task CheckVersionAndOnFocusLanuchIfNeedAsync(int retryRound = 0)
+    private static async Task CheckVersionAndOnFocusLaunchIfNeedAsync(int retryRound = 0)
     {
         INavigationManager navigationManager = App.ServiceProvider.GetRequiredService<INavigationManager>();
         try
@@ -91,7 +91,7 @@ internal static class MainWindowHelper
             if (retryRound < MaxRetryRound)
             {
                 await Task.Delay(MillisecondsDelayForRetry);
-                await CheckVersionAndOnFocusLanuchIfNeedAsync(retryRound + 1);
+                await CheckVersionAndOnFocusLaunchIfNeedAsync(retryRound + 1);
             }
             else
             {
@@ -99,7 +99,7 @@ internal static class MainWindowHelper
                 errorViewManager.OnRetry += async () =>
                 {
                     await Task.Delay(1);
-                    await CheckVersionAndOnFocusLanuchIfNeedAsync();
+                    await CheckVersionAndOnFocusLaunchIfNeedAsync();
                 };
                 errorViewManager.Show(new AppException(e.Message, ErrorCode.CheckAppVersionFail, e));
             }

@@ -41,10 +41,10 @@ public class ApplicationViewModel : ViewModelBase
     {
         var window = MainWindowHelper.GetCurrentMainWindow();
         window?.Show();
-        await CheckVersionAndOnFocusLanuchIfNeedAsync();
+        await CheckVersionAndOnFocusLaunchIfNeedAsync();
     }
 
-    private async Task CheckVersionAndOnFocusLanuchIfNeedAsync(int retryRound = 0)
+    private async Task CheckVersionAndOnFocusLaunchIfNeedAsync(int retryRound = 0)
     {
         try
         {
@@ -67,14 +67,14 @@ public class ApplicationViewModel : ViewModelBase
             if (retryRound < MaxRetryRound)
             {
                 await Task.Delay(MillisecondsDelayForRetry);
-                await CheckVersionAndOnFocusLanuchIfNeedAsync(retryRound + 1);
+                await CheckVersionAndOnFocusLaunchIfNeedAsync(retryRound + 1);
                 return;
             }
 
             _overlay.ErrorViewManager.OnRetry += async () =>
             {
                 await Task.Delay(1);
-                await CheckVersionAndOnFocusLanuchIfNeedAsync();
+                await CheckVersionAndOnFocusLaunchIfNeedAsync();
             };
             _overlay.ErrorViewManager.Show(new AppException(exception.Message, ErrorCode.CheckAppVersionFail, exception));
         }

@@ -59,9 +59,9 @@ namespace AlbeMex.Services.ApiService
 
         public Uri ChangePasswordRequestUri { get; }
 
-        private static Uri BuildApiUri(string domin, params string[] paths)
+        private static Uri BuildApiUri(string domain, params string[] paths)
         {
-            return new UriBuilder("https", domin)
+            return new UriBuilder("https", domain)
                 .Uri
                 .AppendPathSegments(paths)
                 .ToUri();

@@ -6,12 +6,12 @@ namespace AlbeMex.ViewModels.Overlays;
 
 public class PopupDownloadInstallerViewManager : ViewModelBase
 {
-    private PopupDownloadInstallerViewModel? _viewModewl;
+    private PopupDownloadInstallerViewModel? _viewModel;
 
     public PopupDownloadInstallerViewModel? ViewModel
     {
-        get => _viewModewl;
-        set => this.RaiseAndSetIfChanged(ref _viewModewl, value);
+        get => _viewModel;
+        set => this.RaiseAndSetIfChanged(ref _viewModel, value);
     }
 
     internal void Show(string downloadLink, IDownloadFileService downloadFileService, Utils.IProcessHelper processHelper)

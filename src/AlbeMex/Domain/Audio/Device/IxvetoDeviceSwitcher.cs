@@ -12,12 +12,12 @@ public static class IxvetoDeviceSwitcher
 {
     public static void TrySetFirstIxvetoDeviceAsDefaultInputDevice()
     {
-        TrySetFirstIxvetoDeviceAsDefatultDevice(false);
+        TrySetFirstIxvetoDeviceAsDefaultDevice(false);
     }
 
     internal static void TrySetFirstIxvetoDeviceAsDefaultOutputDevice()
     {
-        TrySetFirstIxvetoDeviceAsDefatultDevice(true);
+        TrySetFirstIxvetoDeviceAsDefaultDevice(true);
     }
 
     /// <summary>
@@ -25,7 +25,7 @@ public static class IxvetoDeviceSwitcher
     /// The Core Audio Setting Utility only allow set VERY ATATCHED device, which means we cannot set disconnected Device.
     /// </summary>
     /// <param name="isOutputDevice">Whose default device you wish to change: True = Speaker, False = Mic</param>
-    private static void TrySetFirstIxvetoDeviceAsDefatultDevice(bool isOutputDevice)
+    private static void TrySetFirstIxvetoDeviceAsDefaultDevice(bool isOutputDevice)
     {
         // IXVETO_CSP_102 has higher priority
         var ixvetoCsp102Device = GetAudioDevices().Find(x => AudioDevice.CheckIsIxvetoCsp102(x.Name)

@@ -71,7 +71,7 @@ public class LoopbackAudioDevice : AudioDevice
         {
             if (_isAutoDetect && _deviceId != (int)DefaultOutputDevice)
             {
-                UpdateDeviceIdAndRestartSream();
+                UpdateDeviceIdAndRestartStream();
             }
         }
 
@@ -91,13 +91,13 @@ public class LoopbackAudioDevice : AudioDevice
             SentrySdk.CaptureException(ex);
             App.Logger.PrintExceptionDetails(ex);
             UpdateDeviceListAndDefaultDevices();
-            UpdateDeviceIdAndRestartSream();
+            UpdateDeviceIdAndRestartStream();
         }
 
         return audioData;
     }
 
-    private void UpdateDeviceIdAndRestartSream()
+    private void UpdateDeviceIdAndRestartStream()
     {
         _deviceId = (int)DefaultOutputDevice;
         _stream?.Close();

@@ -58,15 +58,15 @@ public class ButtonEditParticipantsViewModel : ViewModelBase
         var mergeTargetParticipant = speakers.First(x => x.IsMergeTarget);
         var checkedParticipants = speakers.Where(x => x.IsChecked).ToList();
 
-        foreach (var checkedparticipant in checkedParticipants)
+        foreach (var checkedParticipant in checkedParticipants)
         {
             // 統合元と一致する speakerId を持つ transcript を、統合先の speakerId を持つように変更する
-            foreach (var transcript in this.PageReviewMeetingViewModel.TabContents.Speech.Sentences.Where(x => x.SpeakerIndex == checkedparticipant.SpeakerIndex))
+            foreach (var transcript in this.PageReviewMeetingViewModel.TabContents.Speech.Sentences.Where(x => x.SpeakerIndex == checkedParticipant.SpeakerIndex))
             {
                 transcript.SpeakerId = mergeTargetParticipant.SpeakerId;
                 transcript.SpeakerIndex = mergeTargetParticipant.SpeakerIndex;
             }
-            speakers.Remove(checkedparticipant);
+            speakers.Remove(checkedParticipant);
         }
         await this.PageReviewMeetingViewModel.TabContents.Speech.ReloadTranscriptAsync();
         this.PageReviewMeetingViewModel.TabContents.Translation.ReplaceSpeakerByTranscript();

@@ -27,7 +27,7 @@ public partial class TabSpeechView : UserControl
         {
             if (!_isUserScrolling)
             {
-                ScrollToFoucsSentence();
+                ScrollToFocusSentence();
             }
         };
     }
@@ -38,7 +38,7 @@ public partial class TabSpeechView : UserControl
         _timer.Change(1000, Timeout.Infinite);
     }
 
-    private void ScrollToFoucsSentence()
+    private void ScrollToFocusSentence()
     {
         if (scrollViewer != null && itemsControl != null)
         {

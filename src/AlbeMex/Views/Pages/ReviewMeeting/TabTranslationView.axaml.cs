@@ -28,7 +28,7 @@ public partial class TabTranslationView : UserControl
         itemsControl.LayoutUpdated += (s, e) =>
         {
             // Only scroll to the focused sentence if the user is not manually scrolling
-            if (!_isUserScrolling) ScrollToFoucsSentence();
+            if (!_isUserScrolling) ScrollToFocusSentence();
         };
     }
 
@@ -38,7 +38,7 @@ public partial class TabTranslationView : UserControl
         _timer.Change(1000, Timeout.Infinite);
     }
 
-    private void ScrollToFoucsSentence()
+    private void ScrollToFocusSentence()
     {
         if (scrollViewer != null && itemsControl != null)
             foreach (var item in (itemsControl.DataContext as TabTranslationViewModel)?.Sentences ?? Enumerable.Empty<SentenceModel>())
