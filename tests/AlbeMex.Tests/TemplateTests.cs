@@ -150,7 +150,7 @@ public class TemplateTests(Backend backend)
 
         Assert.Null(Editor);
         Assert.Equal("Sales call", summary.SelectedTemplate.DisplayName);
-        Assert.Equal((int?)id, summary.SelectedTemplate.SummaryCustomTemplateId);
+        Assert.Equal(id, summary.SelectedTemplate.SummaryCustomTemplateId);
     }
 
     // Quota check: with every template slot used, creating or copying shows the upgrade warning and creates nothing.

@@ -118,7 +118,7 @@ public class PageLobbyViewModel : PageViewModelBase
         UploadAudioFilesCommand = ReactiveCommand.Create(UploadAudioFiles);
         ClickAdminEntranceCommand = ReactiveCommand.Create(this.OpenAdminStatisticsLink);
         SelectLanguageCommand = ReactiveCommand.CreateFromTask<string>(navigationManager.SetLanguageAndResetRouterAsync);
-        ClickLogoCommand = ReactiveCommand.Create((Action)(() =>
+        ClickLogoCommand = ReactiveCommand.Create(() =>
         {
             if (IsUsingWorkspace)
             {
@@ -128,7 +128,7 @@ public class PageLobbyViewModel : PageViewModelBase
             {
                 OnClickTabHome();
             }
-        }));
+        });
 
         if (globalState.Workspace != null )
         {
@@ -553,7 +553,7 @@ public class PageLobbyViewModel : PageViewModelBase
 
     private void RefreshNews()
     {
-        _ = Task.Run((Func<Task?>)(async () =>
+        _ = Task.Run(async () =>
         {
             try
             {
@@ -578,7 +578,7 @@ public class PageLobbyViewModel : PageViewModelBase
                 await Task.Delay(MillisecondsDelayForRetry);
                 RefreshNews();
             }
-        }));
+        });
     }
 
     public override void OnBlur()

@@ -79,7 +79,7 @@ public class TabSpeechViewModel : PageViewModelBase
 
     private async Task SelectSpeakerAsync(Button button)
     {
-        if (((StyledElement)button).DataContext is SpeakerModel speaker)
+        if (button.DataContext is SpeakerModel speaker)
         {
             var sentence = Sentences.FirstOrDefault(x => x.Index == _indexOfClickedSpeakerLabel);
             var speakerId = speaker.SpeakerId;
