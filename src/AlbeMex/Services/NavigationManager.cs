@@ -318,8 +318,7 @@ public class NavigationManager : ViewModelBase, INavigationManager
         {
             foreach (var workspace in data)
             {
-                int memberCount = await _valvaTorpiService.GetWorkspaceMemberCountAsync(workspace.WorkspaceAlias);
-                workspace.MemberCount = memberCount;
+                workspace.MemberCount = await _valvaTorpiService.GetWorkspaceMemberCountAsync(workspace.WorkspaceAlias);
             }
         }
     }

@@ -11,8 +11,7 @@ public class DefaultFfmpegPathProvider
 
     public DefaultFfmpegPathProvider()
     {
-        var config = App.ServiceProvider.GetRequiredService<AppConfigModel>();
-        _config = config;
+        _config = App.ServiceProvider.GetRequiredService<AppConfigModel>();
     }
 
     public string GetFfmpegPath()

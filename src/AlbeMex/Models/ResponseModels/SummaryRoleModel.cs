@@ -16,9 +16,7 @@ namespace AlbeMex.Models.ResponseModels
 
         public override string ToString()
         {
-            string? mappedValue = GetValue(Alias);
-
-            return mappedValue ?? Name;
+            return GetValue(Alias) ?? Name;
         }
 
         private static string? GetValue(string alias)

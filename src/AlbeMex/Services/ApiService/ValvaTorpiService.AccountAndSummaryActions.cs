@@ -80,9 +80,7 @@ namespace AlbeMex.Services.ApiService
                 url: url
             );
 
-            var summaryModel = JsonConvert.DeserializeObject<SummaryModel>(response.result.ToString());
-
-            return summaryModel;
+            return JsonConvert.DeserializeObject<SummaryModel>(response.result.ToString());
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
 
         // no workspace alias needed
         var response = await InvokeApiAsync(HttpMethod.Get, url);
-        SummaryTemplateModel model = JsonConvert.DeserializeObject<SummaryTemplateModel>(response.result.ToString());
-        return model;
+        return JsonConvert.DeserializeObject<SummaryTemplateModel>(response.result.ToString());
     }
 
     #endregion
@@ -50,8 +49,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
         Uri requestUrl = summaryCustomTemplatesRequestModel == null ? url : BuildUriWithQueryString(url, summaryCustomTemplatesRequestModel);
 
         var response = await InvokeApiAsync(HttpMethod.Get, requestUrl);
-        IEnumerable<SummaryCustomTemplateModel> model = JsonConvert.DeserializeObject<IEnumerable<SummaryCustomTemplateModel>>(response.result.ToString());
-        return model;
+        return JsonConvert.DeserializeObject<IEnumerable<SummaryCustomTemplateModel>>(response.result.ToString());
     }
 
     public async Task<SummaryCustomTemplateModel> GetSummaryCustomTemplateAsync(int customTemplateId,
@@ -65,8 +63,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
             .ToUri();
 
         var response = await InvokeApiAsync(HttpMethod.Get, requestUrl);
-        SummaryCustomTemplateModel model = JsonConvert.DeserializeObject<SummaryCustomTemplateModel>(response.result.ToString());
-        return model;
+        return JsonConvert.DeserializeObject<SummaryCustomTemplateModel>(response.result.ToString());
     }
 
     public async Task<SummaryCustomTemplateModel> CreateSummaryCustomTemplateAsync(
@@ -77,8 +74,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
             : BuildWorkspaceSummaryCustomTemplatesRequestUri(workspaceAlias);
 
         var response = await InvokeApiAsync(HttpMethod.Put, url, createSummaryCustomTemplateRequestModel);
-        SummaryCustomTemplateModel model = JsonConvert.DeserializeObject<SummaryCustomTemplateModel>(response.result.ToString());
-        return model;
+        return JsonConvert.DeserializeObject<SummaryCustomTemplateModel>(response.result.ToString());
     }
 
     public async Task<ResponseModel> DeleteSummaryCustomTemplateAsync(int customTemplateId,
@@ -92,8 +88,7 @@ public partial class ValvaTorpiService : IValvaTorpiService
             .ToUri();
 
         var response = await InvokeApiAsync(HttpMethod.Delete, requestUrl);
-        ResponseModel model = JsonConvert.DeserializeObject<ResponseModel>(response.ToString());
-        return model;
+        return JsonConvert.DeserializeObject<ResponseModel>(response.ToString());
     }
 
     #endregion

@@ -159,11 +159,9 @@ public partial class ValvaTorpiService : IValvaTorpiService
             return memoryStream.ToArray();
         }
 
-        dynamic responseContent = string.IsNullOrEmpty(responseContentString)
+        return string.IsNullOrEmpty(responseContentString)
             ? string.Empty
             : JsonConvert.DeserializeObject(responseContentString);
-
-        return responseContent;
     }
 
     public async Task RefreshTokenAsync()

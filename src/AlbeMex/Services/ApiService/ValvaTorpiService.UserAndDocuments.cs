@@ -28,8 +28,7 @@ public partial class ValvaTorpiService: IValvaTorpiService
     public async Task<UserInfoModel> GetUserInfoAsync(string uuid = "me")
     {
         var r = await InvokeApiAsync(HttpMethod.Get, BuildUserInfoRequestUri(uuid));
-        var userInfoModel = JsonConvert.DeserializeObject<UserInfoModel>(r.result.ToString());
-        return userInfoModel;
+        return JsonConvert.DeserializeObject<UserInfoModel>(r.result.ToString());
     }
 
     public async Task<AppVersionModel> GetAppVersionAsync()
@@ -47,15 +46,13 @@ public partial class ValvaTorpiService: IValvaTorpiService
             }
         }
         var r = await InvokeApiAsync(HttpMethod.Get, BuildUriWithQueryString(AppVersionRequestUri, appVersionRequestModel));
-        AppVersionModel appVersionModel = JsonConvert.DeserializeObject<AppVersionModel>(r.ToString());
-        return appVersionModel;
+        return JsonConvert.DeserializeObject<AppVersionModel>(r.ToString());
     }
 
     public async Task<WorkspacesModel> GetWorkspacesAsync()
     {
         var r = await InvokeApiAsync(HttpMethod.Get, WorkspacesRequestUri);
-        var workspaceModel = JsonConvert.DeserializeObject<WorkspacesModel>(r.result.ToString());
-        return workspaceModel;
+        return JsonConvert.DeserializeObject<WorkspacesModel>(r.result.ToString());
     }
 
     public static Uri BuildMeetingTranscriptsRequestUri(int meetingId) =>
@@ -70,7 +67,6 @@ public partial class ValvaTorpiService: IValvaTorpiService
 
     public async Task<UserModel> GetUserAsync(string uuid = "me")
     {
-        var userModel = JsonConvert.DeserializeObject<UserModel>((await InvokeApiAsync(HttpMethod.Get, V1UserRequestUri.AppendPathSegment(uuid).ToUri())).result.ToString());
-        return userModel;
+        return JsonConvert.DeserializeObject<UserModel>((await InvokeApiAsync(HttpMethod.Get, V1UserRequestUri.AppendPathSegment(uuid).ToUri())).result.ToString());
     }
 }

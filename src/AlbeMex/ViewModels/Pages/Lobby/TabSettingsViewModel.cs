@@ -173,17 +173,14 @@ public class TabSettingsViewModel : PageViewModelBase
 
         try
         {
-            var popup = _popupViewManager;
             PopupProperty popupProperty = new PopupProperty();
             popupProperty.Title = Resources.PopupCouponRedemptionSuccessTitle;
-            PopupProperty successProp = popupProperty;
-            string popupCouponSuccessDesc = Resources.PopupCouponRedemptionSuccessDescription;
 
             var couponReceiveModel = await valvaTorpiService.CreateCouponReceiveAsync(Code);
             
-            successProp.Description = string.Format(popupCouponSuccessDesc, couponReceiveModel.SubscriptionDays);
-            successProp.IsVisibleCancelButton = false;
-            popup.Show(successProp);
+            popupProperty.Description = string.Format(Resources.PopupCouponRedemptionSuccessDescription, couponReceiveModel.SubscriptionDays);
+            popupProperty.IsVisibleCancelButton = false;
+            _popupViewManager.Show(popupProperty);
             
             // 刷新資料
             ParentModel.RefreshTabData();

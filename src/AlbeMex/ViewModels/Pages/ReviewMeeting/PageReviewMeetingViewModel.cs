@@ -397,9 +397,8 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
         private async Task DownloadAudioAndUpdateAudioFilePathAsync(
             int meetingId)
         {
-            var id = meetingId;
             MeetingModel meeting = await _valvaTorpiService.GetMeetingAsync(meetingId, _localStorageService.Data.WorkspaceAlias!);
-            AudioFilePath = await DownloadFileAsync(id, meeting, FileType.Audio);
+            AudioFilePath = await DownloadFileAsync(meetingId, meeting, FileType.Audio);
         }
 
         public async Task<string> DownloadFileAsync(
@@ -464,9 +463,8 @@ namespace AlbeMex.ViewModels.Pages.ReviewMeeting
         private async Task LoadAudioAsync()
         {
             var filePath = RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? AudioFilePath : WavFilePath;
-            var audioPlayer = _audioPlayer;
             var filePathToPlay = await new AudioFileLoader().LoadFileAsync(filePath!);
-            _isAudioLoaded = audioPlayer.LoadAudio(filePathToPlay!);
+            _isAudioLoaded = _audioPlayer.LoadAudio(filePathToPlay!);
         }
 
         public override void OnBlur()

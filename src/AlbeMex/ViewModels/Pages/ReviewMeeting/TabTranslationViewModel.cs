@@ -275,8 +275,7 @@ public class TabTranslationViewModel : PageViewModelBase
                 TranslationStatus = TranslationStatus.Translating;
                 break;
             case Status.Finished:
-                var filePath = await _parentModel.DownloadFileAsync(meetingId, translation, Type);
-                FilePath = filePath;
+                FilePath = await _parentModel.DownloadFileAsync(meetingId, translation, Type);
                 TranslationStatus = TranslationStatus.Finished;
                 break;
             default:
