@@ -432,7 +432,7 @@ public class NavigationManager : ViewModelBase, INavigationManager
 
         if (!isVersionVerified)
         {
-            CurrentPage = _pages[1]; // Launch
+            CurrentPage = _pages[(int)PageName.Launch];
             return;
         }
 
@@ -440,19 +440,19 @@ public class NavigationManager : ViewModelBase, INavigationManager
         {
             if (isInfoReady)
             {
-                CurrentPage = _pages[3]; // Lobby
+                CurrentPage = _pages[(int)PageName.Lobby];
                 return;
             }
-            CurrentPage = _pages[1]; // Launch
+            CurrentPage = _pages[(int)PageName.Launch];
         }
         else
         {
             if (_localStorageService.Data.IsSkipOnboarding)
             {
-                CurrentPage = _pages[2]; // Login
+                CurrentPage = _pages[(int)PageName.Login];
                 return;
             }
-            CurrentPage = _pages[0]; // Intro
+            CurrentPage = _pages[(int)PageName.Intro];
         }
     }
 

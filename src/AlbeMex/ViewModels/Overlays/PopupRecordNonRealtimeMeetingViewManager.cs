@@ -29,7 +29,7 @@ public class PopupRecordNonRealtimeMeetingViewManager : ViewModelBase
     {
         App.SleepInhibitor?.Enable("App is running");
 
-        var pageLobby = App.ServiceProvider!.GetRequiredService<INavigationManager>().Pages[3].ViewModel;
+        var pageLobby = App.ServiceProvider!.GetRequiredService<INavigationManager>().Pages[(int)PageName.Lobby].ViewModel;
         if (pageLobby is PageLobbyViewModel lobbyViewModel)
         {
             lobbyViewModel.TabContents.Home.IsEnabledRecord = false;
@@ -44,7 +44,7 @@ public class PopupRecordNonRealtimeMeetingViewManager : ViewModelBase
     {
         App.SleepInhibitor?.Disable();
 
-        var pageLobby = App.ServiceProvider!.GetRequiredService<INavigationManager>().Pages[3].ViewModel;
+        var pageLobby = App.ServiceProvider!.GetRequiredService<INavigationManager>().Pages[(int)PageName.Lobby].ViewModel;
         if (pageLobby is PageLobbyViewModel lobbyViewModel)
         {
             lobbyViewModel.TabContents.Home.IsEnabledRecord = true;

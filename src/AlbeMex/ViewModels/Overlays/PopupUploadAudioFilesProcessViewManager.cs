@@ -10,6 +10,7 @@ using AlbeMex.Models;
 using AlbeMex.Models.RequestModels;
 using AlbeMex.Services;
 using AlbeMex.Utils;
+using AlbeMex.ViewModels.Pages;
 using AlbeMex.ViewModels.Pages.Lobby;
 using Microsoft.Extensions.DependencyInjection;
 using ReactiveUI;
@@ -45,7 +46,7 @@ public class PopupUploadAudioFilesProcessViewManager : ViewModelBase
     internal void Show(AvaloniaList<UploadAudioFileModel> uploadAudioFileModels, PopupViewManager popupViewManager, bool autoClear = false)
     {
         var navigationManager = App.ServiceProvider.GetRequiredService<INavigationManager>();
-        var pageLobbyViewModel = (PageLobbyViewModel)navigationManager.Pages[3].ViewModel;
+        var pageLobbyViewModel = (PageLobbyViewModel)navigationManager.Pages[(int)PageName.Lobby].ViewModel;
 
         ViewModel = new PopupUploadAudioFilesProcessViewModel(this, uploadAudioFileModels, _valvaTorpiService, _uploadFileService, popupViewManager, pageLobbyViewModel.RefreshMeetings, App.ServiceProvider.GetRequiredService<ILocalStorageService>(), navigationManager, autoClear);
     }

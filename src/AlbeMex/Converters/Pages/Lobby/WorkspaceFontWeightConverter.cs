@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using Avalonia.Data.Converters;
+using Avalonia.Media;
 using AlbeMex.Services;
 
 namespace AlbeMex.Converters.Pages.Lobby {
@@ -15,9 +16,9 @@ namespace AlbeMex.Converters.Pages.Lobby {
             string currentWorkspaceAlias = _localStorageService.Data.WorkspaceAlias;
 
             if (value is string alias && alias == currentWorkspaceAlias) {
-                return 600;
+                return FontWeight.SemiBold;
             } else {
-                return 400;
+                return FontWeight.Normal;
             }
         }
 

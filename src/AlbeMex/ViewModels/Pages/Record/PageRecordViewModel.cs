@@ -171,7 +171,7 @@ namespace AlbeMex.ViewModels.Pages.Record
             get
             {
                 return CurrentDisplayMode == DisplayMode.FullScreen || CurrentDisplayMode == DisplayMode.Mirror
-                    ? (int)(FullScreenMaxCharacterCountMax - (SubtitleFontSize - MinSubtitleFontSize) * 180 / (MaxSubtitleFontSize - MinSubtitleFontSize))
+                    ? (int)(FullScreenMaxCharacterCountMax - (SubtitleFontSize - MinSubtitleFontSize) * (FullScreenMaxCharacterCountMax - FullScreenMaxCharacterCountMin) / (MaxSubtitleFontSize - MinSubtitleFontSize))
                     : NormalMaxCharacterCount;
             }
         }
@@ -768,7 +768,7 @@ namespace AlbeMex.ViewModels.Pages.Record
             catch (HttpRequestException e)
             {
                 SentrySdk.CaptureException(new Exception($"speech: {speech}, target language: {targetLanguage}", e));
-                if (e.StatusCode == HttpStatusCode.TooManyRequests && NumberOfConsecutiveFailures < 5)
+                if (e.StatusCode == HttpStatusCode.TooManyRequests && NumberOfConsecutiveFailures < MaxNumberForDelayPenalty)
                     NumberOfConsecutiveFailures++;
             }
             catch (Exception e)
