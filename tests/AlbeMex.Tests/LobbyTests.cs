@@ -111,7 +111,7 @@ public class LobbyTests(Backend backend)
         return window.GetVisualDescendants().Select(visual => visual.GetType()).ToList();
     }
 
-    // J09: Home shows the quota, the plan, the news and the no-record card; with meetings, the two newest as cards.
+    // Home shows the quota, the plan, the news and the no-record card; with meetings, the two newest as cards.
     // Its redeem entry leads to the redeem code on the Settings tab.
     [AvaloniaFact]
     public async Task HomeShowsQuotaNewsAndTheTwoNewestMeetingsOrTheNoRecordCard()
@@ -187,7 +187,7 @@ public class LobbyTests(Backend backend)
         window.Close();
     }
 
-    // J10: the list refreshes while a meeting is pending or processing (both were when it first loaded) and searches by
+    // The list refreshes while a meeting is pending or processing (both were when it first loaded) and searches by
     // name in any letter case; a failed meeting gets ticked instead of opening, a finished one opens.
     [AvaloniaFact]
     public async Task MeetingListRefreshesSearchesAndOpensOnlyFinishedMeetings()
@@ -213,7 +213,7 @@ public class LobbyTests(Backend backend)
         Assert.Equal(PageName.ReviewMeeting, Get<INavigationManager>().CurrentPage.Name);
     }
 
-    // J11: the filter popup opens from the list; ticking only Failed and applying shows only the failed meeting.
+    // The filter popup opens from the list; ticking only Failed and applying shows only the failed meeting.
     [AvaloniaFact]
     public async Task FilterPopupShowsOnlyTheTickedStatus()
     {
@@ -250,7 +250,7 @@ public class LobbyTests(Backend backend)
         Assert.Equal([true, false], meetings.Select(m => m.IsVisible));
     }
 
-    // J12: Delete asks first (Cancel clears the ticks); ticking all ticks only the meetings the search shows; after
+    // Delete asks first (Cancel clears the ticks); ticking all ticks only the meetings the search shows; after
     // Confirm the ticked meetings are deleted, and one that fails to delete stays, unticked, named in the error popup.
     [AvaloniaFact]
     public async Task DeleteAsksFirstAndReportsTheMeetingsItCouldNotDelete()
@@ -283,7 +283,7 @@ public class LobbyTests(Backend backend)
         Assert.Equal(["Weekly planning"], await Task.Run(() => Get<IValvaTorpiService>().GetAllMeetings().Select(m => m.Name).ToList()));
     }
 
-    // J13: Retry confirms only when a ticked meeting failed; confirming re-transcribes it, and the list shows it
+    // Retry confirms only when a ticked meeting failed; confirming re-transcribes it, and the list shows it
     // processing again.
     [AvaloniaFact]
     public async Task RetryReTranscribesTheTickedFailedMeetings()
@@ -302,7 +302,7 @@ public class LobbyTests(Backend backend)
         Assert.False(list.IsAnyOptionChecked);
     }
 
-    // J29: Save shows only for a non-blank, changed nickname; saving stores it and shows it in the Lobby.
+    // Save shows only for a non-blank, changed nickname; saving stores it and shows it in the Lobby.
     [AvaloniaFact]
     public async Task NicknameSavesOnlyANonBlankChangedName()
     {
@@ -323,7 +323,7 @@ public class LobbyTests(Backend backend)
         Assert.Equal("Tester", (await Get<IValvaTorpiService>().GetUserInfoAsync()).Name);
     }
 
-    // J30: the edit-picture popup zooms between 1.0 and 3.0 and crops the picked image to a file that becomes the
+    // The edit-picture popup zooms between 1.0 and 3.0 and crops the picked image to a file that becomes the
     // avatar; Save uploads it; Delete and Save remove it.
     [AvaloniaFact]
     public async Task AvatarIsCroppedSavedAndDeleted()
@@ -354,7 +354,7 @@ public class LobbyTests(Backend backend)
         Assert.Null((await Get<IValvaTorpiService>().GetUserInfoAsync()).Image);
     }
 
-    // J31: the password rules, the wrong current password (code 107) and, after a change, the popup whose
+    // The password rules, the wrong current password (code 107) and, after a change, the popup whose
     // confirmation logs out.
     [AvaloniaFact]
     public async Task ChangePasswordValidatesRejectsTheWrongPasswordAndLogsOut()
@@ -388,7 +388,7 @@ public class LobbyTests(Backend backend)
         Assert.Equal("", Get<ILocalStorageService>().Data.AccessToken);
     }
 
-    // J32: an empty code does nothing; a good code shows its days and is cleared; 824, 825 and an unreachable
+    // An empty code does nothing; a good code shows its days and is cleared; 824, 825 and an unreachable
     // server have their own messages.
     [AvaloniaFact]
     public async Task RedeemShowsTheDaysOrTheErrorOfTheCode()
@@ -423,7 +423,7 @@ public class LobbyTests(Backend backend)
         }
     }
 
-    // J33: choosing a language the settings offer stores it and rebuilds every page in it; the current language and
+    // Choosing a language the settings offer stores it and rebuilds every page in it; the current language and
     // one the settings don't offer change nothing.
     [AvaloniaFact]
     public async Task LanguageSwitchRebuildsThePagesInTheChosenLanguage()

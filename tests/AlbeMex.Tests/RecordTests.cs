@@ -28,7 +28,7 @@ using static AlbeMex.Tests.TestApp;
 namespace AlbeMex.Tests;
 
 /// <summary>
-/// Live recording (J14, J15, J16, J19) with the file microphone of stubs/alsa and the backend replacement's speech
+/// Live recording with the file microphone of stubs/alsa and the backend replacement's speech
 /// stand-in, which names each speech segment it hears ("Segment 1, 2.5 seconds of speech").
 /// </summary>
 [Collection("App")]
@@ -47,7 +47,7 @@ public class RecordTests(Backend backend)
         if (Environment.GetEnvironmentVariable("ALSA_CONFIG_PATH") != null) Speak("Hello.");
     }
 
-    // J14: unpaid → upgrade popup; no microphone, no quota, a recovery upload → their popups; then the dialog, whose
+    // Unpaid → upgrade popup; no microphone, no quota, a recovery upload → their popups; then the dialog, whose
     // choices are remembered and whose Start needs a source language and, with live translation, a target.
     [AvaloniaFact]
     public async Task StartRecordingDialogOpensPastTheLevelDeviceQuotaAndRecoveryGatesAndRemembersItsChoices()
@@ -120,7 +120,7 @@ public class RecordTests(Backend backend)
         Assert.Null(overlay.PopupRecordMinutesViewManager.ViewModel);
     }
 
-    // J15: the microphone's speech comes back as partial then final sentences on the page (and in its view and the
+    // The microphone's speech comes back as partial then final sentences on the page (and in its view and the
     // appdata cache); font size, swap, display modes and rename work; closing the window asks first; Complete asks,
     // then saves the duration and the transcript and returns to the Lobby.
     [AvaloniaFact]
@@ -181,8 +181,9 @@ public class RecordTests(Backend backend)
         Assert.Contains(page.Sentences[0].TextSpeech, await TranscriptTextAsync(cache.MeetingId));
     }
 
-    // J16, monolingual: the translate route translates each sentence; three failures in a row (with growing waits)
-    // mark the sentence, and turning translation on again translates it; a target equal to the source makes no call.
+    // Live translation, monolingual: the translate route translates each sentence; three failures in a row (with
+    // growing waits) mark the sentence, and turning translation on again translates it; a target equal to the source
+    // makes no call.
     [AvaloniaFact]
     public async Task LiveTranslationInMonolingualModeTranslatesSentencesAndBacksOffOnFailures()
     {
@@ -212,9 +213,9 @@ public class RecordTests(Backend backend)
         backend.Post("/test/reset");
     }
 
-    // J16, bilingual: with the workspace's bidirectional transcript the dialog takes two languages (Start waits for
-    // the second), the meeting streams through stream-bidi and each speaker's sentence comes with its translation;
-    // the mirror display mode is offered.
+    // Live translation, bilingual: with the workspace's bidirectional transcript the dialog takes two languages (Start
+    // waits for the second), the meeting streams through stream-bidi and each speaker's sentence comes with its
+    // translation; the mirror display mode is offered.
     [AvaloniaFact]
     public async Task LiveTranslationInBilingualModeShowsEachSentenceWithTheOtherLanguage()
     {
@@ -253,7 +254,7 @@ public class RecordTests(Backend backend)
         Assert.Equal(PageName.Lobby, navigation.CurrentPage.Name);
     }
 
-    // J19: a recording whose session closed (AsrSession.Close wrote ReadyToSetDuration) is finished at the next start:
+    // A recording whose session closed (AsrSession.Close wrote ReadyToSetDuration) is finished at the next start:
     // duration, then transcript; a cache with nothing to send is skipped.
     [AvaloniaFact]
     public async Task AnInterruptedRecordingIsFinishedFromTheCacheAtTheNextStart()
@@ -281,8 +282,8 @@ public class RecordTests(Backend backend)
         Assert.Equal(12, (await api.GetMeetingAsync(meeting.Id)).Duration);
     }
 
-    // J15's negotiation: a locked stream answer (423) is retried after a wait; another error shows the error overlay,
-    // whose Retry starts the session again.
+    // The live recording's negotiation: a locked stream answer (423) is retried after a wait; another error shows the
+    // error overlay, whose Retry starts the session again.
     [AvaloniaFact]
     public async Task NegotiationRetriesOnLockedAnswersAndOtherwiseShowsTheErrorWhoseRetryStartsAgain()
     {

@@ -29,7 +29,7 @@ public class ReviewTests(Backend backend)
     private static IValvaTorpiService Api => Get<IValvaTorpiService>();
     private static OverlayModel Overlay => Get<OverlayModel>();
 
-    // J20: a finished meeting opens with its transcript and audio; play, pause, seek (the current sentence follows),
+    // A finished meeting opens with its transcript and audio; play, pause, seek (the current sentence follows),
     // rename, back to the Lobby. Guard: an unfinished one doesn't open.
     [AvaloniaFact]
     public async Task AFinishedMeetingOpensPlaysSeeksAndIsRenamed()
@@ -63,7 +63,7 @@ public class ReviewTests(Backend backend)
         Assert.Equal(PageName.Lobby, Navigation.CurrentPage.Name);
     }
 
-    // J21: a click on a sentence seeks to it; an edited text and a changed speaker are saved and shown on reopening.
+    // A click on a sentence seeks to it; an edited text and a changed speaker are saved and shown on reopening.
     // Guard: choosing the speaker a sentence already has makes no call.
     [AvaloniaFact]
     public async Task TranscriptEditsAndSpeakerChangesAreSavedAndShownOnReopening()
@@ -98,7 +98,7 @@ public class ReviewTests(Backend backend)
         Assert.Equal(["1", "2", "2", "2"], speech.Sentences.Select(sentence => sentence.SpeakerId));
     }
 
-    // J22: rename a speaker, add a guest, merge speakers after the confirm popup; saved for the next opening.
+    // Rename a speaker, add a guest, merge speakers after the confirm popup; saved for the next opening.
     [AvaloniaFact]
     public async Task ParticipantsAreRenamedAddedAndMerged()
     {
@@ -120,8 +120,8 @@ public class ReviewTests(Backend backend)
         Assert.All(speech.Sentences, sentence => Assert.Equal("Alice", sentence.SpeakerId));
     }
 
-    // J22 rules: an empty name or another participant's name reverts; Merge waits for a ticked participant and the
-    // confirm popup's Cancel keeps everyone; a rename after a merge still finds its participant.
+    // Participant rules: an empty name or another participant's name reverts; Merge waits for a ticked participant and
+    // the confirm popup's Cancel keeps everyone; a rename after a merge still finds its participant.
     [AvaloniaFact]
     public async Task ParticipantRenameAndMergeRules()
     {
@@ -146,7 +146,7 @@ public class ReviewTests(Backend backend)
         Assert.Equal(["1", "Bob"], speech.Participants.Select(participant => participant.SpeakerId));
     }
 
-    // J23: the summary-setting popup (template applied from the template editor, language, per-participant option)
+    // The summary-setting popup (template applied from the template editor, language, per-participant option)
     // generates a summary, polled until its Markdown is shown; a second version; switching versions; pin as main.
     [AvaloniaFact]
     public async Task SummariesAreGeneratedInVersionsAndPinned()
@@ -190,7 +190,7 @@ public class ReviewTests(Backend backend)
         Assert.True((await PollAsync(() => Api.GetSummaryAsync(meeting.Id, summary.Summaries[0].Id), s => s.IsPinned)).IsPinned);
     }
 
-    // J23 rule: at the summary quota (3 in the seed) adding is blocked and the roles and purposes are not fetched.
+    // Summary rule: at the summary quota (3 in the seed) adding is blocked and the roles and purposes are not fetched.
     [AvaloniaFact]
     public async Task TheSummaryQuotaBlocksAdding()
     {
@@ -206,7 +206,7 @@ public class ReviewTests(Backend backend)
         Assert.Null(summary.SummaryRoles);
     }
 
-    // J24: thumbs down with a comment is sent and hides the rating prompt; closing puts it back.
+    // Thumbs down with a comment is sent and hides the rating prompt; closing puts it back.
     // Guard: Submit stays disabled for a blank comment.
     [AvaloniaFact]
     public async Task SummaryFeedbackIsSentWithItsComment()
@@ -234,7 +234,7 @@ public class ReviewTests(Backend backend)
         Assert.Equal((false, "Missing action items"), (sent.FeedbackSentiment, sent.FeedbackComment));
     }
 
-    // J25: a language chosen and confirmed translates the meeting, polled until the sentences show with the
+    // A language chosen and confirmed translates the meeting, polled until the sentences show with the
     // transcript's speakers. Guard: Cancel in the confirm popup resets the choice.
     [AvaloniaFact]
     public async Task TheMeetingIsTranslatedAfterTheConfirmPopup()
@@ -254,7 +254,8 @@ public class ReviewTests(Backend backend)
         Assert.Equal(["1", "2", "1", "2"], translation.Sentences.Select(sentence => sentence.SpeakerId));
     }
 
-    // J25 error path: a translation request that fails shows the failed state and clears the choice, without asking again.
+    // Translation error path: a translation request that fails shows the failed state and clears the choice, without
+    // asking again.
     [AvaloniaFact]
     public async Task AFailedTranslationRequestShowsTheFailedState()
     {
@@ -268,7 +269,7 @@ public class ReviewTests(Backend backend)
         Assert.Null(Overlay.PopupViewManager.ViewModel);
     }
 
-    // J26: transcript+summary as txt under the chosen name, saved to the temp folder.
+    // Transcript+summary as txt under the chosen name, saved to the temp folder.
     // Guard: Download is disabled until an item, a format and a name are set.
     [AvaloniaFact]
     public async Task ADocumentIsDownloadedUnderItsName()
@@ -290,8 +291,8 @@ public class ReviewTests(Backend backend)
         Assert.Null(Overlay.PopupDownloadDocumentViewManager.ViewModel);
     }
 
-    // J26 options: with a translation the translation item is offered; srt is not offered for it and the translation
-    // is not offered for srt.
+    // Document options: with a translation the translation item is offered; srt is not offered for it and the
+    // translation is not offered for srt.
     [AvaloniaFact]
     public async Task TheDocumentOptionsExcludeSrtForTheTranslation()
     {
@@ -312,7 +313,7 @@ public class ReviewTests(Backend backend)
         Assert.Equal(2, document.DownloadItems.Count);
     }
 
-    // J27: the original audio's link is opened (through xdg-open, here to $BROWSER).
+    // The original audio's link is opened (through xdg-open, here to $BROWSER).
     // Guard: when the meeting can't be fetched the error overlay offers Retry.
     [AvaloniaFact]
     public async Task TheOriginalAudioLinkIsOpened()
@@ -329,7 +330,7 @@ public class ReviewTests(Backend backend)
         Overlay.ErrorViewManager.Dismiss();
     }
 
-    // J28: Share makes the meeting public and shows its short link; the view-page button opens it and Copy puts it on
+    // Share makes the meeting public and shows its short link; the view-page button opens it and Copy puts it on
     // the clipboard; the toggle makes it private. Guard: setting the value it already has makes no call.
     [AvaloniaFact]
     public async Task ShareMakesTheMeetingPublicWithAShortLink()

@@ -34,7 +34,7 @@ public class SignInTests(Backend backend)
 {
     private static INavigationManager Navigation => Get<INavigationManager>();
 
-    // J05: the Login page's button opens the accounts login link in the browser; the callback URL the sign-in
+    // The Login page's button opens the accounts login link in the browser; the callback URL the sign-in
     // page answers with signs the program in.
     [AvaloniaFact]
     public async Task TheLoginButtonOpensTheSignInPageWhoseCallbackSignsIn()
@@ -52,7 +52,7 @@ public class SignInTests(Backend backend)
         await WaitUntil(() => Navigation.CurrentPage.Name == PageName.Lobby);
     }
 
-    // J02: a second start hands its URL through the named pipe and the first instance signs in; a URL without
+    // A second start hands its URL through the named pipe and the first instance signs in; a URL without
     // tokens is ignored (the pipe takes the next message only once the last one is done).
     [AvaloniaFact]
     public async Task ASecondStartHandsItsUrlThroughThePipe()
@@ -69,7 +69,7 @@ public class SignInTests(Backend backend)
         await WaitUntil(() => Navigation.CurrentPage.Name == PageName.Lobby);
     }
 
-    // J06: an account that may create a workspace gets the SelectWorkspace page; a list with nothing in it hides
+    // An account that may create a workspace gets the SelectWorkspace page; a list with nothing in it hides
     // its section; a new install closed there starts again in the personal studio; picking a workspace opens its Lobby.
     [AvaloniaFact]
     public async Task SelectWorkspaceOpensThePickedWorkspace()
@@ -96,7 +96,7 @@ public class SignInTests(Backend backend)
         Assert.Equal("acme", Get<GlobalStateModel>().Workspace.WorkspaceAlias);
     }
 
-    // J07: the user menu switches to a workspace (a failed switch switches on the error overlay's Retry) and back to
+    // The user menu switches to a workspace (a failed switch switches on the error overlay's Retry) and back to
     // the personal studio; picking the current one does nothing; the create-workspace link opens in the browser.
     [AvaloniaFact]
     public async Task TheUserMenuSwitchesTheSpace()
@@ -125,7 +125,7 @@ public class SignInTests(Backend backend)
         await WaitUntil(() => File.ReadAllText(links).Contains("https://localhost/workspace/create"));
     }
 
-    // J08: Log out from the user menu forgets the tokens (the backend too) and shows the Login page without a hint.
+    // Log out from the user menu forgets the tokens (the backend too) and shows the Login page without a hint.
     [AvaloniaFact]
     public async Task LogOutForgetsTheTokens()
     {
@@ -145,7 +145,7 @@ public class SignInTests(Backend backend)
         storage.SetData(refreshToken: "");
     }
 
-    // J08: a 401 is retried with a refreshed access token; when the refresh token is refused too, the program logs
+    // A 401 is retried with a refreshed access token; when the refresh token is refused too, the program logs
     // out by force and the Login page shows the hint.
     [AvaloniaFact]
     public async Task ARefusedRefreshTokenForcesTheLogoutWithItsHint()
@@ -165,7 +165,7 @@ public class SignInTests(Backend backend)
         Assert.Equal("", storage.Data.RefreshToken);
     }
 
-    // J37: an outside link goes to the browser through xdg-open; where no opener can start, the error overlay
+    // An outside link goes to the browser through xdg-open; where no opener can start, the error overlay
     // shows, and its Retry button opens the link.
     [AvaloniaFact]
     public async Task ALinkThatCannotBeOpenedShowsTheErrorOverlay()

@@ -26,7 +26,7 @@ namespace AlbeMex.Tests;
 [Collection("App")]
 public class StartUpTests(Backend backend)
 {
-    // J01: the Launch page checks the version, then routes: first start → Intro; Skip → Login (remembered);
+    // The Launch page checks the version, then routes: first start → Intro; Skip → Login (remembered);
     // stored tokens with the backend down → retries, then the error overlay, whose Retry carries on.
     [AvaloniaFact]
     public async Task LaunchRoutesToIntroThenLoginAndShowsTheErrorOverlayWhenTheBackendIsDown()
@@ -66,7 +66,7 @@ public class StartUpTests(Backend backend)
         Assert.Null(overlay.ErrorViewManager.ViewModel);
     }
 
-    // J01: with stored tokens the Launch page loads the user info: in the personal studio the quota and the
+    // With stored tokens the Launch page loads the user info: in the personal studio the quota and the
     // (unpaid) subscription, in a workspace the workspace, its features and the member name; then the Lobby.
     [AvaloniaFact]
     public async Task StoredTokensLeadThroughUserInfoToTheLobbyOfTheStoredSpace()
@@ -90,7 +90,7 @@ public class StartUpTests(Backend backend)
         Assert.Equal(state.Workspace.MemberName, state.Nickname);
     }
 
-    // J04: the intro view's arrows move the slides and the dots; Prev is hidden on the first slide, Next and Skip
+    // The intro view's arrows move the slides and the dots; Prev is hidden on the first slide, Next and Skip
     // on the last, whose Start goes to Login and is remembered.
     [AvaloniaFact]
     public async Task IntroSlidesMoveWithTheArrowsAndStartLeadsToLogin()
@@ -122,7 +122,7 @@ public class StartUpTests(Backend backend)
         Assert.True(storage.Data.IsSkipOnboarding);
     }
 
-    // J36: a mandatory update can't be dismissed; Update downloads the installer to Downloads, and "restart and
+    // A mandatory update can't be dismissed; Update downloads the installer to Downloads, and "restart and
     // install" runs it.
     [AvaloniaFact]
     public async Task AMandatoryUpdateDownloadsTheInstallerAndRunsIt()
@@ -167,7 +167,7 @@ public class StartUpTests(Backend backend)
         }
     }
 
-    // J36: maintenance blocks the start with a notice that stays, shown again by each start, whose button opens the
+    // Maintenance blocks the start with a notice that stays, shown again by each start, whose button opens the
     // site once; a recommended update lets the start go on and Later dismisses it.
     [AvaloniaFact]
     public async Task MaintenanceStopsTheStartAndARecommendedUpdateCanWait()
@@ -199,7 +199,7 @@ public class StartUpTests(Backend backend)
         }
     }
 
-    // J36: the version comparison, part by part; a part that isn't a number means no update.
+    // The version comparison, part by part; a part that isn't a number means no update.
     [Theory]
     [InlineData("1.0.1", "1.0.0", true)]
     [InlineData("1.0.0", "1.0.0", false)]

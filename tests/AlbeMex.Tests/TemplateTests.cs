@@ -32,7 +32,7 @@ public class TemplateTests(Backend backend)
 
     private static IValvaTorpiService Api => Get<IValvaTorpiService>();
 
-    // J34: Settings → templates shows "used / total" and the custom templates; a click opens one in the editor and the
+    // Settings → templates shows "used / total" and the custom templates; a click opens one in the editor and the
     // ticked templates are deleted (Delete with none ticked does nothing). Add: the next test.
     [AvaloniaFact]
     public async Task SettingsListShowsTheCountOpensAndDeletesTheTickedTemplates()
@@ -61,8 +61,9 @@ public class TemplateTests(Backend backend)
         window.Close();
     }
 
-    // J34's Add and J35, editing in the editor's view: create a blank template, rename it, write the meeting concept, add a block
-    // and name it; each is saved when its box loses focus, and the Settings list shows the new name.
+    // The settings list's Add and the editor, editing in the editor's view: create a blank template, rename it, write
+    // the meeting concept, add a block and name it; each is saved when its box loses focus, and the Settings list shows
+    // the new name.
     [AvaloniaFact]
     public async Task EditorCreatesABlankTemplateAndSavesItsTitleAndSectionsOnLeavingTheField()
     {
@@ -93,7 +94,7 @@ public class TemplateTests(Backend backend)
         window.Close();
     }
 
-    // J35, the template library: basic templates by category; pick one, favourite and unfavourite it, copy another,
+    // The editor's template library: basic templates by category; pick one, favourite and unfavourite it, copy another,
     // switch the copy's section off, pick the copy in "My templates" and delete it.
     [AvaloniaFact]
     public async Task EditorFavouritesCopiesAndDeletesTemplates()
@@ -129,8 +130,8 @@ public class TemplateTests(Backend backend)
         window.Close();
     }
 
-    // J35 from the review page's summary popup: the editor opens with its Apply footer, and the applied template
-    // becomes the popup's template, also after the editor was closed once without applying.
+    // The editor opened from the review page's summary popup: the editor opens with its Apply footer, and the applied
+    // template becomes the popup's template, also after the editor was closed once without applying.
     [AvaloniaFact]
     public async Task EditorOpenedFromTheSummaryPopupAppliesTheTemplate()
     {

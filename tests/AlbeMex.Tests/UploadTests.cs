@@ -23,7 +23,7 @@ public class UploadTests(Backend backend)
 {
     private static readonly string s_folder = Directory.CreateTempSubdirectory("albemex-upload-").FullName;
 
-    // J17: live transcribe off → the offline bar records the microphone to MP3 (elapsed time, waveform, pause and
+    // Live transcribe off → the offline bar records the microphone to MP3 (elapsed time, waveform, pause and
     // resume, the paused time left out); Done asks first, then the process popup uploads it, the meeting is transcribed and the file deleted.
     [AvaloniaFact]
     public async Task RecordsOfflineThenUploadsTheRecording()
@@ -55,7 +55,7 @@ public class UploadTests(Backend backend)
         await WaitUntil(() => lobby.TabContents.MeetingList.Meetings.Any(m => m.Name == file.MeetingTopic && m.Status == Status.Finished), 30);
     }
 
-    // J17 guard: Cancel asks first; going on keeps recording, confirming discards the recording.
+    // The offline recording's guard: Cancel asks first; going on keeps recording, confirming discards the recording.
     [AvaloniaFact]
     public async Task CancelOfTheOfflineRecordingAsksFirstThenDiscardsIt()
     {
@@ -75,7 +75,7 @@ public class UploadTests(Backend backend)
         Assert.Empty(Directory.GetFiles(Path.Combine(Environment.GetEnvironmentVariable("XDG_CONFIG_HOME")!, "GalvoRio", "recordings")));
     }
 
-    // J18: the Lobby's upload entry → pick a file, set its topic and language, upload: a file over 5 MB goes up in
+    // The Lobby's upload entry → pick a file, set its topic and language, upload: a file over 5 MB goes up in
     // chunks that the server puts together byte for byte, and the meeting appears in the list, transcribed.
     [AvaloniaFact]
     public async Task UploadsAPickedFileInChunksAndTheMeetingIsTranscribed()

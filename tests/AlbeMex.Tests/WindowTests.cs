@@ -34,7 +34,7 @@ public class WindowTests
         ((Func<WindowCloseReason, bool>)typeof(IWindowImpl).GetProperty("Closing")!.GetValue(window.PlatformImpl)!)
         .Invoke(WindowCloseReason.WindowClosing);
 
-    // J03: closing the window hides it (with the popups marked for that); the tray's Open brings it back.
+    // Closing the window hides it (with the popups marked for that); the tray's Open brings it back.
     [AvaloniaFact]
     public async Task ClosingHidesTheWindowToTheTrayAndOpenShowsItAgain()
     {
@@ -82,7 +82,7 @@ public class WindowTests
         setenv("ALSA_CONFIG_PATH", path, 1);
     }
 
-    // J38: the device watch shows the "no device" hint when the default input goes and dismisses it when it comes
+    // The device watch shows the "no device" hint when the default input goes and dismisses it when it comes
     // back (the ALSA configuration is switched to one without a microphone and back), also after a device failed to open.
     [AvaloniaFact]
     public async Task TheDeviceHintShowsWhenTheMicrophoneGoesAndGoesWhenItComesBack()
