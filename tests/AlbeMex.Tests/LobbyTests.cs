@@ -213,7 +213,8 @@ public class LobbyTests(Backend backend)
         Assert.Equal(PageName.ReviewMeeting, Get<INavigationManager>().CurrentPage.Name);
     }
 
-    // The filter popup opens from the list; ticking only Failed and applying shows only the failed meeting.
+    // The filter popup opens from the list; ticking only Failed and applying shows only the failed meeting, and
+    // Reset shows every meeting again.
     [AvaloniaFact]
     public async Task FilterPopupShowsOnlyTheTickedStatus()
     {
@@ -224,6 +225,11 @@ public class LobbyTests(Backend backend)
         manager.ViewModel.ApplyCommand.Execute(null);
         Assert.Null(manager.ViewModel);
         Assert.Equal(["Budget review"], VisibleNames(list));
+
+        list.FilterCommand.Execute(null);
+        manager.ResetCommand.Execute(null);
+        Assert.Null(manager.ViewModel);
+        Assert.Equal(list.Meetings.Select(m => m.Name), VisibleNames(list));
     }
 
     // The filter's rules: the name matches in its own letter case, the dates bound the creation day, and with no

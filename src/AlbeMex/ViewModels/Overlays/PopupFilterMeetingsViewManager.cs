@@ -11,6 +11,8 @@ public class PopupFilterMeetingsViewManager : ViewModelBase
 
     private PopupFilterMeetingsViewModel _viewModel;
 
+    private AvaloniaList<MeetingContentModel> _meetings;
+
     #endregion members
 
     #region constructor
@@ -19,7 +21,7 @@ public class PopupFilterMeetingsViewManager : ViewModelBase
     {
         ClickBackgroundCommand = ReactiveCommand.Create(Dismiss);
         ClickCloseCommand = ReactiveCommand.Create(Dismiss);
-        ResetCommand = ReactiveCommand.Create(Dismiss);
+        ResetCommand = ReactiveCommand.Create(Reset);
     }
 
     #endregion constructor
@@ -44,7 +46,14 @@ public class PopupFilterMeetingsViewManager : ViewModelBase
 
     internal void Show(AvaloniaList<MeetingContentModel> meetings)
     {
+        _meetings = meetings;
         ViewModel = new PopupFilterMeetingsViewModel(this, meetings);
+    }
+
+    internal void Reset()
+    {
+        foreach (var meeting in _meetings) meeting.IsVisible = true;
+        Dismiss();
     }
 
     internal void Dismiss()
